@@ -1,0 +1,67 @@
+namespace BranoVio
+{
+	using System;
+
+	/// <summary>
+	/// Owns a native capture builder allocated in the constructor; every call forwards to it and
+	/// assumes the allocation succeeded.
+	/// </summary>
+	public unsafe class RecordGraphBuilderNET
+	{
+		private RecordGraphBuilder* m_pGraphBuilder;
+		protected GraphState graphState;
+		protected FrameObserverNET pipe;
+
+		public RecordGraphBuilderNET(DevicesManagerNET devicesManager)
+		{
+			// The size passed to the allocator must match the native object's size, or
+			// construction writes past the block.
+			RecordGraphBuilder* memory = (RecordGraphBuilder*)Module1.@new(84u);
+			bool constructed = false;
+			RecordGraphBuilder* builder;
+			try
+			{
+				builder = memory != null ? Module1.ConstructRecordGraphBuilder(memory, devicesManager._getInternalObject()) : null;
+				constructed = true;
+			}
+			finally
+			{
+				// Frees the raw block only if construction threw, so a failed construction leaks
+				// nothing and a successful one keeps its memory.
+				if (!constructed)
+				{
+					Module1.delete((void*)memory);
+				}
+			}
+			m_pGraphBuilder = builder;
+			this.graphState = GraphState.Stopped;
+		}
+
+		public void StopCaptureGraph()
+		{
+			int hr = Module1.StopCaptureGraph(m_pGraphBuilder);
+			// Recording is turned off even when the stop fails, before the error is thrown.
+			pipe.Recording = false;
+			if (hr < 0)
+			{
+				throw new Exception("Failed to stop graph " + hr);
+			}
+		}
+
+		public void SelfDiagnose()
+		{
+			int hr = Module1.SelfDiagnose(m_pGraphBuilder);			
+			if (hr < 0)
+			{
+				throw new Exception(String.Format("ASF Writer not found. File {0}\\qasf.dll might be missing or corrupted.", Environment.SystemDirectory));
+			}
+		}
+		public void SetSourcePipe(FrameObserverNET frameObserver)
+		{
+			Module1.SetObserver(m_pGraphBuilder, (IFrameObserver*)frameObserver._getInternalObject());
+			// The observer must be set before stopping, since StopCaptureGraph dereferences the
+			// stored pipe.
+			pipe = frameObserver;
+		}
+	}
+}
