@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
+using BranoVio;
 
 internal partial class Module1
 {
@@ -150,7 +151,7 @@ internal partial class Module1
     {
         // Lengths are counted in characters and shifted left by 1 to get bytes for the 2-byte char
         // type. For example, 5 characters is 10 bytes.
-        memcpy_s((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
+        MemcpyS((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
     }
 
     internal static unsafe void MoveChars(char* pchDest, uint nDestLen, char* pchSrc, int nChars)
@@ -493,7 +494,7 @@ internal partial class Module1
 
     internal static unsafe int MeasureFormattedLength(char* pszFormat, sbyte* args)
     {
-        return _vscwprintf(pszFormat, args);
+        return VscwprintfS(pszFormat, args);
     }
 
     internal static unsafe void SetFrameSize(BranoVio.FrameProcessor* self, int width, int height)

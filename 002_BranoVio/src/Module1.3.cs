@@ -1,6 +1,5 @@
-using Microsoft.VisualC;
-
 using System;
+using BranoVio;
 
 internal partial class Module1
 {
@@ -78,7 +77,7 @@ internal partial class Module1
 
     internal static unsafe char* FindWideSubstring(char* block, char* match)
     {
-        return wcsstr(block, match);
+        return WcsStr(block, match);
     }
 
     internal static unsafe int GetWideStringLength(char* text)
@@ -126,7 +125,7 @@ internal partial class Module1
         {
             fwprintf(file, content);
             // Flushed on every line so the trace survives a crash.
-            fflush((int)file);
+            fflush((_iobuf*)file);
         }
         drx(content);
     }
@@ -137,7 +136,7 @@ internal partial class Module1
         // at once could each allocate one.
         if (ajv == null)
         {
-            IFXTrace* trace = (IFXTrace*)@new(16u);
+            IFXTrace* trace = (IFXTrace*)New(16u);
             ajv = trace != null ? ResetTraceState(trace) : null;
         }
         return ajv;
@@ -250,7 +249,7 @@ internal partial class Module1
         // Only heap buffers are freed. The inline buffer is part of the string object itself.
         if (buffer != (sbyte*)text + 4)
         {
-            free((void*)buffer);
+            Free((void*)buffer);
         }
     }
 
@@ -479,7 +478,7 @@ internal partial class Module1
     {
         if (buffer != fixedBuffer)
         {
-            free((void*)buffer);
+            Free((void*)buffer);
         }
     }
 
@@ -524,7 +523,7 @@ internal partial class Module1
             }
             else
             {
-                free((void*)current);
+                Free((void*)current);
                 *buffer = fixedBuffer;
             }
         }
@@ -675,7 +674,7 @@ internal partial class Module1
     internal static unsafe CUnknown* CreateAudioGrabber(IUnknown* outerUnknown, int* hr)
     {
         // The 272 bytes must match the grabber object's size expected by the constructor cqj.
-        CMyAudioGrabber* memory = (CMyAudioGrabber*)@new(272u);
+        CMyAudioGrabber* memory = (CMyAudioGrabber*)New(272u);
         CMyAudioGrabber* grabber = null;
         if (memory != null)
         {
@@ -867,7 +866,7 @@ internal partial class Module1
 
     internal static unsafe CUnknown* CreateGrabber(IUnknown* outerUnknown, int* hr)
     {
-        CMyGrabber* memory = (CMyGrabber*)@new(240u);
+        CMyGrabber* memory = (CMyGrabber*)New(240u);
         CMyGrabber* grabber = null;
         if (memory != null)
         {
@@ -917,7 +916,7 @@ internal partial class Module1
 
     internal static unsafe CMyTransformFilter* CreateTransformFilter(int* hr)
     {
-        CMyTransformFilter* memory = (CMyTransformFilter*)@new(256u);
+        CMyTransformFilter* memory = (CMyTransformFilter*)New(256u);
         CMyTransformFilter* filter = null;
         if (memory != null)
         {

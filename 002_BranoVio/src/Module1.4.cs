@@ -8,6 +8,7 @@ using System.Threading;
 using ATL;
 using d;
 using std;
+using BranoVio;
 
 /// Module-level code for the C++ module that consists of this compilation
 internal partial class Module1
@@ -119,7 +120,7 @@ internal partial class Module1
 		if (*(int*)ptr != 0)
 		{
 			dsc((_Container_base0*)ptr);
-			delete(*(int*)ptr);
+			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
@@ -152,7 +153,7 @@ internal partial class Module1
 		if (*(int*)ptr != 0)
 		{
 			dsc((_Container_base0*)ptr);
-			delete(*(int*)ptr);
+			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
@@ -315,7 +316,7 @@ internal partial class Module1
 		if (*(int*)ptr != 0)
 		{
 			dsc((_Container_base0*)ptr);
-			delete(*(int*)ptr);
+			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
@@ -355,7 +356,7 @@ internal partial class Module1
 		if (*(int*)ptr != 0)
 		{
 			dsc((_Container_base0*)ptr);
-			delete(*(int*)ptr);
+			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
@@ -613,7 +614,7 @@ internal partial class Module1
 		CVirtualCam* ptr = null;
 		// 112 bytes are allocated for the object; if the constructor throws, the raw memory is
 		// freed in finally.
-		CVirtualCam* ptr2 = (CVirtualCam*)@new(112u);
+		CVirtualCam* ptr2 = (CVirtualCam*)New(112u);
 		bool flag = false;
 		try
 		{
@@ -756,7 +757,7 @@ internal partial class Module1
 		{
 			// Copying by byte length keeps embedded zeros and odd byte counts that a character
 			// copy would lose.
-			ptr = SysAllocStringByteLen((char*)num, SysStringByteLen(num));
+			ptr = SysAllocStringByteLen((sbyte*)num, SysStringByteLen((char*)num));
 		}
 		*(int*)_Myproxy = (int)ptr;
 		if (*(int*)src != 0 && ptr == null)
@@ -773,7 +774,7 @@ internal partial class Module1
 		{
 			return null;
 		}
-		return SysAllocStringByteLen((char*)num, SysStringByteLen(num));
+		return SysAllocStringByteLen((sbyte*)num, SysStringByteLen((char*)num));
 	}
 
 	[SpecialName]

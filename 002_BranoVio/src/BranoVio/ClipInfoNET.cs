@@ -14,6 +14,23 @@ namespace BranoVio
         unsafe internal BranoVio.ClipInfo* _getInternalObject() { return m_pClipInfo; }
 
         /// <summary>
+        /// Opens fileName and reads its facts into the native object.
+        /// </summary>
+        public unsafe ClipInfoNET(String fileName)
+        {
+            this.m_pClipInfo = (BranoVio.ClipInfo*)Module1.New(88u);
+            this.fileName = fileName;
+            this.modifiedTime = System.IO.File.GetLastWriteTime(fileName);
+            int hr;
+            fixed (char* name = fileName) hr = m_pClipInfo->Initialize(name);
+            if (hr < 0)
+            {
+                this.dts();
+                throw new Exception("Failed to open clip " + fileName + " " + hr);
+            }
+        }
+
+        /// <summary>
         /// Uninitializes and frees the native object, then nulls the pointer so a repeat call is a
         /// no-op.
         /// </summary>

@@ -78,7 +78,7 @@ namespace BranoVio {
 			m_recording = false;
 			m_playback = false;
 
-			FrameObserver* observer = (FrameObserver*)Module1.@new(8u);
+			FrameObserver* observer = (FrameObserver*)Module1.New(8u);
 			try {
 				m_pObserver = observer != null ? FrameObserver.Construct((void*)observer, this) : null;
 			}
@@ -96,7 +96,7 @@ namespace BranoVio {
 
 			m_faceCorners = new System.Drawing.PointF[4];
 
-			IFXTrack* track = (IFXTrack*)Module1.@new(104u);
+			IFXTrack* track = (IFXTrack*)Module1.New(104u);
 			try {
 				m_pTrack = track != null ? FXTrack.Construct((void*)track) : null;
 			}

@@ -39,7 +39,7 @@ namespace BranoVio
 			frameObserver = new FrameObserverNET();
 			frameObserver.VerticalFlip = true;
 
-			GraphBuilder* memory = (GraphBuilder*)Module1.@new(104u);
+			GraphBuilder* memory = (GraphBuilder*)Module1.New(104u);
 			bool constructed = false;
 			GraphBuilder* builder;
 			try
@@ -56,6 +56,16 @@ namespace BranoVio
 			}
 			m_pGraphBuilder = builder;
 			graphState = GraphState.Stopped;
+		}
+
+		public void SetVideoDevice(string deviceName)
+		{
+			int hr;
+			fixed (char* name = deviceName) hr = Module1.SetVideoDevice(this.m_pGraphBuilder, name);
+			if (hr < 0)
+			{
+				throw new Exception("Failed to set video device " + deviceName + " " + hr);
+			}
 		}
 
 		public void BuildGraph(int width, int height)

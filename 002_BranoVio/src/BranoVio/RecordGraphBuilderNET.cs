@@ -16,7 +16,7 @@ namespace BranoVio
 		{
 			// The size passed to the allocator must match the native object's size, or
 			// construction writes past the block.
-			RecordGraphBuilder* memory = (RecordGraphBuilder*)Module1.@new(84u);
+			RecordGraphBuilder* memory = (RecordGraphBuilder*)Module1.New(84u);
 			bool constructed = false;
 			RecordGraphBuilder* builder;
 			try
@@ -35,6 +35,51 @@ namespace BranoVio
 			}
 			m_pGraphBuilder = builder;
 			this.graphState = GraphState.Stopped;
+		}
+
+		public void SetProfileFile(string profileFile)
+		{
+			int hr;
+			fixed (char* p = profileFile) hr = Module1.SetProfileFile(m_pGraphBuilder, p);
+			if (hr < 0)
+			{
+				throw new Exception("Failed to set profile " + profileFile);
+			}
+		}
+
+		public void SetAudioDevice(string deviceName)
+		{
+			int hr;
+			fixed (char* name = deviceName) hr = Module1.SetAudioDevice(m_pGraphBuilder, name);
+			if (hr < 0)
+			{
+				throw new Exception("Failed to set audio device " + deviceName + " " + hr);
+			}
+		}
+
+		/// <summary>
+		/// Builds the graph that records the frames of the source pipe (through a virtual camera)
+		/// and the audio device into outputFile.
+		/// </summary>
+		public void BuildCaptureGraphVirtualCam(int width, int height, string outputFile)
+		{
+			int hr;
+			fixed (char* file = outputFile) hr = Module1.BuildCaptureGraphVirtualCam(m_pGraphBuilder, width, height, file);
+			if (hr < 0)
+			{
+				throw new Exception("Failed to build capture graph " + hr);
+			}
+		}
+
+		public void RunCaptureGraph()
+		{
+			int hr = Module1.RunCaptureGraph(m_pGraphBuilder);
+			if (hr < 0)
+			{
+				throw new Exception("Failed to run capture graph " + hr);
+			}
+			// The pipe stamps the frames it hands over from here on.
+			pipe.Recording = true;
 		}
 
 		public void StopCaptureGraph()

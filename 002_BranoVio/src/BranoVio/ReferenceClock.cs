@@ -19,7 +19,7 @@ namespace BranoVio
         /// <summary>
         /// The clock pointer is borrowed. m_ownClock is false, and no reference is added here.
         /// </summary>
-        public ReferenceClock(IReferenceClock *pClock)
+        internal ReferenceClock(IReferenceClock *pClock)
         {
             this.m_pClock = pClock;
             this.m_ownClock = false;

@@ -1,0 +1,90 @@
+// Stand-in for the native BranoVio engine: the C++ runtime, ATL, STL and DirectShow base-class functions Module1
+// calls, declared as Module1's other natives are; the C++/CLI startup state; the module's load exceptions.
+using System;
+using System.Runtime.CompilerServices;
+using System.Security;
+using BranoVio;
+
+internal unsafe partial class Module1
+{
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void bnw(int hr);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ThrowHResult(int hr);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern char* A2WBSTR(sbyte* psz, int length);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern char* AllocateCharArray(uint count, int hint);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.TreeNodeType._Node* AllocateNodeArray(uint count, int hint);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.TreeNodeType._Node* BuyNode(std.TreeValue* tree, std.DoublePair* value);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.TreeIterator* InsertAtHint(std.DoubleTree* tree, std.TreeIterator* result, std.TreeConstIterator where, std.TreeNodeType._Node* node);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.TreeNodeType._Node* LowerBound(std.DoubleTree* tree, double* key);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ClearTree(std.DoubleTree* tree);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void CopyTree(std.DoubleTree* tree, std.DoubleTree* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void DestroyNodeIterator(std.TreeUncheckedIterator* iterator);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReleaseNodeIterator(std.TreeUncheckedIterator* iterator);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void DestroyBaseClock(CBaseReferenceClock* clock);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void DestroyClipInfo(ClipInfo* clip);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ForkBuffer(ATL.SimpleString* str, int length);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReallocateBuffer(ATL.SimpleString* str, int length);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetContent(ATL.SimpleString* str, char* src, int length);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* AssignFromCString(std.StringStorage* str, char* src, uint length);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* boe(std.StringStorage* str, std.StringStorage* right, uint offset, uint count);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dji(std.StringStorage* left, uint offset, uint count, char* right, uint rightCount);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AllocateHandleSlot(xw* slot);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void FreeHandleSlot(xw* slot);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetHandleMessage(xw* slot, string message);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int bzc(uint devices, char* name, IBaseFilter** filter);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void cof(std.kd* vector, uint count);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern IFXTraceListener** cph(uint count, void* hint);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyAudioGrabber* cqj(CMyAudioGrabber* mem, IUnknown* outer, int* hr, int flags);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyGrabber* cte(CMyGrabber* mem, IUnknown* outer, int* hr, int flags);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyTransformFilter* cui(CMyTransformFilter* mem, int outer, int* hr);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CVirtualCam* dki(CVirtualCam* mem, IUnknown* outer, int* hr);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dgj(ma* vector, ma* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void din(nt* node);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern AudioVolume* djo(AudioVolume* first, AudioVolume* last, AudioVolume* dest, TupleBox* allocator, int unused, std._Nonscalar_ptr_iterator_tag tag);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void doh(std._Iterator_base12* iterator, std._Iterator_base12* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drn(std.exception* e);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void* drs(uint size);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drv(CBaseReferenceClock* clock);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drx(char* text);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dsc(std._Container_base0* container);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dsl(CTransformInputPin* pin, CMediaType* mediaType);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dss(CBaseFilter* filter, _GUID* riid, void** ppv);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dst(CTransformFilter* filter);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dsw(CBaseInputPin* pin);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dta(CTransformFilter* filter, tagQuality quality);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtm(CSource* source);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtp(int locale);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int fwprintf(uint file, char* text);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool dpn();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool dpo();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dpr();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dqi();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dob();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int _atexit_m(Action func);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _app_exit_callback();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _exit_callback();
+
+    internal static IFXTrace* ajv;
+    internal static uint __native_dllmain_reason = uint.MaxValue, __native_vcclrit_reason = uint.MaxValue;
+    internal static __enative_startup_state __native_startup_state;
+    internal static bool blo, blp, blq, blz, blb;
+    internal static int blg, bkw, blr;
+    internal static d.Progress.State blj, ble, blm, bkz;
+}
+
+internal class ModuleUninitializer
+{
+    internal static readonly ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
+    internal void AddHandler(EventHandler handler) { AppDomain.CurrentDomain.DomainUnload += handler; AppDomain.CurrentDomain.ProcessExit += handler; }
+}
+
+internal class ModuleLoadException : Exception
+{
+    internal ModuleLoadException(string message) : base(message) { }
+    internal ModuleLoadException(string message, Exception inner) : base(message, inner) { }
+}
+
+internal class ModuleLoadExceptionHandlerException : ModuleLoadException
+{
+    internal ModuleLoadExceptionHandlerException(string message, Exception inner, Exception nested) : base(message, inner) { NestedException = nested; }
+    internal Exception NestedException { get; }
+}
