@@ -27,7 +27,8 @@ namespace NewsMakerEffects
     }
 
     /// <summary>
-    /// FontSizeDelta is added to the base size of 22. The copy constructor lets each character get
+    /// FontSizeDelta is added to the base size of 22 by AddText with one format; AddText with a
+    /// list applies it in tenths of the base size. The copy constructor lets each character get
     /// its own format instance.
     /// </summary>
     public class CharacterFormat
@@ -79,11 +80,17 @@ namespace NewsMakerEffects
         string language = "en-US";
         FontFamily font = new FontFamily("Comic Sans MS");
         Brush altColor = Brushes.Black;
+        double baseFontSize = 22;
 
         public MySubTextPanel(string lang, FontFamily font)
         {
             this.language = lang;
             this.font = font;
+        }
+
+        public MySubTextPanel(string lang, FontFamily font, double baseFontSize) : this(lang, font)
+        {
+            this.baseFontSize = baseFontSize;
         }
 
         /// <summary>
@@ -269,9 +276,12 @@ namespace NewsMakerEffects
             {
                 StackPanel stackPanel = new StackPanel();
                 stackPanel.Orientation = Orientation.Horizontal;
-                // A fixed height of 30 becomes every character's LineHeight under BlockLineHeight.
-                // This way characters of mixed sizes share one line height.
-                stackPanel.Height = 30;
+                // 1.3 x the largest character size becomes every character's LineHeight under
+                // BlockLineHeight, so characters of mixed sizes share one line height.
+                double height = baseFontSize;
+                foreach (CharacterFormat f in formats)
+                    height = Math.Max(height, baseFontSize * (10 + f.FontSizeDelta) / 10.0);
+                stackPanel.Height = height * 1.3;
 
                 for (int i = 0; i < text.Length; i++)
                 {
@@ -280,7 +290,7 @@ namespace NewsMakerEffects
                     TextBlock textBlock = new TextBlock();
                     textBlock.Text = text[i].ToString();
                     textBlock.FontFamily = font;
-                    textBlock.FontSize = 22 + format.FontSizeDelta;
+                    textBlock.FontSize = baseFontSize * (10 + format.FontSizeDelta) / 10.0;
                     textBlock.FontWeight = format.FontWeight;
                     textBlock.FontStyle = format.FontStyle;
                     textBlock.Foreground = new SolidColorBrush(format.Color);
@@ -315,7 +325,7 @@ namespace NewsMakerEffects
                 {
                     TextBlock textBlock = new TextBlock();
                     textBlock.Text = phrase;
-                    textBlock.FontSize = 22;
+                    textBlock.FontSize = baseFontSize;
                     textBlock.Foreground = altColor;
 
                     // switch the color

@@ -11,6 +11,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Windows.Input;
 using BranoVio;
+using NewsMakerEffects;
 
 
 namespace WPFEffects
@@ -116,7 +117,8 @@ namespace WPFEffects
                 faceFrame = value;
                 foreach (var layer in layers)
                 {
-                    if (layer is FaceLayer)
+                    // The exact type leaves the face playback layer on its recorded face.
+                    if (layer.GetType() == typeof(FaceLayer))
                         (layer as FaceLayer).SetFaceSource(faceFrame);
                 }
             }
@@ -772,6 +774,7 @@ namespace WPFEffects
             else if (type == "process") layer = new ProcessLayer(this);
             else if (type == "raw") layer = new RawLayer(this);
             else if (type == "coloredText") layer = new ColoredTextLayer(this);
+            else if (type == "scene") layer = new SceneLayer(this);
 
             return layer;
         }

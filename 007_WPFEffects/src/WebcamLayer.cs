@@ -45,11 +45,9 @@ namespace WPFEffects
             rootEffectElem.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             rootEffectElem.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             rootElem.Children.Add(rootEffectElem);
-            // Source is set before frame is assigned, so the image starts out null. The engine
-            // frame appears only after the Frame setter is used.
-            image.Source = frame;
-
+            // Starts on the engine's current frame, so a layer added after the frame was set shows it.
             frame = engine.WebcamFrame;
+            image.Source = frame;
             image.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             rootElem.Background = Brushes.Transparent;
             rootElem.SizeChanged += new System.Windows.SizeChangedEventHandler(rootElem_SizeChanged);
