@@ -71,6 +71,7 @@ namespace DorriRo_3
 								           app.AppName, MessageBoxButton.OK);
 								dialog.Owner = this;
 								dialog.ShowDialog();
+								app.ShutdownRequested = true;
 								app.Shutdown();
 							}
 						}));

@@ -37,17 +37,17 @@ namespace DorriRo_3.ViewModels
 
         public System.Windows.Visibility PlayVisibility
         {
-            get { return this.timeline.State == TimelineState.PLAYING ? Visibility.Collapsed : Visibility.Visible; }
+            get { return this.timeline.State == TimelineState.Run ? Visibility.Collapsed : Visibility.Visible; }
         }
 
         public System.Windows.Visibility PauseVisibility
         {
-            get { return this.timeline.State == TimelineState.PLAYING ? Visibility.Visible : Visibility.Collapsed; }
+            get { return this.timeline.State == TimelineState.Run ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public bool StopEnabled
         {
-            get { return this.timeline.State == TimelineState.PLAYING; }
+            get { return this.timeline.State == TimelineState.Run; }
         }
 
         public Project Project

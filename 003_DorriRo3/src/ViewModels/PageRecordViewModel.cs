@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using BranoVio;
-using DorriRo_SDK.Content;
 using DorriRo_SDK.Models;
 using WPFEffects;
 using FileServerSDK.Models;

@@ -6,7 +6,7 @@ using BranoVio;
 using System.Windows.Media.Animation;
 using DorriRo_SDK.Utils;
 using NewsMaker2.Models;
-using NewsMaker2.DAL;
+using NotifyPropertyChanged = DorriRo_SDK.Models.NotifyPropertyChanged;
 
 namespace DorriRo_3.ViewModels
 {

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using DorriRo_3.Views.Controls;
-using DorriRo_3.Components.Events;
 using DorriRo_SDK;
-using DorriRo_SDK.Components.Events;
 using System.Windows.Resources;
 using System.Windows.Media.Animation;
 using System.Diagnostics;
 using DorriRo_3.ViewModels;
-using AdForcePlus;
-using DorriRo_3.Components;
 using System.Windows.Media;
 
 namespace DorriRo_3.Views

@@ -15,12 +15,9 @@ using System.IO;
 using System.Windows.Media.Effects;
 using DorriRo_3.ViewModels;
 using DorriRo_3.Views.Controls;
-using DorriRo_3.Views.Templates;
 using DorriRo_SDK;
 using DorriRo_SDK.Models;
-using DorriRo_3.Convertors;
 using DorriRo_3.Utils;
-using DorriRo_SDK.Responses;
 
 namespace DorriRo_3.Views
 {

@@ -13,7 +13,6 @@ using System.ComponentModel;
 using WPFEffects;
 using DorriRo_3.ViewModels;
 using DorriRo_3.Views.Dialogs;
-using DorriRo_3.FilterGraph;
 using DorriRo_3.Utils;
 
 namespace DorriRo_3.Views
@@ -327,7 +326,7 @@ namespace DorriRo_3.Views
             catch (Exception ex)
             {
                 app.HandleException(ex, "RecordClick", MainWindow);
-                vm.State = UIState.Instructions;
+                vm.State = UIState.Stopped;
             }
         }
         
@@ -352,7 +351,7 @@ namespace DorriRo_3.Views
             catch (Exception ex)
             {
                 app.HandleException(ex, "Record_Play", MainWindow);
-                vm.State = UIState.Instructions;
+                vm.State = UIState.Stopped;
             }
         }
         
@@ -384,7 +383,7 @@ namespace DorriRo_3.Views
             }
             catch (Exception ex)
             {
-                vm.State = UIState.Instructions;
+                vm.State = UIState.Stopped;
                 Dispatcher.Invoke(new Action(delegate()
                     {
                         app.HandleException(ex, "Recording error", MainWindow);

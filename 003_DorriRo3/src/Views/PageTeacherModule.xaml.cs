@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Input;
-using DorriRo_3.Components.Effects;
 using DorriRo_SDK;
-using NewsMaker.Components.Effects;
-using Configuler = NewsMaker.Components.Configuler;
 
 namespace DorriRo_3.Views
 {

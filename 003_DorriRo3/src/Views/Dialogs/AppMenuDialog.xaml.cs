@@ -4,12 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 
 
-using FX.Contracts;
-using FX.Core.Application;
-using FX;
-using FX.Media;
-using FX.Media.Controls;
-using FX.Net;
 using DorriRo_SDK;
 
 namespace DorriRo_3.Views.Dialogs

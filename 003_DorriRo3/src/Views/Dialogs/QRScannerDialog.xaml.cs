@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BranoVio.FrameObserverNET;
 using ZXing;
 
 namespace DorriRo_3.Views.Dialogs {
