@@ -479,8 +479,6 @@ namespace FileServerSDK
                 string jsonResult = PostRequest(strPath, data);
                 JObject result = JObject.Parse(jsonResult);
 
-                // A non-ok status leaves errorMessage as it was, so the error event may carry an
-                // earlier message or null.
                 if ((result["status"]).ToString() == "ok")
                 {
                     // The server's offset replaces the local one, so the server decides where the
@@ -488,6 +486,8 @@ namespace FileServerSDK
                     ClientFileInfo.Offset = Convert.ToInt64(result["offset"]);
                     return true;
                 }
+
+                errorMessage = (result["error"]).ToString();
             }
             catch (Exception e)
             {

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using FileServerSDK.Models;
 namespace FileServerSDK {
     public class FolderAPI : WebAPI {
         string serverUrl;
@@ -9,6 +12,21 @@ namespace FileServerSDK {
             if (serverUrl.EndsWith("/")) {
                 this.serverUrl = serverUrl.Substring(0, serverUrl.Length - 1);
             }
+        }
+
+        /// <summary>
+        /// The files of a remote folder, with their names and server times.
+        /// </summary>
+        public List<RemoteFile> GetListOfFiles(string remoteFolder) {
+            var json = JObject.Parse(GetRequest(serverUrl + "/folders/" + remoteFolder));
+            if (json["status"].ToString() != "ok") {
+                throw new Exception("GetListOfFiles failed: " + json["error"].ToString());
+            }
+            var files = new List<RemoteFile>();
+            foreach (var fj in (JArray)json["files"]) {
+                files.Add(RemoteFile.FromJson(fj, json["base_url"].ToString()));
+            }
+            return files;
         }
     }
 }
