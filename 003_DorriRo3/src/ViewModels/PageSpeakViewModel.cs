@@ -89,7 +89,7 @@ public class PageSpeakViewModel : NotifyPropertyChanged
     }
 
     // All properties related to engine
-    NewsMakerEffects.Engine engine = null;
+    WPFEffects.Engine engine = null;
     UIState state = UIState.Null;
     public UIState State
     {
@@ -191,7 +191,7 @@ public class PageSpeakViewModel : NotifyPropertyChanged
             // for null.
             if (c.SegmentType != null)
             {
-                c.Engine = new NewsMakerEffects.Engine(rootGrid);
+                c.Engine = new WPFEffects.Engine(rootGrid);
                 c.LoadLayout(app.ResourcesDir);
                 if (c.SegmentType.Code == "webcam")
                 {
@@ -277,7 +277,11 @@ public class PageSpeakViewModel : NotifyPropertyChanged
 
         // Background audio is rebuilt only when the segment has background tracks.
         if (engine.BackgroundAudioTracks.Count > 0)     // Background audio track
+        {
             engine.RebuildBackgroundAudio();
+            // The rebuild makes a new audio timeline, so its end is hooked again as in Load.
+            engine.AudioTimeline.OnGraphCompleted += () => { if (IsPageActive) StopPlayback(); };
+        }
 
         // Enable all controls
         State = UIState.Null;

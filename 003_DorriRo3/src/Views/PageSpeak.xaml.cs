@@ -99,7 +99,7 @@ namespace DorriRo_3.Views
                             {
                                 if (vm.SelectedQuestion != null)
                                 {
-                                    NewsMakerEffects.Engine engine = vm.SelectedQuestion.Segment.Engine;
+                                    WPFEffects.Engine engine = vm.SelectedQuestion.Segment.Engine;
                                     engine.Attach(preview);
                                     engine.Show();
                                 }
@@ -179,7 +179,7 @@ namespace DorriRo_3.Views
                             {
                                 if (vm.SelectedQuestion != null)
                                 {
-                                    NewsMakerEffects.Engine engine = vm.SelectedQuestion.Segment.Engine;
+                                    WPFEffects.Engine engine = vm.SelectedQuestion.Segment.Engine;
                                     engine.Attach(preview);
                                     engine.Show();
                                 }

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using DorriRo_3.ViewModels;
 using DorriRo_3.Views.Dialogs;
 using DorriRo_SDK.Models;
-using NewsMakerEffects;
+using WPFEffects;
 using DorriRo_SDK;
 using zxing;
 using zxing.common;
@@ -138,7 +138,7 @@ namespace DorriRo_3.Views
         {
             // A click pauses only while playing. From any other state, including stopped, it
             // resumes.
-            if ((vm.Timeline as VideoTimeline).State == TimelineState.Playing)
+            if ((vm.Timeline as VideoTimeline).State == TimelineState.Run)
                 (vm.Timeline as VideoTimeline).Pause();
             else
                 (vm.Timeline as VideoTimeline).Run();
