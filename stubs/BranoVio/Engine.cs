@@ -16,7 +16,7 @@ namespace BranoVio
     {
         // No media probe here: the facts ClipInfoNET reads at their offsets stay zero.
         internal int Initialize(char* fileName) { return 0; }
-        internal void ReSet() { fixed (ClipInfo* p = &this) *p = default(ClipInfo); }
+        internal void ReSet() { }
         internal void UnInitialize() { }
     }
 
@@ -32,6 +32,7 @@ namespace BranoVio
         internal string GetAudioDeviceName(int i) { return audioNames[i]; }
     }
 
+    // Fields sit where Module1 reads them by offset (enableVMR: SetEnabled).
     [StructLayout(LayoutKind.Explicit, Size = 104)]
     internal struct GraphBuilder
     {
@@ -40,6 +41,7 @@ namespace BranoVio
         [FieldOffset(84)] internal bool enableVMR;
     }
 
+    // Fields sit where Module1 reads them by offset (GetFlagValue, GetFrameWidth/Height, GetDuration, SetEnabledFlag).
     [StructLayout(LayoutKind.Explicit, Size = 176)]
     internal unsafe struct TimelineBuilder
     {

@@ -163,6 +163,8 @@ namespace BranoVio {
 			}
 
 			m_buf = (byte*)Module1.AllocateArray((uint)m_bufSize);
+			// A graph built again after Release shows its frames too.
+			timerUpdate.Start();
 		}
 
 		public void ReportStats(double frameRate, double timePerFrame) {
