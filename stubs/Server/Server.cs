@@ -32,9 +32,8 @@ namespace Stubs
         {
             var server = new Server();
             server.Start(int.Parse(args[0]), args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
-            Console.WriteLine("Listening on http://127.0.0.1:" + args[0] + "/ (data: " + server.dataDir + "); Enter stops.");
-            Console.ReadLine();
-            server.Stop();
+            Console.WriteLine("Listening on http://127.0.0.1:" + args[0] + "/ (data: " + server.dataDir + "); Ctrl+C stops.");
+            Thread.Sleep(Timeout.Infinite);
         }
 
         public void Start(int port, string dataDir)
