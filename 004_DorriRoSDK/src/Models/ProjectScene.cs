@@ -29,9 +29,9 @@ namespace DorriRo_SDK.Models
         public bool IsDownloadable { get; set; }
         public bool IsRecorded { get; private set; }
 
-        private string FileName { get { return "scene" + (Project.Story.Scenes.IndexOf(Scene) + 1); } }
-        public string OutputFile { get { return Path.Combine(Project.LocalPath, FileName + ".wmv"); } }
-        public string FaceFile { get { return Path.Combine(Project.LocalPath, FileName + ".xml"); } }
+        private string fileName;
+        public string OutputFile { get { return Path.Combine(Project.LocalPath, fileName + ".wmv"); } }
+        public string FaceFile { get { return Path.Combine(Project.LocalPath, fileName + ".xml"); } }
 
         public Casting Casting { get { return Project.Castings.FirstOrDefault(casting => casting.Character == Scene.MainCharacter); } }
         public double Duration { get { return Engine.Duration.TotalSeconds; } }
@@ -40,6 +40,7 @@ namespace DorriRo_SDK.Models
         {
             Project = project;
             Scene = scene;
+            fileName = "scene" + (project.Story.Scenes.IndexOf(scene) + 1);
             ScanOutput();
         }
 
