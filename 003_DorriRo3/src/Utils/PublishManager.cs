@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using System.Windows;
 using BranoVio;
 using WPFEffects;
+using NewsMakerEffects;
 
 using DorriRo_SDK.Utils;
 
