@@ -86,6 +86,7 @@ namespace DorriRo_SDK
                                                     Name = project["name"].ToString(),
                                                     Owner = project["owner_name"].ToString(),
                                                 },
+                                    ProjectType = (string)project["type"],
                                     ThumbURL = result["thumb"].ToString(),
                                     When = DateTime.ParseExact(result["when"].ToString(), "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture).ToLocalTime(),
                                     Comments = result["comment_count"].Value<int>(),

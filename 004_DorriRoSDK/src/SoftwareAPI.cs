@@ -29,6 +29,7 @@ namespace DorriRo_SDK
                 throw new WebException("Cannot connect to server.");
             }
             string content = reader.ReadToEnd();
+            reader.Close();
 
             JObject json;
             // A body that is not JSON is reported as a connection problem.

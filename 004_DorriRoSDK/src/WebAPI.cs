@@ -495,7 +495,7 @@ namespace DorriRo_SDK
             }
             else
             {
-                throw new Exception("GetProjects API fail: " + json["error"].ToString());
+                throw new Exception("GetFriends API fail: " + json["error"].ToString());
             }
         }
     }

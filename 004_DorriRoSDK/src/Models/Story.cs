@@ -198,7 +198,7 @@ namespace DorriRo_SDK.Models
         public bool HasPhonetic{ get; set; }
         public bool HasExpression;
 
-        public string Language { get; set; }
+        public string Language { get; set; } = "";
 
         public bool IsChinese
         {
@@ -460,7 +460,8 @@ namespace DorriRo_SDK.Models
 		public void LoadXML()
 		{
 			XDocument xdoc;
-			var filename = System.IO.Path.Combine(Globals.Instance.StoriesFolder, FileID + ".xml");
+			// StoriesLoader gives the XML's full path; stories from the server are in the stories folder.
+			var filename = Path.IsPathRooted(FileName ?? "") ? FileName : System.IO.Path.Combine(Globals.Instance.StoriesFolder, FileID + ".xml");
 			//Retrieve general story data
             xdoc = XDocument.Load(filename);
             var xStory = xdoc.Element("story");
@@ -567,7 +568,7 @@ namespace DorriRo_SDK.Models
                 {
                     if (publish.Attribute("clipIntro") != null)
                     {
-                        IntroClip = StoryFolder + publish.Attribute("clipIntro").Value;
+                        IntroClip = System.IO.Path.Combine(StoryFolder, publish.Attribute("clipIntro").Value);
                     }
                     if (publish.Attribute("storyIntro") != null)
                     {
