@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using NewsMaker2.Models;
+using NotifyPropertyChanged = DorriRo_SDK.Models.NotifyPropertyChanged;
 
 namespace DorriRo_3.ViewModels
 {

@@ -13,7 +13,6 @@ using DorriRo_3.Utils;
 using DorriRo_3.ViewModels;
 using DorriRo_3.Views.Dialogs;
 using System.Diagnostics;
-using NewsMaker2.Models;
 
 namespace DorriRo_3.Views
 {
@@ -295,7 +294,7 @@ namespace DorriRo_3.Views
             catch (Exception ex)
             {
                 app.HandleException(ex, "Speak_Play", this.MainWindow);
-                vm.State = UIState.Idle;
+                vm.State = UIState.Null;
             }
         }
 
@@ -363,7 +362,7 @@ namespace DorriRo_3.Views
         }
 
         /// <summary>
-        /// Errors from Stop are ignored so the state is always reset to Idle.
+        /// Errors from Stop are ignored so the state is always reset to Null.
         /// </summary>
         private void StopListen()
         {
@@ -374,7 +373,7 @@ namespace DorriRo_3.Views
             catch (Exception ex)
             {
             }
-            vm.State = UIState.Idle;
+            vm.State = UIState.Null;
         }
 
         public bool HandleKeyPressed(Key key)

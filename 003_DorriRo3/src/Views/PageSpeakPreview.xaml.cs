@@ -9,8 +9,6 @@ using DorriRo_3.Views.Dialogs;
 using DorriRo_SDK.Models;
 using WPFEffects;
 using DorriRo_SDK;
-using zxing;
-using zxing.common;
 using System.Windows.Threading;
 
 namespace DorriRo_3.Views
