@@ -609,11 +609,15 @@ namespace DorriRo_3
 
 		private void listLevel_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
+			if (listLevel.SelectedValue != null)
+				vm.SelectedLevel = (string)listLevel.SelectedValue;
 			popupLevel.IsOpen = false;
 		}
 
 		private void listLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
+			if (listLanguage.SelectedValue != null)
+				vm.SelectedLanguage = (string)listLanguage.SelectedValue;
 			popupLanguage.IsOpen = false;
 		}
 
