@@ -17,8 +17,6 @@ namespace DorriRo.Tests
         public ProjectTests(TestServer server)
         {
             this.server = server;
-            // The stand-in answers a folder listing only once its files folder exists (FileServer.cs ListFolder).
-            Directory.CreateDirectory(Path.Combine(server.DataDir, "files"));
             if (Account.Instance.Token == "")
                 Account.Instance.Token = "t0k3n";
         }

@@ -110,7 +110,7 @@ namespace Stubs
         // The complete uploads in a folder (metadata), the newest of each name only.
         protected JObject[] ListFolder(string folder)
         {
-            return Directory.GetFiles(DataPath("files", ""), "*.json")
+            return Directory.GetFiles(Path.GetDirectoryName(DataPath("files", "x")), "*.json")
                 .Select(f => JObject.Parse(File.ReadAllText(f)))
                 .Where(m => (string)m["folder"] == folder && Received((string)m["guid"]) == (long)m["size"])
                 .OrderByDescending(m => File.GetLastWriteTimeUtc(DataPath("files", m["guid"] + ".bin")))
