@@ -75,6 +75,8 @@ namespace DorriRo_3
 								app.Shutdown();
 							}
 						}));
+					if (app.ShutdownRequested)
+						return;
 
 					// Check for new update
 					AutoUpdate.Instance.Check(this);

@@ -204,7 +204,7 @@ namespace DorriRo_3.Utils
                         okay = true;
                     }
                 }
-                else {
+                if (!okay) {
                     MyDialog.ShowDialog("Auto Update", "Auto Update failed. Downloaded installer file is corrupted. Please try to update again next time.", 
                             MessageBoxButton.OK, owner, 0);
                 }

@@ -43,6 +43,7 @@ public class PageChannelViewModel : NotifyPropertyChanged
             hasMoreFeed = value;
             // LoadMoreVisibility is derived from this flag, so it is raised here.
             OnPropertyChanged("LoadMoreVisibility");
+            OnPropertyChanged("HasMoreFeed");
         }
     }
 

@@ -284,7 +284,7 @@ namespace DorriRo_3.Views
                     charInputs[focusInput - 1].Text = "";
                     charInputs[focusInput - 1].SetTextFocus();
                 }
-                else // (focusInput == 0)
+                else if (charInputs.Count > 0)
                 {
                     charInputs[focusInput].Text = "";
                 }

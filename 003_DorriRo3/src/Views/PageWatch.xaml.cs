@@ -119,6 +119,7 @@ namespace DorriRo_3.Views
                 }
 
                 vm.Video = videoAPI.GetVideo(app.SelectedFeed.VideoID);
+                txtRemove.Visibility = vm.Video.Deletable ? Visibility.Visible : Visibility.Collapsed;
 
                 txtDate.Text = "Published on " + app.SelectedFeed.When.ToShortDateString();
 

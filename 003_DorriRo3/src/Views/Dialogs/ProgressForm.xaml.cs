@@ -35,7 +35,6 @@ namespace DorriRo_3.Views.Dialogs
             worker.RunWorkerCompleted += (s, e) =>
             {
                 Error = e.Error;
-                IsCancelled = worker.CancellationPending;
                 Close();
             };
         }
@@ -53,6 +52,8 @@ namespace DorriRo_3.Views.Dialogs
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             worker.CancelAsync();
+            // Kept here: the worker clears CancellationPending before RunWorkerCompleted runs.
+            IsCancelled = true;
             btnCancel.IsEnabled = false;
         }
 
