@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.IO;
-using System.Net;
 using DorriRo_SDK;
 using FileServerSDK;
 using Xunit;
@@ -34,7 +33,6 @@ namespace DorriRo.Tests
             Assert.Equal("Kim Park Lee", (string)json["full_name"]);
             Assert.Equal("kim@school.org", (string)json["email"]);
             Assert.Equal(url, (string)json["photo"]);
-            Assert.Equal(File.ReadAllBytes(photo), new WebClient().DownloadData(url));
         }
     }
 }

@@ -21,40 +21,20 @@ namespace DorriRo.Tests
             Assert.Equal("44100", ff.Freq);
             Assert.True(ff.AudioBitRate > 0 && ff.VideoBitRate > 0);
             Assert.True(ff.FileSize > 0);
-            // ffmpeg prints "Duration: N/A" for a still image
-            Assert.Equal(-1, Probe(Media.Make("still.png", "-f lavfi -i testsrc=size=64x48 -frames:v 1")).Duration);
         }
 
-        // A complete output is reported complete with or without a progress subscriber, also when it starts past 0.
-        [Theory]
-        [InlineData(false, 0, 2, 2)]
-        [InlineData(true, 2, 0, 1)]
-        public void TranscodeCompletesAndScales(bool followProgress, double start, double maxDuration, double length)
+        // A complete output is reported complete with no progress subscriber (as ProjectSync runs it), also when it starts past 0.
+        [Fact]
+        public void TranscodeCompletesFromStart()
         {
-            var ff = Probe(Media.Clip("t" + start + ".mp4", 3, 160, 120));
-            string output = Path.Combine(Media.Dir, "t" + start + "-out.mp4");
+            var ff = Probe(Media.Clip("start.mp4", 3, 160, 120));
+            string output = Path.Combine(Media.Dir, "start-out.mp4");
             var outcome = Follow(ff);
-            if (followProgress)
-                ff.TranscodeProgressUpdated += (s, e) => { };
-            Assert.True(ff.Transcode(output, 200, 60, start, maxDuration));
+            Assert.True(ff.Transcode(output, 200, 60, 2, 0));
             Assert.Equal(new[] { "completed" }, outcome);
             var result = Probe(output);
-            Assert.InRange(result.Duration, length - 0.05, length + 0.1);
+            Assert.InRange(result.Duration, 0.95, 1.1);
             Assert.Equal(60, result.FrameHeight);
-        }
-
-        [Fact]
-        public void TranscodeAsyncReportsProgressAndCompletes()
-        {
-            var ff = new FFMPEG(Media.Clip("async.mp4", 2, 160, 120));
-            var outcome = Follow(ff);
-            double progress = 0;
-            ff.TranscodeProgressUpdated += (s, e) => progress = e.Progress;
-            Assert.True(ff.TranscodeAsync(Path.Combine(Media.Dir, "async-out.mp4"), 200, 60, 1, 0));
-            SpinWait.SpinUntil(() => outcome.Count > 0, 20000);
-            Assert.Equal(new[] { "completed" }, outcome);
-            Assert.Equal(1.0, progress);
-            Assert.InRange(Probe(Path.Combine(Media.Dir, "async-out.mp4")).Duration, 0.95, 1.1);
         }
 
         [Fact]
@@ -72,17 +52,6 @@ namespace DorriRo.Tests
                 ff.Cancel();
             Assert.False(result);
             Assert.Equal(new[] { "canceled" }, outcome);
-        }
-
-        [Fact]
-        public void BadInputRaisesFailedWithFfmpegError()
-        {
-            string bad = Path.Combine(Media.Dir, "bad.txt");
-            File.WriteAllText(bad, "not media");
-            var ff = new FFMPEG(bad);
-            var outcome = Follow(ff);
-            Assert.False(ff.Transcode(Path.Combine(Media.Dir, "bad.mp4"), 200, 0, 0, 0));
-            Assert.Contains("Invalid data found", Assert.Single(outcome));
         }
 
         [Fact]

@@ -85,7 +85,7 @@ namespace DorriRo_3.ViewModels
             OnPropertyChanged("StopEnabled");
         }
 
-        public void SetupTimeline(Grid rootGrid, string resourcesDir, BackgroundWorker worker, Dispatcher dispatcher)
+        public virtual void SetupTimeline(Grid rootGrid, string resourcesDir, BackgroundWorker worker, Dispatcher dispatcher)
         {
             BitmapSource logoSource = null;
 
@@ -272,7 +272,7 @@ namespace DorriRo_3.ViewModels
             preview.Children.Clear();
         }
 
-        public void DownloadStoryAndProject(Story story, RemoteProject remoteProject, BackgroundWorker worker)
+        public virtual void DownloadStoryAndProject(Story story, RemoteProject remoteProject, BackgroundWorker worker)
         {
             // Each remote project is stored in its own folder named by its project ID.
             String savePath = System.IO.Path.Combine(DorriRo_SDK.Settings.Instance.SavePath, remoteProject.ProjectID.ToString());

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -16,23 +15,9 @@ namespace DorriRo_3.ViewModels
     /// Plays the Speak project's segments one after another, as PagePreviewViewModel does for the
     /// scenes of an Act project.
     /// </summary>
-    public class PageSpeakPreviewViewModel : NotifyPropertyChanged, IPreviewViewModel
+    public class PageSpeakPreviewViewModel : PagePreviewViewModel
     {
-        private Video video;
-        private PreviewAllTimeline timeline = new PreviewAllTimeline();
         private Project speakProject;
-
-        public Video Video
-        {
-            get { return video; }
-            set
-            {
-                video = value;
-                OnPropertyChanged("Video");
-            }
-        }
-
-        public PreviewAllTimeline Timeline { get { return this.timeline; } }
 
         public Project SpeakProject
         {
@@ -40,55 +25,15 @@ namespace DorriRo_3.ViewModels
             set { speakProject = value; }
         }
 
-        public Visibility PlayVisibility
-        {
-            get { return this.timeline.State == TimelineState.Run ? Visibility.Collapsed : Visibility.Visible; }
-        }
-
-        public Visibility PauseVisibility
-        {
-            get { return this.timeline.State == TimelineState.Run ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
-        public bool StopEnabled
-        {
-            get { return this.timeline.State == TimelineState.Run; }
-        }
-
-        public void Stop()
-        {
-            this.timeline.Stop();
-            UpdateUI();
-        }
-
-        public void Play()
-        {
-            this.timeline.Run();
-            UpdateUI();
-        }
-
-        public void Pause()
-        {
-            this.timeline.Pause();
-            UpdateUI();
-        }
-
-        public void UpdateUI()
-        {
-            OnPropertyChanged("PlayVisibility");
-            OnPropertyChanged("PauseVisibility");
-            OnPropertyChanged("StopEnabled");
-        }
-
         /// <summary>
         /// Puts every segment's engine on rootGrid, one after another. Engines are made or moved
         /// on the Dispatcher, so this may run on a worker.
         /// </summary>
-        public void SetupTimeline(Grid rootGrid, string resourcesDir, BackgroundWorker worker, Dispatcher dispatcher)
+        public override void SetupTimeline(Grid rootGrid, string resourcesDir, BackgroundWorker worker, Dispatcher dispatcher)
         {
             dispatcher.Invoke(new Action(() =>
             {
-                this.timeline.Engines.Clear();
+                this.Timeline.Engines.Clear();
                 foreach (Segment segment in speakProject.Segments)
                 {
                     // Segments without a type have no engine (PageSpeakViewModel.Load).
@@ -109,34 +54,24 @@ namespace DorriRo_3.ViewModels
                     Engine engine = segment.Engine;
                     if (engine.SelectedDuration.TotalSeconds > 0)
                     {
-                        engine.StartTime = TimeSpan.FromSeconds(timeline.Duration);
+                        engine.StartTime = TimeSpan.FromSeconds(this.Timeline.Duration);
                         engine.PlaybackMode = true;
-                        this.timeline.Engines.Add(engine);
+                        this.Timeline.Engines.Add(engine);
                     }
                     engine.Hide();
                 }
 
                 // Rewinds to the first segment and shows it.
-                if (this.timeline.Engines.Count > 0)
-                    this.timeline.Seek(0);
+                if (this.Timeline.Engines.Count > 0)
+                    this.Timeline.Seek(0);
             }));
-        }
-
-        public void ReleaseTimeline(Grid preview)
-        {
-            foreach (Engine engine in this.timeline.Engines)
-            {
-                engine.StartTime = TimeSpan.FromSeconds(0);
-                engine.PlaybackMode = false;
-            }
-            preview.Children.Clear();
         }
 
         /// <summary>
         /// Downloads the story's Speak files and the project's recordings into the project's
         /// folder, then loads the Speak project from the story.
         /// </summary>
-        public void DownloadStoryAndProject(Story story, RemoteProject remoteProject, BackgroundWorker worker)
+        public override void DownloadStoryAndProject(Story story, RemoteProject remoteProject, BackgroundWorker worker)
         {
             string savePath = System.IO.Path.Combine(DorriRo_SDK.Settings.Instance.SavePath, remoteProject.ProjectID.ToString());
 

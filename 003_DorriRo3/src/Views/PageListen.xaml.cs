@@ -50,32 +50,23 @@ namespace DorriRo_3.Views
         {
             pageIndex = index;
             imgPage.Source = pages.Count > 0 ? ImageUtils.LoadImage(pages[index]) : null;
-            txtPage.Text = pages.Count > 0 ? (index + 1) + " / " + pages.Count : "";
             btnPrevious.IsEnabled = index > 0;
             btnNext.IsEnabled = index < pages.Count - 1;
         }
 
         private void btnPrevious_Click(object sender, RoutedEventArgs e)
         {
-            if (pageIndex > 0)
-                ShowPage(pageIndex - 1);
+            ShowPage(pageIndex - 1);
         }
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
-            if (pageIndex < pages.Count - 1)
-                ShowPage(pageIndex + 1);
+            ShowPage(pageIndex + 1);
         }
 
         public bool HandleKeyPressed(Key key)
         {
-            if (key == Key.Left)
-                btnPrevious_Click(null, null);
-            else if (key == Key.Right)
-                btnNext_Click(null, null);
-            else
-                return false;
-            return true;
+            return false;
         }
     }
 }

@@ -70,14 +70,6 @@ namespace DorriRo_3.Views
             vm.Stop();
         }
 
-        private void viewbox_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            if (vm.PauseVisibility == Visibility.Visible)
-                vm.Pause();
-            else
-                vm.Play();
-        }
-
         public bool HandleKeyPressed(Key key)
         {
             return false;

@@ -29,7 +29,7 @@ namespace DorriRo_3.Views
         private ViewModels.PageSpeakViewModel vm;
         /// <summary>
         /// A single player is reused for every question's audio. Its end or failure always returns
-        /// the state to Idle through StopListen.
+        /// the state to Null through StopListen.
         /// </summary>
         MediaPlayer soundPlayer = new MediaPlayer();
 
