@@ -17,20 +17,13 @@ namespace DorriRo.Tests
                 Process.Start("ln", "-sf /usr/bin/ffmpeg \"" + link + "\"").WaitForExit();
         }
 
-        /// <summary>Runs the installed ffmpeg with lavfi inputs and returns the output path.</summary>
-        public static string Make(string name, string args)
-        {
-            string path = Path.Combine(Dir, name);
-            var p = Process.Start(new ProcessStartInfo("ffmpeg", "-y -loglevel error " + args + " \"" + path + "\"") { UseShellExecute = false });
-            p.WaitForExit();
-            return path;
-        }
-
-        /// <summary>A clip of the given length and size with a tone.</summary>
+        /// <summary>A clip of the given length and size with a tone, made by the installed ffmpeg from lavfi sources.</summary>
         public static string Clip(string name, double seconds, int width, int height)
         {
-            return Make(name, string.Format(System.Globalization.CultureInfo.InvariantCulture,
-                "-f lavfi -i testsrc=duration={0}:size={1}x{2}:rate=25 -f lavfi -i sine=duration={0} -shortest -pix_fmt yuv420p", seconds, width, height));
+            string path = Path.Combine(Dir, name);
+            string args = string.Format(System.Globalization.CultureInfo.InvariantCulture, "-y -loglevel error -f lavfi -i testsrc=duration={0}:size={1}x{2}:rate=25 -f lavfi -i sine=duration={0} -shortest -pix_fmt yuv420p \"{3}\"", seconds, width, height, path);
+            Process.Start(new ProcessStartInfo("ffmpeg", args) { UseShellExecute = false }).WaitForExit();
+            return path;
         }
     }
 }
