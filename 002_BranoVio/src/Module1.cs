@@ -146,7 +146,6 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-
     /// <summary>
     /// p1 is the buffer size in wide characters, not bytes. p3 is the variable argument list.
     /// </summary>
@@ -173,8 +172,6 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void OutputDebugStringW(char* p0);
-
-
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]

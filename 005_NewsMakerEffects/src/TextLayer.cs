@@ -1,5 +1,6 @@
 namespace NewsMakerEffects
 {
+    using FX;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

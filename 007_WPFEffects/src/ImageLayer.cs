@@ -7,13 +7,10 @@ namespace WPFEffects
 {
     /// <summary>
     /// A still image. From a scriptlet its file is read from the scriptlet's "_files" folder,
-    /// whatever its location says. The "background" image stays at the bottom (BringToBack) and
-    /// the "logo" is shown only in preview.
+    /// whatever its location says.
     /// </summary>
     public class ImageLayer : VideoLayer
     {
-        private string filePath = "";
-
         public ImageLayer(Engine engine, string scriptFolder) : this(engine, "image", scriptFolder) { }
 
         protected ImageLayer(Engine engine, string type, string scriptFolder) : base(engine, type)
@@ -37,33 +34,13 @@ namespace WPFEffects
         public override void Initialize(XElement xLayer)
         {
             base.Initialize(xLayer);
-            LoadFile(xLayer);
-        }
-
-        public override void Serialize(XElement xLayer)
-        {
-            base.Serialize(xLayer);
-            if (filePath != "")
-                xLayer.Add(SerializePath(filePath));
-        }
-
-        public override void Deserialize(XElement xLayer)
-        {
-            base.Deserialize(xLayer);
-            LoadFile(xLayer);
-        }
-
-        private void LoadFile(XElement xLayer)
-        {
-            if (xLayer.Element("file") == null)
-                return;
-            filePath = DeserializePath(xLayer.Element("file"));
-            image.Source = new BitmapImage(new Uri(filePath));
+            if (xLayer.Element("file") != null)
+                image.Source = new BitmapImage(new Uri(DeserializePath(xLayer.Element("file"))));
         }
     }
 
     /// <summary>
-    /// An image layer saved and loaded under the "stamp" type.
+    /// An image layer of the "stamp" type.
     /// </summary>
     public class StampLayer : ImageLayer
     {

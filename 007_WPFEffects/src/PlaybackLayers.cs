@@ -141,9 +141,9 @@ namespace WPFEffects
 
     /// <summary>
     /// The playback twin of FaceLayer, read from the same XML: plays the recorded video on its own
-    /// timeline and replays the face file recorded with it. With each frame shown, the corners
-    /// recorded at its time go to the video's observer, which cuts out the face this layer pins,
-    /// and in playback mode to the engine's face. The engine hides it except in playback mode.
+    /// timeline and replays the face file recorded with it. In playback mode, with each frame
+    /// shown, the face recorded at its time becomes the engine's face. The engine hides it except
+    /// in playback mode.
     /// </summary>
     public class FacePlaybackLayer : FaceLayer
     {
@@ -158,15 +158,10 @@ namespace WPFEffects
         public FacePlaybackLayer(Engine engine) : base(engine)
         {
             timelineBuilder.CreateTimeline(640, 480, 25, 25);
-            timelineBuilder.FrameObserver.IsPlayback = true;
             timelineBuilder.FrameObserver.FrameUpdated += delegate(double frameTime)
             {
                 FaceData face = GetFace(frameTime);
-                if (face == null)
-                    return;
-                timelineBuilder.FrameObserver.HasFace = face.HasFace;
-                timelineBuilder.FrameObserver.FaceCorners = face.corners.ToArray();
-                if (!Engine.PlaybackMode)
+                if (face == null || !Engine.PlaybackMode)
                     return;
                 Engine.HasFace = face.HasFace;
                 Engine.FaceTransform = EngineCV.GetFaceTransform(face.corners);

@@ -20,7 +20,6 @@ namespace BranoVio
         {
             this.m_pClipInfo = (BranoVio.ClipInfo*)Module1.New(88u);
             this.fileName = fileName;
-            this.modifiedTime = System.IO.File.GetLastWriteTime(fileName);
             int hr;
             fixed (char* name = fileName) hr = m_pClipInfo->Initialize(name);
             if (hr < 0)

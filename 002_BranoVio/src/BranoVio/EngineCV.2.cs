@@ -1,5 +1,3 @@
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DorriRo.Tests")]
-
 namespace BranoVio
 {
 	using System.Drawing;
@@ -8,23 +6,14 @@ namespace BranoVio
 	public partial class EngineCV
 	{
 		/// <summary>
-		/// The affine transform that takes the first three srcPts onto the first three dstPts.
+		/// The affine transform that takes the first three srcPts onto the first three dstPts:
+		/// undoes the source triangle's matrix (built from its edges) and applies the destination's.
 		/// </summary>
 		public static MatrixTransform GetTransform(PointF[] srcPts, PointF[] dstPts)
 		{
-			return new MatrixTransform(GetAffine(srcPts, dstPts));
-		}
-
-		/// <summary>
-		/// Each triangle is the image of the unit triangle under the matrix built from its edges;
-		/// undoing the source one and applying the destination one maps point to point. Three
-		/// points on a line have no such map, and Invert throws.
-		/// </summary>
-		internal static Matrix GetAffine(PointF[] srcPts, PointF[] dstPts)
-		{
 			Matrix m = FromTriangle(srcPts);
 			m.Invert();
-			return m * FromTriangle(dstPts);
+			return new MatrixTransform(m * FromTriangle(dstPts));
 		}
 
 		static Matrix FromTriangle(PointF[] p)

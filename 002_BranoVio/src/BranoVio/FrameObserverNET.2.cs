@@ -23,9 +23,8 @@ namespace BranoVio {
 		}
 
 		/// <summary>
-		/// The capture graph asks for the latest frame as 24 bpp rows, bottom-up. While recording,
-		/// the frame's time since the recording started (ms) is kept in RecordFrameTime. Returns the
-		/// bytes written.
+		/// The capture graph asks for the latest frame as 24 bpp rows, bottom-up. Returns the bytes
+		/// written.
 		/// </summary>
 		internal unsafe uint FillBuffer(byte* pData, int width, int height) {
 			if(m_buf==null || width != m_width || height != m_height) return 0;
@@ -34,12 +33,6 @@ namespace BranoVio {
 				for(int x = 0; x < width; ++x, src += 4, pData += 3) {
 					pData[0] = src[0]; pData[1] = src[1]; pData[2] = src[2];
 				}
-			}
-			if(m_recording) {
-				uint now = Module1.timeGetTime();
-				if(m_recordStartTime == 0) m_recordStartTime = now;
-				m_recordFrameTime = now - m_recordStartTime;
-				m_writtenRecordFrameTime = (int)m_recordFrameTime;
 			}
 			return (uint)(width * height * 3);
 		}

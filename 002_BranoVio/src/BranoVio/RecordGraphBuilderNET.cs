@@ -78,7 +78,7 @@ namespace BranoVio
 			{
 				throw new Exception("Failed to run capture graph " + hr);
 			}
-			// The pipe stamps the frames it hands over from here on.
+			// The record page keeps face data while the pipe is recording.
 			pipe.Recording = true;
 		}
 
