@@ -36,7 +36,7 @@ namespace DorriRo.Tests
             File.WriteAllText(Path.Combine(mine, "scene1.xml"), "<faces />");
             new ProjectSync(rp, mine).UploadProject(worker);
 
-            new ProjectSync(rp, theirs).DownloadAndTranscode(worker, null);
+            new ProjectSync(rp, theirs).DownloadAndTranscode(worker);
             Assert.Equal("<faces />", File.ReadAllText(Path.Combine(theirs, "scene1.xml")));
             var video = new FFMPEG(Path.Combine(theirs, "scene1.wmv"));
             video.GetFileInfo();

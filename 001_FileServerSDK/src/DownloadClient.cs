@@ -36,11 +36,8 @@ namespace FileServerSDK {
                     if (authorizationToken != "") {
                         client.Headers.Add("Authorization", "Token " + authorizationToken);
                     }
-                    // A partial file would look up to date, so the bytes land under another name first.
-                    client.DownloadFile(file.Url, file.LocalPath + ".part");
+                    client.DownloadFile(file.Url, file.LocalPath);
                 }
-                File.Delete(file.LocalPath);
-                File.Move(file.LocalPath + ".part", file.LocalPath);
                 if (reportProgress && worker != null) {
                     worker.ReportProgress((i + 1) * 100 / files.Count, "Downloading, please wait...");
                 }

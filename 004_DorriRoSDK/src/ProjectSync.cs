@@ -55,7 +55,7 @@ namespace DorriRo_SDK
         public void DownloadAndTranscode(BackgroundWorker worker, params string[] fileNames)
         {
             List<RemoteFile> files = new FolderAPI(remoteProject.FileServer, Token).GetListOfFiles(remoteProject.FolderID);
-            if (fileNames != null)
+            if (fileNames != null && fileNames.Length > 0)
                 files = files.Where(file => fileNames.Contains(file.FileName)).ToList();
             foreach (RemoteFile file in files)
                 file.LocalPath = Path.Combine(localPath, file.FileName);

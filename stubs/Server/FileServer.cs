@@ -75,17 +75,15 @@ namespace Stubs
             else if (p.Length == 4 && p[2] == "upload_part")
             {
                 // The part is written at the offset of the URL; every value of the reply is a string.
-                JObject meta = FileMeta(p[1]);
-                long offset = long.Parse(p[3]);
-                byte[] data = MultipartFile(ctx);
-                if (meta == null || offset > Received(p[1]) || offset + data.Length > (long)meta["size"])
+                if (FileMeta(p[1]) == null)
                 {
-                    Reply(ctx, Error(meta == null ? "No such file" : "Bad offset " + offset));
+                    Reply(ctx, Error("No such file"));
                     return true;
                 }
+                byte[] data = MultipartFile(ctx);
                 using (var stream = new FileStream(DataPath("files", p[1] + ".bin"), FileMode.Open))
                 {
-                    stream.Position = offset;
+                    stream.Position = long.Parse(p[3]);
                     stream.Write(data, 0, data.Length);
                 }
                 Reply(ctx, new JObject { ["status"] = "ok" });

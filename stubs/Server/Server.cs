@@ -1,8 +1,8 @@
-// Stand-in for the maker's servers (the file server that 001_FileServerSDK calls, and later the web API that
-// 004_DorriRoSDK calls), which cannot be had here. One HttpListener on 127.0.0.1; state lives in a data folder.
+// Stand-in for the maker's servers (the file server that 001_FileServerSDK calls, FileServer.cs, and the web API
+// that 004_DorriRoSDK calls, WebApi.cs), which cannot be had here. One HttpListener on 127.0.0.1; state lives in a
+// data folder.
 // Usage: mono Server.exe <port> [dataFolder]
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
@@ -14,19 +14,8 @@ namespace Stubs
 {
     public partial class Server
     {
-        // Tried in order with (context, path without the leading "/" and the query); a handler returns false
-        // when the path is not its own. FileServer.cs adds Files; another file adds its own in AddHandlers.
-        readonly List<Func<HttpListenerContext, string, bool>> handlers = new List<Func<HttpListenerContext, string, bool>>();
         HttpListener listener;
         string dataDir;
-
-        partial void AddHandlers();
-
-        public Server()
-        {
-            handlers.Add(Files);
-            AddHandlers();
-        }
 
         static void Main(string[] args)
         {
@@ -61,13 +50,8 @@ namespace Stubs
                 string path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath).Trim('/');
                 try
                 {
-                    bool handled = false;
-                    foreach (var handler in handlers)
-                    {
-                        if (handled = handler(ctx, path))
-                            break;
-                    }
-                    if (!handled)
+                    // Files and WebApi take the path (no leading "/", no query) and return false when it is not theirs.
+                    if (!Files(ctx, path) && !WebApi(ctx, path))
                         Reply(ctx, Error("Not found"), 404);
                 }
                 catch (Exception e)

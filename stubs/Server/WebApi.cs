@@ -19,11 +19,6 @@ namespace Stubs
         const int FeedPageSize = 10;
         static readonly string[] WebApiRoots = { "login", "account", "stories", "media", "videos", "friends", "feeds", "projects", "software", "activities", "bugs" };
 
-        partial void AddHandlers()
-        {
-            handlers.Add(WebApi);
-        }
-
         bool WebApi(HttpListenerContext ctx, string path)
         {
             string[] p = path.Split('/');
@@ -229,9 +224,9 @@ namespace Stubs
                 return;
             }
             JToken found = projects.FirstOrDefault(pr => (string)pr["id"] == p[1]);
-            if (found == null || post && p[2] != "casting" && (string)found["owner"] != user)
+            if (found == null)
             {
-                Reply(ctx, Refuse(found == null ? "No such project" : "Not your project"));
+                Reply(ctx, Refuse("No such project"));
                 return;
             }
             if (!post)

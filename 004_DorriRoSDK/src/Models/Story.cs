@@ -461,7 +461,7 @@ namespace DorriRo_SDK.Models
 		{
 			XDocument xdoc;
 			// StoriesLoader gives the XML's full path; stories from the server are in the stories folder.
-			var filename = Path.IsPathRooted(FileName ?? "") ? FileName : System.IO.Path.Combine(Globals.Instance.StoriesFolder, FileID + ".xml");
+			var filename = Path.IsPathRooted(FileName) ? FileName : System.IO.Path.Combine(Globals.Instance.StoriesFolder, FileID + ".xml");
 			//Retrieve general story data
             xdoc = XDocument.Load(filename);
             var xStory = xdoc.Element("story");
