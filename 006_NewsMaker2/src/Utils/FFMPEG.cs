@@ -245,8 +245,8 @@ namespace NewsMaker2.Utils
 
                 double progress = 0;
                 // Progress is elapsed output time against the clip length. That length is
-                // maxDuration only when it is shorter than the file after start. For example, time 59 over 120
-                // gives (59+1)/120 = 0.5. The result is capped at 1.
+                // maxDuration only when it is shorter than the file after start. For example,
+                // time 59 over 120 gives (59+1)/120 = 0.5. The result is capped at 1.
                 process.OutputDataReceived += (obj, eventArgs) =>
                     {
                         double time = GetStreamTime(eventArgs.Data);
