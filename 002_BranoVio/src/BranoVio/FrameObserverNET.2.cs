@@ -10,7 +10,7 @@ namespace BranoVio {
 		/// The timer shows them.
 		/// </summary>
 		internal unsafe void FrameReceived(double frameTime, byte* pBits, int len) {
-			if(m_buf==null || len < m_srcStride * m_height) return;
+			if(m_buf==null) return;
 			for(int y = 0; y < m_height; ++y) {
 				byte* src = pBits + (m_flipY ? m_height - 1 - y : y) * m_srcStride;
 				byte* dst = m_buf + y * m_width * 4;
