@@ -28,15 +28,28 @@ namespace DorriRo.Tests
             Assert.False(settings.AutoShowSetup);
         }
 
-        // Check (WPF) offers an update when the private IsNewer finds the server's version newer than the app's.
+        [Fact]
+        public void TextWithoutTranslationIsShownAsItIs()
+        {
+            Assert.Equal("Auto Update", Localize.Instance.Translate("Auto Update"));
+        }
+
         [Fact]
         public void UpdateIsOfferedOnlyForAVersionNewerThanTheApps()
         {
             var isNewer = typeof(AutoUpdate).GetMethod("IsNewer", BindingFlags.NonPublic | BindingFlags.Instance);
             string current = AutoUpdate.Instance.GetCurrentVersion();
             Assert.Equal("3.0.0", current);
-            Assert.True((bool)isNewer.Invoke(AutoUpdate.Instance, new object[] { "3.0.1", current }));
-            Assert.False((bool)isNewer.Invoke(AutoUpdate.Instance, new object[] { current, current }));
+            using (var server = new TestServer())
+            {
+                Globals.Instance.LatestVersionURL = server.Url + "software/latest";
+                foreach (var latest in new[] { "3.0.1", "3.0.0" })
+                {
+                    File.WriteAllText(Path.Combine(server.DataDir, "software.json"), "{\"\":{\"version\":\"" + latest + "\",\"chksum\":\"\",\"upgrade_url\":\"\"}}");
+                    string version = new SoftwareAPI().GetLatestVersion("").version;
+                    Assert.Equal(latest == "3.0.1", (bool)isNewer.Invoke(AutoUpdate.Instance, new object[] { version, current }));
+                }
+            }
         }
     }
 }

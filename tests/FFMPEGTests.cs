@@ -21,6 +21,10 @@ namespace DorriRo.Tests
             Assert.Equal("44100", ff.Freq);
             Assert.True(ff.AudioBitRate > 0 && ff.VideoBitRate > 0);
             Assert.True(ff.FileSize > 0);
+            // no Duration line for what is not media
+            string text = Path.Combine(Media.Dir, "probe.txt");
+            File.WriteAllText(text, "not media");
+            Assert.Equal(-1, Probe(text).Duration);
         }
 
         // A complete output is reported complete with no progress subscriber (as ProjectSync runs it), also when it starts past 0.
@@ -35,6 +39,31 @@ namespace DorriRo.Tests
             var result = Probe(output);
             Assert.InRange(result.Duration, 0.95, 1.1);
             Assert.Equal(60, result.FrameHeight);
+        }
+
+        [Fact]
+        public void TranscodeAsyncReportsProgressAndCompletes()
+        {
+            var ff = new FFMPEG(Media.Clip("async.mp4", 2, 160, 120));
+            var outcome = Follow(ff);
+            double progress = 0;
+            ff.TranscodeProgressUpdated += (s, e) => progress = e.Progress;
+            Assert.True(ff.TranscodeAsync(Path.Combine(Media.Dir, "async-out.mp4"), 200, 60, 1, 0));
+            SpinWait.SpinUntil(() => outcome.Count > 0, 20000);
+            Assert.Equal(new[] { "completed" }, outcome);
+            Assert.Equal(1.0, progress);
+            Assert.InRange(Probe(Path.Combine(Media.Dir, "async-out.mp4")).Duration, 0.95, 1.1);
+        }
+
+        [Fact]
+        public void BadInputRaisesFailedWithFfmpegError()
+        {
+            string bad = Path.Combine(Media.Dir, "bad.txt");
+            File.WriteAllText(bad, "not media");
+            var ff = new FFMPEG(bad);
+            var outcome = Follow(ff);
+            Assert.False(ff.Transcode(Path.Combine(Media.Dir, "bad.mp4"), 200, 0, 0, 0));
+            Assert.Contains("Invalid data found", Assert.Single(outcome));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 namespace NewsMakerEffects
 {
-    using FX;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -288,6 +288,9 @@ namespace WPFEffects
                     // per letter.
                     if (textSegment != "")
                     {
+                        // The tick lights textBlocks[n] at charsTiming[n], so the word's times go
+                        // to the slots of the blocks added for it.
+                        int firstBlock = textBlocks.Count;
                         if (language.Contains("ms") && sepSyllable)
                         {
                             subPanel.AddTextMalay(textSegment, true, textBlocks);
@@ -307,7 +310,7 @@ namespace WPFEffects
                             int charTime = ((endingTimes[wordCounter] - startingTimes[wordCounter]) / (textSegment.Length+1));
                             for (int k = 0; k < textSegment.Length; k++)
                             {
-                                charsTiming[i + k] = startingTimes[wordCounter] + charTime * k;
+                                charsTiming[firstBlock + k] = startingTimes[wordCounter] + charTime * k;
                             }
                             wordCounter++;
                         }
@@ -528,10 +531,8 @@ namespace WPFEffects
                 animation.Duration = new Duration(TimeSpan.FromMilliseconds(4000));
                 transBrush.BeginAnimation(SolidColorBrush.ColorProperty, animation);
 
-                for (int i = this.currentChar; i < this.charsTiming.Count; i++)
+                for (int i = this.currentChar; i < this.charsTiming.Count && i < this.textBlocks.Count; i++)
                 {
-                    // Indexes textBlocks up to charsTiming.Count, so textBlocks must be at least
-                    // that long.
                     this.textBlocks[i].Background = transBrush;
                 }
             }

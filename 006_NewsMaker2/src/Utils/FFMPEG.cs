@@ -51,6 +51,7 @@ namespace NewsMaker2.Utils
         /// resets it to null once the process exits.
         /// </summary>
         Process process;
+        bool canceled;
 
         public string AudioCodec { get { return audioCodec; } }
         public string Freq { get { return freq; } }
@@ -184,6 +185,7 @@ namespace NewsMaker2.Utils
                 {
                     // Transcode reports the killed run through TranscodeCanceled, because progress
                     // stays at or below 0.95.
+                    canceled = true;
                     process.Kill();
                     Trace.WriteLine("killed process");
                 }
@@ -242,8 +244,10 @@ namespace NewsMaker2.Utils
 
                 process = new Process();
                 process.StartInfo = processInfo;
+                canceled = false;
 
                 double progress = 0;
+                string error = null;
                 // Progress is elapsed output time against the clip length. That length is
                 // maxDuration only when it is shorter than the file after start. For example,
                 // time 59 over 120 gives (59+1)/120 = 0.5. The result is capped at 1.
@@ -274,6 +278,8 @@ namespace NewsMaker2.Utils
                         double time = GetStreamTime(eventArgs.Data);
                         Trace.WriteLine("FFMPEG - Error: " + eventArgs.Data);
                         Trace.WriteLine("stream time: " + time);
+                        if (eventArgs.Data != null)
+                            error = eventArgs.Data;
                         if (time > 0)
                         {
                             if (maxDuration != 0 && maxDuration < duration - start)
@@ -296,10 +302,13 @@ namespace NewsMaker2.Utils
                 process.BeginErrorReadLine();
                 process.WaitForExit();
                 Trace.WriteLine("Transcode process completed @ " + progress);
+                bool failed = process.ExitCode != 0 && !canceled;
                 process.Close();
                 process = null;
-                // Any exit below 95%, whether from Cancel or an early stop, counts as canceled
-                // rather than completed.
+                // An ffmpeg error ends in TranscodeFailed with its last line. Any other exit below
+                // 95%, whether from Cancel or an early stop, counts as canceled rather than completed.
+                if (failed)
+                    throw new Exception(error);
                 if (progress > 0.95)
                 {
                     if (TranscodeCompleted != null)
