@@ -83,16 +83,18 @@ namespace DorriRo.Tests
         public void ProjectsAreCreatedListedOpenedPublishedAndRemoved()
         {
             var api = new ProjectAPI(server.Token);
-            Assert.Equal("Class fox play", api.GetInvitedProjects().Single().Name);
+            var invited = api.GetInvitedProjects().Single();
+            Assert.Equal("Class fox play", invited.Name);
+            api.OpenProject(invited);
+            Assert.Empty(api.GetInvitedProjects());
+            Assert.Contains(api.GetProjects(), p => p.ProjectID == invited.ProjectID);
             var created = api.CreateProject("fox.xml", "New play");
             Assert.Equal("Ann Lee", created.OwnerFullName);
             var listed = api.GetProjects().Single(p => p.ProjectID == created.ProjectID);
             Assert.Equal("New play", listed.Name);
             Assert.Equal("fox.xml", api.GetProject(created.ProjectID).StoryFile);
 
-            api.OpenProject(created);
             api.PublishProject(created);
-            Assert.True((bool)server.Table("projects").Single(p => (long)p["id"] == created.ProjectID)["open"]);
             Assert.Contains(server.Table("videos"), v => (long)v["project_id"] == created.ProjectID);
 
             api.RemoveProject(created);

@@ -1,9 +1,14 @@
 // Stand-in for the native BranoVio engine: the DirectShow graphs (webcam preview, capture, DES timelines and their
-// transcode), the capture devices and the media probe. Nothing is rendered, captured or written; the engine objects
-// and entry points below keep only the state the managed wrappers read back (sizes, total time, track handles, play
-// position, graph) and post the completion event to the timeline's notify window once a run has played it through.
+// transcode), the capture devices and the media probe. Nothing is rendered or captured; the engine objects and entry
+// points below keep only the state the managed wrappers read back (sizes, total time, track handles, play position,
+// graph) and post the completion event to the timeline's notify window once a run has played it through. A capture
+// leaves at its output file a placeholder holding only how many seconds it ran (plain text), and the media probe
+// reads that back as the clip's length; any other file probes as empty.
 // Blocks come from one allocator family (the process heap) and are handed out zeroed.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -11,11 +16,27 @@ using BranoVio;
 
 namespace BranoVio
 {
+    // Fields sit where ClipInfoNET reads them by offset.
     [StructLayout(LayoutKind.Explicit, Size = 88)]
     internal unsafe struct ClipInfo
     {
-        // No media probe here: the facts ClipInfoNET reads at their offsets stay zero.
-        internal int Initialize(char* fileName) { return 0; }
+        [FieldOffset(32)] internal bool hasVideo;
+        [FieldOffset(48)] internal double videoDuration;
+        [FieldOffset(57)] internal bool hasAudio;
+        [FieldOffset(64)] internal double audioDuration;
+
+        // A capture's placeholder has video and sound of the length it holds; other files keep zeros.
+        internal int Initialize(char* fileName)
+        {
+            string file = new string(fileName);
+            double seconds;
+            if (File.Exists(file) && double.TryParse(File.ReadAllText(file), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+            {
+                hasVideo = hasAudio = true;
+                videoDuration = audioDuration = seconds;
+            }
+            return 0;
+        }
         internal void ReSet() { }
         internal void UnInitialize() { }
     }
@@ -103,13 +124,23 @@ internal unsafe partial class Module1
     internal static int GetSoundLevel(GraphBuilder* g) { return 0; }
     internal static int ShowVideoPropPage(GraphBuilder* g, int hwnd) { return 0; }
 
-    // Capture: the virtual camera stream and the ASF writer are not part of the stand-in.
+    // Capture: the virtual camera stream and the ASF writer are not part of the stand-in. Each graph keeps its output
+    // file and when it started; stopping writes the placeholder there.
+    static readonly Dictionary<IntPtr, string> captureFiles = new Dictionary<IntPtr, string>();
+    static readonly Dictionary<IntPtr, DateTime> captureStarts = new Dictionary<IntPtr, DateTime>();
     internal static RecordGraphBuilder* ConstructRecordGraphBuilder(RecordGraphBuilder* mem, DevicesManager* devices) { return mem; }
     internal static int SetProfileFile(RecordGraphBuilder* r, char* profile) { return 0; }
     internal static int SetAudioDevice(RecordGraphBuilder* r, char* name) { return 0; }
-    internal static int BuildCaptureGraphVirtualCam(RecordGraphBuilder* r, int width, int height, char* outputFile) { return 0; }
-    internal static int RunCaptureGraph(RecordGraphBuilder* r) { return 0; }
-    internal static int StopCaptureGraph(RecordGraphBuilder* r) { return 0; }
+    internal static int BuildCaptureGraphVirtualCam(RecordGraphBuilder* r, int width, int height, char* outputFile) { captureFiles[(IntPtr)r] = new string(outputFile); return 0; }
+    internal static int RunCaptureGraph(RecordGraphBuilder* r) { captureStarts[(IntPtr)r] = DateTime.UtcNow; return 0; }
+    internal static int StopCaptureGraph(RecordGraphBuilder* r)
+    {
+        DateTime start;
+        if (captureStarts.TryGetValue((IntPtr)r, out start))
+            File.WriteAllText(captureFiles[(IntPtr)r], (DateTime.UtcNow - start).TotalSeconds.ToString(CultureInfo.InvariantCulture));
+        captureStarts.Remove((IntPtr)r);
+        return 0;
+    }
     internal static int SelfDiagnose(RecordGraphBuilder* r) { return 0; }
     internal static void dkm(int stream, IFrameObserver* observer) { }
 
@@ -130,7 +161,11 @@ internal unsafe partial class Module1
     }
     internal static IAMTimelineTrack* TimelineBuilderAddVideoTrack(TimelineBuilder* t) { return (IAMTimelineTrack*)++t->m_nTracks; }
     internal static IAMTimelineTrack* TimelineBuilderAddAudioTrack(TimelineBuilder* t) { return (IAMTimelineTrack*)++t->m_nTracks; }
-    internal static int TimelineBuilderAddClip(TimelineBuilder* t, ClipInfo* clip, double clipStart, double duration, double timelineDuration, bool video, bool audio) { return TimelineBuilderAddBlank(t, duration); }
+    // A duration of 0 adds the clip whole, from clipStart.
+    internal static int TimelineBuilderAddClip(TimelineBuilder* t, ClipInfo* clip, double clipStart, double duration, double timelineDuration, bool video, bool audio)
+    {
+        return TimelineBuilderAddBlank(t, duration > 0 ? duration : Math.Max(0, clip->videoDuration - clipStart));
+    }
     internal static int TimelineBuilderAddClipOverlap(TimelineBuilder* t, ClipInfo* clip, double overlap, int flags) { return 0; }
     internal static int TimelineBuilderAddBlank(TimelineBuilder* t, double duration) { t->m_rtTotalTimeLarge += (long)(duration * 1e7); return 0; }
     internal static int TimelineBuilderAddColorSource(TimelineBuilder* t, uint argb, double duration) { return TimelineBuilderAddBlank(t, duration); }

@@ -201,11 +201,12 @@ namespace Stubs
             string user = (string)me["username"];
             if (p.Length == 1 || p[1] == "invited")
             {
-                // projects/[?created_after=]: own projects; projects/invited: others' projects the user acts in
+                // projects/[?created_after=]: own projects and those the user opened; projects/invited: others' projects
+                // the user acts in and has not opened
                 string after = ctx.Request.QueryString["created_after"] ?? "";
                 var list = projects.Where(pr => p.Length == 1
-                    ? (string)pr["owner"] == user && string.CompareOrdinal((string)pr["created_on"], after) > 0
-                    : (string)pr["owner"] != user && pr["casting"].Any(c => (string)c["username"] == user));
+                    ? ((string)pr["owner"] == user || pr["opened"].Any(u => (string)u == user)) && string.CompareOrdinal((string)pr["created_on"], after) > 0
+                    : (string)pr["owner"] != user && pr["casting"].Any(c => (string)c["username"] == user) && !pr["opened"].Any(u => (string)u == user));
                 Reply(ctx, Ok(new JObject { ["projects"] = new JArray(list.Select(pr => ProjectJson(ctx, pr))) }));
                 return;
             }
@@ -216,7 +217,7 @@ namespace Stubs
                 var project = new JObject
                 {
                     ["id"] = id, ["story_file"] = form["story_file"], ["name"] = form["project_name"], ["owner"] = user, ["owner_fullname"] = me["full_name"],
-                    ["last_updated"] = Now(), ["created_on"] = Now(), ["folder_id"] = Guid.NewGuid().ToString("N"), ["casting"] = new JArray(), ["open"] = false,
+                    ["last_updated"] = Now(), ["created_on"] = Now(), ["folder_id"] = Guid.NewGuid().ToString("N"), ["casting"] = new JArray(), ["opened"] = new JArray(),
                 };
                 projects.Add(project);
                 Save("projects", projects);
@@ -236,8 +237,8 @@ namespace Stubs
             }
             if (p[2] == "remove")
                 found.Remove();
-            else if (p[2] == "open")
-                found["open"] = true;
+            else if (p[2] == "open" && !found["opened"].Any(u => (string)u == user))
+                ((JArray)found["opened"]).Add(user);
             else if (p[2] == "publish")
             {
                 JArray videos = Table("videos");
