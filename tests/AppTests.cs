@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DorriRo.Tests
 {
-    // These set the shared Globals, so they run alone, after the tests that run in parallel.
+    // Tests that set the shared Account or Globals run here, alone, after the tests that run in parallel.
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection { }
 

@@ -33,6 +33,7 @@ namespace DorriRo.Tests
         }
     }
 
+    [Collection("App")]
     public class DorriRoSDKTests : IClassFixture<WebApiServer>
     {
         readonly WebApiServer server;

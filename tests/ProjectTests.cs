@@ -9,6 +9,7 @@ using Xunit;
 
 namespace DorriRo.Tests
 {
+    [Collection("App")]
     public class ProjectTests : IClassFixture<TestServer>
     {
         readonly TestServer server;
@@ -36,6 +37,11 @@ namespace DorriRo.Tests
             File.WriteAllText(Path.Combine(mine, "scene1.xml"), "<faces />");
             new ProjectSync(rp, mine).UploadProject(worker);
 
+            // cancelled once the .mp4 is down, before its transcode; the next download transcodes it
+            var cancelling = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            cancelling.ProgressChanged += delegate { cancelling.CancelAsync(); };
+            new ProjectSync(rp, theirs).DownloadAndTranscode(cancelling, "scene1.mp4");
+            Assert.False(File.Exists(Path.Combine(theirs, "scene1.wmv")));
             new ProjectSync(rp, theirs).DownloadAndTranscode(worker);
             Assert.Equal("<faces />", File.ReadAllText(Path.Combine(theirs, "scene1.xml")));
             var video = new FFMPEG(Path.Combine(theirs, "scene1.wmv"));

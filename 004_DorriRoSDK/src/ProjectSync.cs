@@ -49,8 +49,8 @@ namespace DorriRo_SDK
 
         /// <summary>
         /// Downloads the server's files that are new or newer than the local ones (only those named in
-        /// fileNames, when given), then transcodes each downloaded .mp4 into the .wmv the engine plays,
-        /// unless the server holds that .wmv itself.
+        /// fileNames, when given), then transcodes each of those .mp4 here without its .wmv into the .wmv
+        /// the engine plays, unless the server holds that .wmv itself.
         /// </summary>
         public void DownloadAndTranscode(BackgroundWorker worker, params string[] fileNames)
         {
@@ -63,19 +63,25 @@ namespace DorriRo_SDK
             var client = new DownloadClient(Token);
             List<RemoteFile> downloads = client.GetFilesToDownload(files);
             client.DownloadFiles(downloads, worker, true);
+            // What came down, all of it or what came before a cancel, takes its server time.
+            foreach (RemoteFile file in downloads.Except(client.GetFilesToDownload(downloads)))
+                File.SetLastWriteTimeUtc(file.LocalPath, file.CreatedTime);
             if (worker != null && worker.CancellationPending)
                 return;
 
-            foreach (RemoteFile file in downloads.Where(file => File.Exists(file.LocalPath)))
+            // Also an .mp4 that an earlier cancel or failed transcode left without its .wmv.
+            foreach (RemoteFile file in files.Where(file => File.Exists(file.LocalPath)))
             {
-                File.SetLastWriteTimeUtc(file.LocalPath, file.CreatedTime);
                 string video = Path.ChangeExtension(file.LocalPath, ".wmv");
-                if (Path.GetExtension(file.LocalPath).ToLower() != ".mp4" || files.Any(f => f.LocalPath == video))
+                if (Path.GetExtension(file.LocalPath).ToLower() != ".mp4" || File.Exists(video) || files.Any(f => f.LocalPath == video))
                     continue;
                 var ffmpeg = new FFMPEG(file.LocalPath);
                 ffmpeg.GetFileInfo();
                 if (!ffmpeg.Transcode(video, 1000, 0, 0, 0))
+                {
+                    File.Delete(video);
                     throw new Exception("Could not transcode " + file.FileName);
+                }
             }
         }
     }

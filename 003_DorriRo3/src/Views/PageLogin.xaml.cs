@@ -24,14 +24,15 @@ namespace DorriRo_3.Views
             InitializeComponent();
         }
 
+        // Enter runs again when a move from here is refused, so the page takes input again.
         public bool Enter()
         {
+            IsEnabled = true;
             return true;
         }
 
         public void Entered()
         {
-            IsEnabled = true;
             txtUserName.Focus();
         }
 

@@ -62,8 +62,8 @@ namespace DorriRo_SDK.Models
         }
 
         /// <summary>
-        /// The guest project saved in path; null when path holds no project.xml or its story is not
-        /// among stories.
+        /// The guest project saved in path, with its saved cast; null when path holds no project.xml or
+        /// its story is not among stories.
         /// </summary>
         public static Project FromLocal(List<Story> stories, string path)
         {
@@ -74,12 +74,19 @@ namespace DorriRo_SDK.Models
             Story story = stories.FirstOrDefault(s => s.FileName == (string)xProject.Attribute("story"));
             if (story == null)
                 return null;
-            return new Project(story, path)
+            Project project = new Project(story, path)
             {
                 Name = (string)xProject.Attribute("name"),
                 TimeCreated = (DateTime)xProject.Attribute("created"),
                 TimeModified = Directory.GetLastWriteTime(path)
             };
+            // The saved cast, which a move to the cloud sends; Load builds the full castings.
+            foreach (XElement xCasting in xProject.Elements("casting"))
+            {
+                project.castings.Add(new Casting() { Character = new Character() { Name = (string)xCasting.Attribute("character") },
+                    ActorName = (string)xCasting.Attribute("actor"), RemoteUserName = (string)xCasting.Attribute("user") });
+            }
+            return project;
         }
 
         /// <summary>

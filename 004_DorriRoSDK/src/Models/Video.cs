@@ -1,9 +1,20 @@
 namespace DorriRo_SDK.Models
 {
-    public class Video
+    public class Video : NotifyPropertyChanged
     {
         public int ID { get; set; }
-        public int LikeCount { get; set; }
+
+        private int likeCount;
+        public int LikeCount
+        {
+            get { return likeCount; }
+            set
+            {
+                likeCount = value;
+                OnPropertyChanged("LikeCount");
+            }
+        }
+
         public bool Liked { get; set; }
         public bool Deletable { get; set; }
     }
