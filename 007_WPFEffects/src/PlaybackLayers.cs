@@ -92,50 +92,18 @@ namespace WPFEffects
             }
         }
 
-        /// <summary>
-        /// Fits the image to the layer keeping its aspect ratio, and the effect engine to the image.
-        /// </summary>
         public void UpdateEngineSize()
         {
             if (double.IsNaN(rootElem.Width) || double.IsNaN(rootElem.Height)) return;
-            if (image.Source != null && image.Source.Height != 0)
-            {
-                if (rootElem.Height * image.Source.Width / image.Source.Height >= rootElem.Width)
-                {
-                    image.Height = rootElem.Height;
-                    image.Width = rootElem.Height * image.Source.Width / image.Source.Height;
-                }
-                else
-                {
-                    image.Width = rootElem.Width;
-                    image.Height = rootElem.Width * image.Source.Height / image.Source.Width;
-                }
-            }
-            else
-            {
-                image.Width = rootElem.Width;
-                image.Height = rootElem.Height;
-            }
-            rootEffectElem.Width = image.Width;
-            rootEffectElem.Height = image.Height;
+            WebcamLayer.FitImage(image, rootElem, rootEffectElem);
             if (effectEngine == null || effectEngine.ParentLayer != this) return;
             effectEngine.Grid.Width = image.Width;
             effectEngine.Grid.Height = image.Height;
         }
 
-        /// <summary>
-        /// Uniform scale from source pixels to the displayed height (480 high with no source).
-        /// </summary>
         public Matrix LayerTransform
         {
-            get
-            {
-                double canvasHeight = 480;
-                if (image.Source != null && image.Source.Height != 0.0)
-                    canvasHeight = image.Source.Height;
-                double sf = rootEffectElem.Height / canvasHeight;
-                return new ScaleTransform(sf, sf).Value;
-            }
+            get { return WebcamLayer.GetLayerTransform(image, rootEffectElem); }
         }
     }
 

@@ -68,6 +68,13 @@ namespace WPFEffects
             if (double.IsNaN(rootElem.Width) || double.IsNaN(rootElem.Height)) return;
             if (engine == null || effectEngine.ParentLayer != this) return;
 
+            FitImage(image, rootElem, rootEffectElem);
+            effectEngine.Grid.Width = image.Width;
+            effectEngine.Grid.Height = image.Height;
+        }
+
+        public static void FitImage(Image image, Grid rootElem, Grid rootEffectElem)
+        {
             if (image.Source != null && image.Source.Height != 0)
             {
                 // Fits the image to the root while keeping its aspect ratio. For a 640x480 source
@@ -93,8 +100,6 @@ namespace WPFEffects
             // with the frame.
             rootEffectElem.Width = image.Width;
             rootEffectElem.Height = image.Height;
-            effectEngine.Grid.Width = image.Width;
-            effectEngine.Grid.Height = image.Height;
         }
 
         /// <summary>
@@ -103,18 +108,20 @@ namespace WPFEffects
         /// </summary>
         public Matrix LayerTransform
         {
-            get
-            {
-                double canvasHeight = 480;
-                if(image.Source != null && image.Source.Height != 0.0){
-                    canvasHeight = image.Source.Height;
-                }
-                
-                double sf = rootEffectElem.Height / canvasHeight;
-                double iw = sf;
-                System.Windows.Media.ScaleTransform st = new ScaleTransform(iw, sf);
-                return st.Value;
+            get { return GetLayerTransform(image, rootEffectElem); }
+        }
+
+        public static Matrix GetLayerTransform(Image image, Grid rootEffectElem)
+        {
+            double canvasHeight = 480;
+            if(image.Source != null && image.Source.Height != 0.0){
+                canvasHeight = image.Source.Height;
             }
+            
+            double sf = rootEffectElem.Height / canvasHeight;
+            double iw = sf;
+            System.Windows.Media.ScaleTransform st = new ScaleTransform(iw, sf);
+            return st.Value;
         }
 
         public override void Update(double currentTime)
