@@ -46,18 +46,30 @@ namespace DorriRo_SDK
             set { photoUnknown = value; }
         }
 
-        public string Token { get; set; } = "";
-        public string UserName { get; set; } = "";
-        public string FullName { get; set; } = "";
-        public string Email { get; set; } = "";
-        public string School { get; set; } = "";
+        public string Token { get; set; }
+        public string UserName { get; set; }
+        public string FullName { get; set; }
+        public string Email { get; set; }
+        public string School { get; set; }
         /// <summary>
         /// "student" or "teacher".
         /// </summary>
-        public string Role { get; set; } = "";
+        public string Role { get; set; }
         public string FileServerURL { get; set; }
-        public List<int> ClassIDs { get; } = new List<int>();
-        public List<string> ClassNames { get; } = new List<string>();
+        public List<int> ClassIDs { get; private set; }
+        public List<string> ClassNames { get; private set; }
+
+        public Account()
+        {
+            Token = "";
+            UserName = "";
+            FullName = "";
+            Email = "";
+            School = "";
+            Role = "";
+            ClassIDs = new List<int>();
+            ClassNames = new List<string>();
+        }
 
         public bool IsTeacher
         {

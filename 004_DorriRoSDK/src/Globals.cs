@@ -24,15 +24,24 @@ namespace DorriRo_SDK
             }
         }
 
-        public string ServerURL { get; set; } = ConfigurationManager.AppSettings["ServerURL"];
-        public string WebServerURL { get; set; } = ConfigurationManager.AppSettings["WebServerURL"];
-        public string LatestVersionURL { get; set; } = ConfigurationManager.AppSettings["LatestVersionURL"];
+        public string ServerURL { get; set; }
+        public string WebServerURL { get; set; }
+        public string LatestVersionURL { get; set; }
 
         /// <summary>
         /// Data shared by every user of the machine: downloaded stories and the shared offline story list.
         /// </summary>
-        public string CommonAppDataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DorriRo Plus");
-        public string MyAppDataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DorriRo Plus");
+        public string CommonAppDataFolder { get; set; }
+        public string MyAppDataFolder { get; set; }
+
+        public Globals()
+        {
+            ServerURL = ConfigurationManager.AppSettings["ServerURL"];
+            WebServerURL = ConfigurationManager.AppSettings["WebServerURL"];
+            LatestVersionURL = ConfigurationManager.AppSettings["LatestVersionURL"];
+            CommonAppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DorriRo Plus");
+            MyAppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DorriRo Plus");
+        }
 
         public string StoriesFolder
         {

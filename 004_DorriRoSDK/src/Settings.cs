@@ -26,15 +26,23 @@ namespace DorriRo_SDK
         /// <summary>
         /// Where projects are kept.
         /// </summary>
-        public string SavePath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorriRo Plus Projects");
-        public string VideoDevice { get; set; } = "";
-        public string AudioDevice { get; set; } = "";
+        public string SavePath { get; set; }
+        public string VideoDevice { get; set; }
+        public string AudioDevice { get; set; }
         public bool UseVMR9 { get; set; }
         /// <summary>
         /// Shows the setup form on the login page until the user turns it off.
         /// </summary>
-        public bool AutoShowSetup { get; set; } = true;
+        public bool AutoShowSetup { get; set; }
         public bool IsSchoolVersion { get; set; }
+
+        public Settings()
+        {
+            SavePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorriRo Plus Projects");
+            VideoDevice = "";
+            AudioDevice = "";
+            AutoShowSetup = true;
+        }
 
         private string FilePath
         {

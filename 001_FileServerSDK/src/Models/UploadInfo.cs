@@ -9,7 +9,7 @@ namespace FileServerSDK.Models
     {
         public string ContentPath { get; set; }
         public string RemoteFileName { get; set; }
-        public string ContentType { get; set; } = "application/octet-stream";
+        public string ContentType { get; set; }
         public long ContentLength { get; set; }
         public long Offset { get; set; }
         public string Guid { get; set; }
@@ -19,6 +19,7 @@ namespace FileServerSDK.Models
         {
             ContentPath = contentPath;
             RemoteFileName = remoteFileName;
+            ContentType = "application/octet-stream";
             ContentLength = new FileInfo(contentPath).Length;
         }
     }

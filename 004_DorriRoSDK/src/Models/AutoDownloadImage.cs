@@ -83,12 +83,17 @@ namespace DorriRo_SDK.Models
     {
         private int run = 0;
 
-        public List<AutoDownloadImage> Images { get; set; } = new List<AutoDownloadImage>();
+        public List<AutoDownloadImage> Images { get; set; }
 
         /// <summary>
         /// Shown for a picture that cannot be had.
         /// </summary>
         public BitmapSource PhotoUnknown { get; set; }
+
+        public AutoDownloadImageCollection()
+        {
+            Images = new List<AutoDownloadImage>();
+        }
 
         /// <summary>
         /// Stops the loading already running; reload false keeps the pictures already loaded.

@@ -8,11 +8,16 @@ namespace DorriRo_SDK.Models
     public class Casting : NotifyPropertyChanged
     {
         public Character Character { get; set; }
-        public string RemoteUserName { get; set; } = "";
+        public string RemoteUserName { get; set; }
         /// <summary>
         /// Where the photo taken for this casting is saved.
         /// </summary>
         public string PhotoFile { get; set; }
+
+        public Casting()
+        {
+            RemoteUserName = "";
+        }
 
         private string actorName = "";
         public string ActorName

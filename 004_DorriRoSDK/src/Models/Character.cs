@@ -9,11 +9,17 @@ namespace DorriRo_SDK.Models
     public class Character
     {
         public string Name { get; set; }
-        public string ThumbURL { get; set; } = "";
+        public string ThumbURL { get; set; }
         public string ThumbFile { get; set; }
         public string CreditThumbFile { get; set; }
         public AutoDownloadImage AutoImage { get; set; }
-        public int ThumbnailSize { get; set; } = 100;
+        public int ThumbnailSize { get; set; }
+
+        public Character()
+        {
+            ThumbURL = "";
+            ThumbnailSize = 100;
+        }
 
         /// <summary>
         /// Shows the picture in ThumbFile, when it is on disk.

@@ -18,8 +18,14 @@ namespace DorriRo_SDK.Models
         public DateTime When { get; set; }
         public int Comments { get; set; }
         public int VideoID { get; set; }
-        public List<string> Members { get; set; } = new List<string>();
-        public List<FeedCasting> Castings { get; } = new List<FeedCasting>();
+        public List<string> Members { get; set; }
+        public List<FeedCasting> Castings { get; private set; }
+
+        public Feed()
+        {
+            Members = new List<string>();
+            Castings = new List<FeedCasting>();
+        }
 
         private BitmapSource thumbnail;
         public BitmapSource Thumbnail

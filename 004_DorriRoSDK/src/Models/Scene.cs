@@ -11,7 +11,7 @@ namespace DorriRo_SDK.Models
     {
         public Story Story { get; private set; }
         public int ID { get; private set; }
-        public string Name { get; set; } = "";
+        public string Name { get; set; }
         /// <summary>
         /// The character who speaks in the scene; null when none is named.
         /// </summary>
@@ -26,6 +26,7 @@ namespace DorriRo_SDK.Models
         {
             Story = story;
             ID = id;
+            Name = "";
         }
 
         public void LoadFromNode(XElement xScene, Story story)

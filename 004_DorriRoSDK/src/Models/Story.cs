@@ -198,7 +198,7 @@ namespace DorriRo_SDK.Models
         public bool HasPhonetic{ get; set; }
         public bool HasExpression;
 
-        public string Language { get; set; } = "";
+        public string Language { get; set; }
 
         public bool IsChinese
         {
@@ -321,6 +321,7 @@ namespace DorriRo_SDK.Models
 
 		public Story()
 		{
+            Language = "";
         }
 
 		/// <summary>

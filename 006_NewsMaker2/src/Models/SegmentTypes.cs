@@ -22,8 +22,8 @@ namespace NewsMaker2.Models
     /// </summary>
     public class SegmentTypes
     {
-        private static SegmentTypes instance = new SegmentTypes();
-        public static SegmentTypes Instance { get { return instance; } }
+        private static SegmentTypes instance;
+        public static SegmentTypes Instance { get { if (instance == null) instance = new SegmentTypes(); return instance; } }
 
         private List<SegmentType> types = new List<SegmentType>();
 
