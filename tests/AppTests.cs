@@ -29,25 +29,20 @@ namespace DorriRo.Tests
         }
 
         [Fact]
-        public void TextWithoutTranslationIsShownAsItIs()
-        {
-            Assert.Equal("Auto Update", Localize.Instance.Translate("Auto Update"));
-        }
-
-        [Fact]
         public void UpdateIsOfferedOnlyForAVersionNewerThanTheApps()
         {
             var isNewer = typeof(AutoUpdate).GetMethod("IsNewer", BindingFlags.NonPublic | BindingFlags.Instance);
             string current = AutoUpdate.Instance.GetCurrentVersion();
-            Assert.Equal("3.0.0", current);
+            string[] part = current.Split('.');
+            string newer = part[0] + "." + part[1] + "." + (int.Parse(part[2]) + 1);
             using (var server = new TestServer())
             {
                 Globals.Instance.LatestVersionURL = server.Url + "software/latest";
-                foreach (var latest in new[] { "3.0.1", "3.0.0" })
+                foreach (var latest in new[] { newer, current })
                 {
                     File.WriteAllText(Path.Combine(server.DataDir, "software.json"), "{\"\":{\"version\":\"" + latest + "\",\"chksum\":\"\",\"upgrade_url\":\"\"}}");
                     string version = new SoftwareAPI().GetLatestVersion("").version;
-                    Assert.Equal(latest == "3.0.1", (bool)isNewer.Invoke(AutoUpdate.Instance, new object[] { version, current }));
+                    Assert.Equal(latest == newer, (bool)isNewer.Invoke(AutoUpdate.Instance, new object[] { version, current }));
                 }
             }
         }

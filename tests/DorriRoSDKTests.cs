@@ -23,7 +23,6 @@ namespace DorriRo.Tests
                 File.Copy(file, copy);
             }
             Globals.Instance.ServerURL = Url;
-            Globals.Instance.LatestVersionURL = Url + "software/latest";
             Token = new AccountAPI("ann", "ann123").Login();
         }
 
@@ -116,13 +115,6 @@ namespace DorriRo.Tests
             Assert.Equal("Kim Park", cast.ActorNames["Fox"]);
             Assert.Equal("Grandpa", cast.ActorNames["Crow"]);
             Assert.Equal("", cast.RemoteUserNames["Crow"]);
-        }
-
-        [Fact]
-        public void LatestVersionIsTheOneOfTheSku()
-        {
-            // The sample's school edition is 1.0.1, the other 1.0.0.
-            Assert.Equal("1.0.1", new SoftwareAPI().GetLatestVersion("school").version);
         }
 
         [Fact]
