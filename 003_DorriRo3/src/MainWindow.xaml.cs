@@ -250,6 +250,7 @@ namespace DorriRo_3
 			// Pops back to the root entry, then scrolls to that page's column.
 			while (vm.PageStack.Count() > 1)
 				vm.GoBack();
+			HideInactivePages();
 			scrollToPage(positions[vm.CurrentPage]);
 		}
 
@@ -258,6 +259,7 @@ namespace DorriRo_3
 			// Unlike GoHome, this pops every entry on the stack.
 			while (vm.PageStack.Count() > 0)
 				vm.GoBack();
+			HideInactivePages();
 			scrollToPage(positions[vm.CurrentPage]);
 		}
 
@@ -277,6 +279,8 @@ namespace DorriRo_3
 				HideInactivePages();
 				scrollToPage(positions[vm.CurrentPage]);
 			}
+			else if (vm.CurrentPage is PageStories)
+				(vm.CurrentPage as PageStories).Resume();
 		}
 
 		// additional columns (pages) are used for when a new page is opened while a previous page is still loading
@@ -298,6 +302,7 @@ namespace DorriRo_3
 		public void GoBack()
 		{
 			vm.GoBack();
+			HideInactivePages();
 			scrollToPage(positions[vm.CurrentPage]);
 		}
 
@@ -504,6 +509,40 @@ namespace DorriRo_3
 			Unblur();
 			if (f.Error != null)
 				app.HandleException(f.Error, "SaveProject", this);
+		}
+
+		/// <summary>
+		/// Publishes the current project, Act or Speak, for the preview page that shows it.
+		/// </summary>
+		public void PublishProject(Action stopPlayback)
+		{
+			if (app.OfflineMode)
+			{
+				MyDialog.ShowDialog("Publish", "Please login to publish the video", MessageBoxButton.OK, this);
+				return;
+			}
+
+			// The publish request runs synchronously on the UI thread, so playback is stopped
+			// first.
+			stopPlayback();
+
+			DoPublish();
+		}
+
+		private void DoPublish()
+		{
+			try
+			{
+				ProjectAPI projectAPI = new ProjectAPI(Account.Instance.Token);
+				projectAPI.PublishProject(app.CurrentProject.RemoteProject);
+
+				// This is reached only if PublishProject did not throw.
+				MyDialog.ShowDialog("Publish Project", "Project published successfully", MessageBoxButton.OK, this);
+			}
+			catch (Exception ex)
+			{
+				app.HandleException(ex, "DoPublish", this);
+			}
 		}
 
 		private void btnProjects_Click(object sender, RoutedEventArgs e)

@@ -427,6 +427,7 @@ namespace DorriRo_3.ViewModels
                 // checked here.
                 CurrentPage.Leave(false);
                 previousPage.Enter();
+                (previousPage as UserControl).Visibility = Visibility.Visible;
 
                 CurrentPage = previousPage;
             }

@@ -70,6 +70,11 @@ namespace DorriRo_3.Views
             vm.Stop();
         }
 
+        private void btnPublish_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow.PublishProject(vm.Stop);
+        }
+
         public bool HandleKeyPressed(Key key)
         {
             return false;

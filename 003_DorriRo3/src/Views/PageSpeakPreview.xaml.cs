@@ -78,33 +78,7 @@ namespace DorriRo_3.Views
 
         private void btnPublish_Click(object sender, RoutedEventArgs e)
         {
-            if (app.OfflineMode)
-            {
-                MyDialog.ShowDialog("Publish", "Please login to publish the video", MessageBoxButton.OK, MainWindow);
-                return;
-            }
-
-            // The publish request runs synchronously on the UI thread, so playback is stopped
-            // first.
-            StopPlayback();
-
-            DoPublish();
-        }
-
-        private void DoPublish()
-        {
-            try
-            {
-                ProjectAPI projectAPI = new ProjectAPI(Account.Instance.Token);
-                projectAPI.PublishProject(app.CurrentProject.RemoteProject);
-
-                // This is reached only if PublishProject did not throw.
-                MyDialog.ShowDialog("Publish Project", "Project published successfully", MessageBoxButton.OK, this.MainWindow);
-            }
-            catch (Exception ex)
-            {
-                app.HandleException(ex, "DoPublish", MainWindow);
-            }
+            MainWindow.PublishProject(StopPlayback);
         }
 
         private void StopPlayback()

@@ -45,6 +45,7 @@ namespace DorriRo_3.Views
             workerPoll.WorkerSupportsCancellation = true;
             workerPoll.WorkerReportsProgress = true;
             workerPoll.DoWork += new DoWorkEventHandler(workerPoll_DoWork);
+            workerPoll.RunWorkerCompleted += workerPoll_RunWorkerCompleted;
 
             notiTimer.Interval = TimeSpan.FromSeconds(1);
             notiTimer.Tick += notiTimer_Tick;
@@ -114,6 +115,15 @@ namespace DorriRo_3.Views
                 }
                 catch (Exception ex) { Trace.WriteLine(ex.ToString()); };
             }
+        }
+
+        /// <summary>
+        /// A poll cancelled by a refused move that ends after the page was taken back starts again.
+        /// </summary>
+        private void workerPoll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (this.IsEnabled && this.incomingProjects.Count == 0)
+                workerPoll.RunWorkerAsync();
         }
 
         private void GenerateBackgroundBrushes(List<Story> stories)
@@ -257,6 +267,18 @@ namespace DorriRo_3.Views
             {
                 return true;
             }
+        }
+
+        /// <summary>
+        /// Takes the page back after a move away from it was refused: Leave had disabled it and
+        /// stopped the poll and the notice, and Entered, with its auto activity, is not run again.
+        /// </summary>
+        public void Resume()
+        {
+            this.IsEnabled = true;
+            if (!workerPoll.IsBusy)
+                workerPoll.RunWorkerAsync();
+            StartNotification();
         }
 
         public void StopNotification()
