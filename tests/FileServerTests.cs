@@ -49,8 +49,10 @@ namespace DorriRo.Tests
         static void Upload(FileAPI api, string file)
         {
             api.UploadAsync(file, null, "");
-            while (api.IsBusy)
-                Thread.Sleep(1);
+            // IsBusy turns false before the outcome event: wait for the thread itself
+            Thread worker = api.WorkerThread;
+            if (worker != null)
+                worker.Join();
         }
 
         [Fact]
@@ -75,6 +77,53 @@ namespace DorriRo.Tests
             var listed = new FolderAPI(server.Url, Token).GetListOfFiles("f2").ToDictionary(f => f.Name, f => f.CreatedTime);
             Assert.Equal(new[] { "a.bin", "sub/b.bin" }, listed.Keys.OrderBy(k => k));
             Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), listed["sub/b.bin"]);
+        }
+
+        // sizes together beyond int range; the worker's cancel stops the upload at once (the files are sparse)
+        [Fact]
+        public void UploadFilesTakesSizesBeyondIntRange()
+        {
+            var files = new List<string> { Path.Combine(dir, "big1.bin"), Path.Combine(dir, "big2.bin") };
+            foreach (string file in files)
+                using (var stream = File.Create(file))
+                    stream.SetLength(1536L << 20);
+            var worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            var progress = new List<int>();
+            worker.ProgressChanged += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
+            worker.CancelAsync();
+            try
+            {
+                Assert.False(new UploadClient(server.Url, Token).UploadFiles(files, "f6", new List<string> { "big1.bin", "big2.bin" }, worker));
+            }
+            finally
+            {
+                files.ForEach(File.Delete);
+            }
+            lock (progress)
+                Assert.All(progress, p => Assert.InRange(p, 0, 100));
+        }
+
+        [Fact]
+        public void CompletedHandlerStartsTheNextUpload()
+        {
+            string first = Data("g.bin", 600000), second = Data("h.bin", 300);
+            var api = new FileAPI(server.Url, Token);
+            var links = new List<string>();
+            bool restarted = false;
+            var completed = new SemaphoreSlim(0);
+            api.UploadCompleted += (s, e) =>
+            {
+                links.Add(api.ClientFileInfo.Link);
+                if (links.Count == 1)
+                    restarted = api.UploadAsync(second, null, "");
+                completed.Release();
+            };
+            api.UploadAsync(first, null, "");
+            Assert.True(completed.Wait(10000));
+            Assert.True(restarted);
+            Assert.True(completed.Wait(10000));
+            Assert.Equal(File.ReadAllBytes(first), new WebClient().DownloadData(links[0]));
+            Assert.Equal(File.ReadAllBytes(second), new WebClient().DownloadData(links[1]));
         }
 
         [Fact]

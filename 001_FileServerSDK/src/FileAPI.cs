@@ -236,9 +236,10 @@ namespace FileServerSDK
                 }
             }
 
+            FileStream stream = null;
             try
             {
-                FileStream stream = File.OpenRead(ClientFileInfo.ContentPath);
+                stream = File.OpenRead(ClientFileInfo.ContentPath);
                 // Resuming starts reading at the offset the server reported, so bytes the server
                 // already holds are not read or sent again.
                 stream.Seek(ClientFileInfo.Offset, SeekOrigin.Begin);
@@ -263,9 +264,13 @@ namespace FileServerSDK
                     }
 
                     // The cast to int cannot overflow, because readSize is capped at
-                    // FileSegmentLength. ReadBytes may return fewer bytes than asked if the file
-                    // shrank. The offset still advances by readSize, not by data.Length.
+                    // FileSegmentLength. ReadBytes returns fewer bytes than asked if the file
+                    // shrank; that fails the upload before a short chunk is sent.
                     byte[] data = reader.ReadBytes((int)readSize);
+                    if (data.Length < readSize)
+                    {
+                        throw new EndOfStreamException();
+                    }
 
                     if (!UploadData(data))
                     {
@@ -289,8 +294,6 @@ namespace FileServerSDK
                         UploadProgressUpdated(this, new UploadEventArgs((double)ClientFileInfo.Offset / ClientFileInfo.ContentLength));
                     }
                 }
-
-                stream.Close();
             }
             catch (Exception e)
             {
@@ -303,6 +306,17 @@ namespace FileServerSDK
                     UploadErrorOccured(this, new UploadEventArgs(errorMessage));
                 }
             }
+            finally
+            {
+                if (stream != null)
+                {
+                    stream.Close();
+                }
+            }
+
+            // IsBusy turns false before the completed or canceled event, so a handler that
+            // restarts the upload from it is not refused, and this thread leaves the new one alone.
+            WorkerThread = null;
 
             if (IsCanceling)
             {
@@ -319,10 +333,6 @@ namespace FileServerSDK
                     UploadCompleted(this, new UploadEventArgs((double)1.0));
                 }
             }
-
-            // This must stay the last step. IsBusy turns false here, and a handler that restarts
-            // the upload from a completed or canceled event would otherwise be refused.
-            WorkerThread = null;
         }
 
         protected bool NewUploadSession(string remoteFolderGUID)

@@ -85,18 +85,17 @@ namespace FileServerSDK {
             if (files.Count == 0) {
                 return true;
             }
-            List<int> fileSizes = new List<int>();
+            List<long> fileSizes = new List<long>();
             foreach (var file in files) {
                 var fileInfo = new System.IO.FileInfo(file);
-                // The length is cast to int, so sizes are treated as fitting in 32 bits.
-                fileSizes.Add((int)fileInfo.Length);
+                fileSizes.Add(fileInfo.Length);
             }
-            int totalSize = fileSizes.Sum();
+            long totalSize = fileSizes.Sum();
             System.Diagnostics.Trace.WriteLine("Total Uploads: " + totalSize);
             {
                 FileAPI uploadAPI = new FileAPI(fileServerUrl, authorizationToken);
-                int uploaded = 0;
-                int currentFileSize = 0;
+                long uploaded = 0;
+                long currentFileSize = 0;
                 // One FileAPI instance and one set of handlers serve every file; the flags below
                 // are reset before each upload.
                 uploadAPI.UploadProgressUpdated += delegate(object obj, UploadEventArgs args)
@@ -141,8 +140,7 @@ namespace FileServerSDK {
                     uploaded += currentFileSize;
                     if (worker != null && totalSize > 0)
                     {
-                        // Widens to long before multiplying so uploaded * 100 cannot overflow int.
-                        worker.ReportProgress((int)((long)uploaded * 100 / totalSize));
+                        worker.ReportProgress((int)(uploaded * 100 / totalSize));
                     }
                     if (!fileSuccess) {
                         break;
