@@ -41,6 +41,19 @@ namespace DorriRo.Tests
             Assert.Equal(60, result.FrameHeight);
         }
 
+        // Matroska's video stream line shows no bitrate; the frame size is still read and the scaling works.
+        [Fact]
+        public void TranscodeScalesSourceWithNoVideoBitrate()
+        {
+            var ff = Probe(Media.Clip("nobitrate.mkv", 2, 160, 120));
+            string output = Path.Combine(Media.Dir, "nobitrate-out.mp4");
+            var outcome = Follow(ff);
+            Assert.True(ff.Transcode(output, 200, 60, 0, 0));
+            Assert.Equal(new[] { "completed" }, outcome);
+            Assert.Equal(60, Probe(output).FrameHeight);
+            Assert.Equal("vorbis", ff.AudioCodec);
+        }
+
         [Fact]
         public void TranscodeAsyncReportsProgressAndCompletes()
         {

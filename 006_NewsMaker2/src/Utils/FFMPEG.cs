@@ -109,26 +109,28 @@ namespace NewsMaker2.Utils
             // ffmpeg prints the probe details on stderr, so stdout is normally empty.
             if (output == "")
                 output = errorStream.ReadToEnd();
+            process.Close();
 
-            Regex r = new Regex(":\\s*Audio:\\s*(?<codec>[^,]*),\\s*(?<freq>\\d+).*?\\s+(?<bitrate>\\d+)\\s+kb/s", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            Regex r = new Regex(":\\s*Audio:\\s*(?<codec>[^,]*),\\s*(?<freq>\\d+)(?:.*?\\s+(?<bitrate>\\d+)\\s+kb/s)?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             Match m = r.Match(output);
-            // With no match, the audio fields keep their defaults.
+            // With no match, the audio fields keep their defaults; a missing bitrate stays 0.
             if (m.Success)
             {
                 audioCodec = m.Groups["codec"].Value;
                 freq = m.Groups["freq"].Value;
-                audioBitRate = int.Parse(m.Groups["bitrate"].Value);
+                int.TryParse(m.Groups["bitrate"].Value, out audioBitRate);
             }
-            r = new Regex(":\\s*Video:\\s*(?<codec>[^,]*).*?\\s+(?<width>\\d+)x(?<height>\\d+).*?\\s+(?<bitrate>\\d+)\\s+kb/s", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            r = new Regex(":\\s*Video:\\s*(?<codec>[^,]*).*?\\s+(?<width>\\d+)x(?<height>\\d+)(?:.*?\\s+(?<bitrate>\\d+)\\s+kb/s)?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             m = r.Match(output);
             if (m.Success)
             {
                 videoCodec = m.Groups["codec"].Value;
-                // A parse failure keeps any values already set, so the width can be filled while
-                // the height stays 0.
+                // The bitrate is optional (several containers show none on the video line) and
+                // stays 0 without it. A parse failure keeps any values already set, so the width
+                // can be filled while the height stays 0.
                 try
                 {
-                    videoBitRate = int.Parse(m.Groups["bitrate"].Value);
+                    int.TryParse(m.Groups["bitrate"].Value, out videoBitRate);
                     frameWidth = int.Parse(m.Groups["width"].Value);
                     frameHeight = int.Parse(m.Groups["height"].Value);
                 }
@@ -409,6 +411,7 @@ namespace NewsMaker2.Utils
             process.BeginErrorReadLine();
             process.WaitForExit();
             process.Close();
+            File.Delete(concatFile);
 
             Trace.WriteLine("merge files completed");
         }
