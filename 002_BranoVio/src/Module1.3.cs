@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using BranoVio;
 
 internal partial class Module1
@@ -123,17 +124,18 @@ internal partial class Module1
         uint file = *(uint*)((byte*)listener + 4);
         if (file != 0u)
         {
-            fwprintf(file, content);
+            fixed (char* format = "%ls") fwprintf(file, format, content);
             // Flushed on every line so the trace survives a crash.
             fflush((_iobuf*)file);
         }
         drx(content);
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     internal static unsafe IFXTrace* GetTraceInstance()
     {
-        // The single instance is created lazily on first use. Without a lock, two threads arriving
-        // at once could each allocate one.
+        // The single instance is created lazily on first use. The method is synchronized, so two
+        // threads arriving at once get the same one.
         if (ajv == null)
         {
             IFXTrace* trace = (IFXTrace*)New(16u);
@@ -851,7 +853,7 @@ internal partial class Module1
         }
         // timeGetTime counts milliseconds, and multiplying by 10000 converts to 100-nanosecond
         // units. For example, 250 ms elapsed adds 2,500,000 to the base sample time.
-        return (uint)(((int)timeGetTime() - startTicks) * 10000) + *(long*)((byte*)clock + 96);
+        return (uint)((int)timeGetTime() - startTicks) * 10000L + *(long*)((byte*)clock + 96);
     }
 
     internal static unsafe CMyGrabber* GetGrabberOwner(CMyGrabberInPin* pin)
