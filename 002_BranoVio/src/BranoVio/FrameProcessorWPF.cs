@@ -198,7 +198,7 @@ namespace BranoVio
 
         /// <summary>
         /// Dispose(true) traces and frees, while the finalizer path frees without tracing. Both
-        /// release m_processed.
+        /// release m_processed and the native processor.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
@@ -226,7 +226,14 @@ namespace BranoVio
             byte *TMP = this.m_processed;
             if (TMP != null)
             {
-                Module1.delete(TMP);
+                Module1.FreeMemoryBlock(TMP);
+            }
+            FrameProcessor *fp = this.m_fp;
+            if (fp != null)
+            {
+                Module1.FreeProcessorHandle((FrameProcessorHandle *)((byte *)fp + 4));
+                Module1.delete(fp);
+                this.m_fp = null;
             }
         }
 
@@ -235,7 +242,14 @@ namespace BranoVio
             byte *TMP = this.m_processed;
             if (TMP != null)
             {
-                Module1.delete(TMP);
+                Module1.FreeMemoryBlock(TMP);
+            }
+            FrameProcessor *fp = this.m_fp;
+            if (fp != null)
+            {
+                Module1.FreeProcessorHandle((FrameProcessorHandle *)((byte *)fp + 4));
+                Module1.delete(fp);
+                this.m_fp = null;
             }
         }
 

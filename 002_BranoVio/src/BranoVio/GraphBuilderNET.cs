@@ -3,7 +3,7 @@ namespace BranoVio
 	using System;
 	using System.Runtime.InteropServices;
 
-	public unsafe class GraphBuilderNET
+	public unsafe class GraphBuilderNET : IDisposable
 	{
 		private GraphBuilder* m_pGraphBuilder;
 		protected GraphState graphState;
@@ -152,6 +152,31 @@ namespace BranoVio
 				throw new Exception("Failed to show video proppage! " + hr);
 			}
 			
+		}
+
+		~GraphBuilderNET()
+		{
+			this.Dispose(false);
+		}
+
+		/// <summary>
+		/// Tears down the graph and frees the native builder once; a repeat call finds the pointer null.
+		/// </summary>
+		protected virtual void Dispose(bool b)
+		{
+			GraphBuilder* builder = m_pGraphBuilder;
+			if (builder != null)
+			{
+				Module1.DestroyGraph(builder);
+				Module1.delete((void*)builder);
+				m_pGraphBuilder = null;
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace BranoVio
 	/// Owns a native capture builder allocated in the constructor; every call forwards to it and
 	/// assumes the allocation succeeded.
 	/// </summary>
-	public unsafe class RecordGraphBuilderNET
+	public unsafe class RecordGraphBuilderNET : IDisposable
 	{
 		private RecordGraphBuilder* m_pGraphBuilder;
 		protected GraphState graphState;
@@ -107,6 +107,30 @@ namespace BranoVio
 			// The observer must be set before stopping, since StopCaptureGraph dereferences the
 			// stored pipe.
 			pipe = frameObserver;
+		}
+
+		~RecordGraphBuilderNET()
+		{
+			this.Dispose(false);
+		}
+
+		/// <summary>
+		/// Frees the native builder once; a repeat call finds the pointer null.
+		/// </summary>
+		protected virtual void Dispose(bool b)
+		{
+			RecordGraphBuilder* builder = m_pGraphBuilder;
+			if (builder != null)
+			{
+				Module1.delete((void*)builder);
+				m_pGraphBuilder = null;
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
 		}
 	}
 }

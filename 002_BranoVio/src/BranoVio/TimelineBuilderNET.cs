@@ -529,12 +529,16 @@ namespace BranoVio
 			}
 		}
 
-		/// <summary>
-		/// The native result is not checked, so the state becomes Paused even if the pause failed.
-		/// </summary>
 		public void PauseGraphAndWait()
 		{
-			Module1.TimelineBuilderPauseGraphAndWait(m_pTimelineBuilder);
+			int value = Module1.TimelineBuilderPauseGraphAndWait(m_pTimelineBuilder);
+			if (value < 0)
+			{
+				throw new Exception(
+					"Failed to pause graph " +
+						value);
+			}
+
 			this.graphState = GraphState.Paused;
 		}
 
