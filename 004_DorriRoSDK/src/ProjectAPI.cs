@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using DorriRo_SDK.Models;
@@ -236,14 +237,13 @@ namespace DorriRo_SDK
             {
                 if( casting.RemoteUserName != "" )
                 {
-                    // The JSON is built by concatenation, so names containing quotes or
-                    // backslashes produce invalid JSON.
-                    names.Add( '"' + casting.Character.Name + "\":\"" + casting.RemoteUserName + '"' );
+                    // Each name is written as a JSON string, so quotes and backslashes are escaped.
+                    names.Add( JsonConvert.ToString( casting.Character.Name ) + ":" + JsonConvert.ToString( casting.RemoteUserName ) );
                 }
                 else if( casting.ActorName != "" )
                 {
                     // The "@" prefix marks a named actor rather than a registered user name.
-                    names.Add( '"' + casting.Character.Name + "\":\"@" + casting.ActorName + '"' );
+                    names.Add( JsonConvert.ToString( casting.Character.Name ) + ":" + JsonConvert.ToString( "@" + casting.ActorName ) );
                 }
             }
             
