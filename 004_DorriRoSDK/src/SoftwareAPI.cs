@@ -28,8 +28,11 @@ namespace DorriRo_SDK
             {
                 throw new WebException("Cannot connect to server.");
             }
-            string content = reader.ReadToEnd();
-            reader.Close();
+            string content;
+            using (reader)
+            {
+                content = reader.ReadToEnd();
+            }
 
             JObject json;
             // A body that is not JSON is reported as a connection problem.

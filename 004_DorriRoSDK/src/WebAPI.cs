@@ -83,10 +83,10 @@ namespace DorriRo_SDK
         protected string GetRequest(string url)
         {
             url = AddTimestamp(url);
-            var reader = NetworkUtils.ReadPage(url, 10, authorizationToken);
-            string content = reader.ReadToEnd();
-            reader.Close();
-            return content;
+            using (var reader = NetworkUtils.ReadPage(url, 10, authorizationToken))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         protected string PostRequest(string url, NameValueCollection data)
@@ -213,7 +213,7 @@ namespace DorriRo_SDK
 
         /// <summary>
         /// Tries the shared offline copy first and falls back to the per-user copy; if both fail,
-        /// empty content goes to the JSON parser.
+        /// the per-user copy's error is thrown.
         /// </summary>
         public List<Story> GetStoriesOffline()
         {
@@ -235,6 +235,7 @@ namespace DorriRo_SDK
                 catch (Exception ex)
                 {
                     Trace.WriteLine(ex.Message);
+                    throw;
                 }
             }
 
@@ -255,9 +256,10 @@ namespace DorriRo_SDK
             {
                 try
                 {
-                    var writer = new StreamWriter(Globals.Instance.MyOfflineStoryFile);
-                    writer.Write(content);
-                    writer.Close();
+                    using (var writer = new StreamWriter(Globals.Instance.MyOfflineStoryFile))
+                    {
+                        writer.Write(content);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -266,9 +268,10 @@ namespace DorriRo_SDK
 
                 try
                 {
-                    var writer = new StreamWriter(Globals.Instance.CommonOfflineStoryFile);
-                    writer.Write(content);
-                    writer.Close();
+                    using (var writer = new StreamWriter(Globals.Instance.CommonOfflineStoryFile))
+                    {
+                        writer.Write(content);
+                    }
                 }
                 catch (Exception)
                 {
