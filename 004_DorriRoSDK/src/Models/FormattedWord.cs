@@ -65,6 +65,8 @@ namespace DorriRo_SDK.Models
         public void ParseChinese(string content)
         {
             this.word = "";
+            characterStyles.Clear();
+            pinyins.Clear();
             Stack<CharacterStyle> stack = new Stack<CharacterStyle>();
             stack.Push(new CharacterStyle() { IsDefaultColor = true });
             var currentStyle = stack.Peek();
@@ -108,6 +110,8 @@ namespace DorriRo_SDK.Models
         {
             int index = 0;
             this.word = "";
+            characterStyles.Clear();
+            pinyins.Clear();
             Stack<CharacterStyle> stack = new Stack<CharacterStyle>();
             stack.Push(new CharacterStyle() { IsDefaultColor = true });
             var currentStyle = stack.Peek();
