@@ -645,11 +645,11 @@ namespace NewsMakerEffects
                                                         SelectedDuration.TotalSeconds);
 
                 // The graph is destroyed and the tracks are rebuilt before the sources are set
-                // again; only 4 tracks are added here, against 8 in the constructor.
+                // again; the same 8 tracks as in the constructor are added here.
                 audioTimeline.DestroyGraph();
                 audioTimeline.RemoveAllTracks();
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 8; i++)
                     audioTimeline.AddAudioTrack();
 
                 if (audioTracks.Count > 0)
@@ -1043,21 +1043,27 @@ namespace NewsMakerEffects
                         webcamLayer.EffectEngine.Detach();
 
                     webcamPlaybackLayer.EffectEngine = webcamLayer.EffectEngine;
-                    webcamPlaybackLayer.EffectEngine.ParentLayer = webcamPlaybackLayer;
-                    webcamPlaybackLayer.UpdateEngineSize();
+                    if (webcamPlaybackLayer.EffectEngine != null)
+                    {
+                        webcamPlaybackLayer.EffectEngine.ParentLayer = webcamPlaybackLayer;
+                        webcamPlaybackLayer.UpdateEngineSize();
 
-                    webcamPlaybackLayer.EffectEngine.Attach(webcamPlaybackLayer.RootEffectElem);
+                        webcamPlaybackLayer.EffectEngine.Attach(webcamPlaybackLayer.RootEffectElem);
+                    }
                 }
                 else if (!value && webcamLayer != null && webcamPlaybackLayer != null)
                 {
                     if (webcamPlaybackLayer.EffectEngine != null)
                         webcamPlaybackLayer.EffectEngine.Detach();
 
-                    // This assumes the webcam layer still has its effect engine, which the handoff
-                    // into playback keeps from before.
-                    webcamLayer.EffectEngine.ParentLayer = webcamLayer;
-                    webcamLayer.UpdateEngineSize();
-                    webcamLayer.EffectEngine.Attach(webcamLayer.RootEffectElem);
+                    // The webcam layer still has its effect engine, if it had one, since the handoff
+                    // into playback keeps it from before.
+                    if (webcamLayer.EffectEngine != null)
+                    {
+                        webcamLayer.EffectEngine.ParentLayer = webcamLayer;
+                        webcamLayer.UpdateEngineSize();
+                        webcamLayer.EffectEngine.Attach(webcamLayer.RootEffectElem);
+                    }
                 }
             }
         }
@@ -1074,11 +1080,6 @@ namespace NewsMakerEffects
 
             if (PlaybackMode)
             {
-                // In manual sync the storyboard runs at a tenth of its speed; Update seeks it to
-                // the real time.
-                if (manualSync)
-                    PlaybackStoryboard.SetSpeedRatio(0.1);
-
                 // Resume is used only after a pause; from Stopped the storyboard begins again, and
                 // calling Run while running does nothing.
                 if (state == EngineState.Paused)
@@ -1089,6 +1090,11 @@ namespace NewsMakerEffects
                 {
                     PlaybackStoryboard.Begin(grid, true);
                 }
+
+                // In manual sync the storyboard runs at a tenth of its speed; Update seeks it to
+                // the real time. The ratio is set on the clock that Begin made on the grid.
+                if (manualSync)
+                    PlaybackStoryboard.SetSpeedRatio(grid, 0.1);
             }
             else
             {

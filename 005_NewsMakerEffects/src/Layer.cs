@@ -455,6 +455,10 @@ namespace NewsMakerEffects
                     // height by clearing it back to NaN.
                     rootElem.Width = Double.NaN;
                 }
+                else if (horizontal == "right")
+                {
+                    rootElem.HorizontalAlignment = HorizontalAlignment.Right;
+                }
 
                 string vertical = (xAlign.Attribute("vertical") != null) ? xAlign.Attribute("vertical").Value : "";
                 if (vertical == "stretch")
@@ -532,8 +536,8 @@ namespace NewsMakerEffects
         /// </summary>
         public virtual void Rotate(bool ccw)
         {
-            // Always steps clockwise: 0, 90, 180, 270, then back to 0.
-            rotation += 90;
+            // Steps clockwise 0, 90, 180, 270, then back to 0; ccw steps the other way.
+            rotation += ccw ? 270 : 90;
             rotation = rotation % 360;
             rootElem.LayoutTransform = new RotateTransform(rotation);
         }

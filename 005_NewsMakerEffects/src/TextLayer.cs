@@ -96,7 +96,7 @@ namespace NewsMakerEffects
             tb.FontWeight = FontWeights.SemiBold;
             tb.Margin = new Thickness(2);
             tb.FontSize = 14;
-            tb.Visibility = Visibility.Collapsed;
+            tb.Visibility = Visibility.Hidden;
             tb.FontFamily = new FontFamily("Century Gothic");
             tb.KeyDown += new KeyEventHandler(tb_KeyDown);
 
@@ -166,7 +166,7 @@ namespace NewsMakerEffects
             else if (isMoving)
             {
                 txt.Visibility = Visibility.Visible;
-                tb.Visibility = Visibility.Collapsed;
+                tb.Visibility = Visibility.Hidden;
             }
         }
 
@@ -178,18 +178,20 @@ namespace NewsMakerEffects
                 Trace.WriteLine("txt Height: " + txt.Height + " " + txt.ActualHeight);
                 Trace.WriteLine("scrollable Height: " + scroller.ScrollableHeight + " viewport: " + scroller.ViewportHeight);
                 dirty = true;
-                // In pagination style, the pages are rebuilt from the new text straight away.
+                // In pagination style, the pages are rebuilt from the new text straight away;
+                // the resize timer rebuilds the animation again once the new text is laid out.
                 if (animStyle == "Pagination")
                 {
                     UpdateAnim();
                 }
+                resizeTimer.Start();
             }
             else
             {
                 tb.Text = orgText;
             }
 
-            tb.Visibility = Visibility.Collapsed;
+            tb.Visibility = Visibility.Hidden;
             txt.Visibility = Visibility.Visible;
         }
 
@@ -412,7 +414,8 @@ namespace NewsMakerEffects
         {
             base.Deselect();
             // Leaving the layer applies any pending edit, in the same way as pressing Return.
-            EscapeEditMode(true);
+            if (EditMode)
+                EscapeEditMode(true);
         }
 
         public void CreatePlaybackAnim()
@@ -471,7 +474,7 @@ namespace NewsMakerEffects
         {
             get
             {
-                return text;
+                return txt.Text;
             }
             set
             {
