@@ -88,8 +88,8 @@ namespace WPFEffects
         public double End { get { return Start + SelectedDuration.TotalSeconds; } }
         WriteableBitmap webcamFrame, faceFrame;
         /// <summary>
-        /// Pushes each new frame to every webcam layer, so layers added later get no frame until
-        /// the next assignment.
+        /// Pushes each new frame to every webcam layer; a layer added later starts on the current
+        /// frame.
         /// </summary>
         public WriteableBitmap WebcamFrame
         {
@@ -198,9 +198,12 @@ namespace WPFEffects
                         webcamLayer.EffectEngine.Detach();
 
                     videoPlaybackLayer.EffectEngine = webcamLayer.EffectEngine;
-                    videoPlaybackLayer.EffectEngine.ParentLayer = videoPlaybackLayer;
-                    videoPlaybackLayer.UpdateEngineSize();
-                    videoPlaybackLayer.EffectEngine.Attach(videoPlaybackLayer.RootEffectElem);
+                    if (videoPlaybackLayer.EffectEngine != null)
+                    {
+                        videoPlaybackLayer.EffectEngine.ParentLayer = videoPlaybackLayer;
+                        videoPlaybackLayer.UpdateEngineSize();
+                        videoPlaybackLayer.EffectEngine.Attach(videoPlaybackLayer.RootEffectElem);
+                    }
                 }
                 else
                     if (!value && webcamLayer != null && videoPlaybackLayer != null)
@@ -208,9 +211,12 @@ namespace WPFEffects
                         if (videoPlaybackLayer.EffectEngine != null)
                             videoPlaybackLayer.EffectEngine.Detach();
 
-                        webcamLayer.EffectEngine.ParentLayer = webcamLayer;
-                        webcamLayer.UpdateEngineSize();
-                        webcamLayer.EffectEngine.Attach(webcamLayer.RootEffectElem);
+                        if (webcamLayer.EffectEngine != null)
+                        {
+                            webcamLayer.EffectEngine.ParentLayer = webcamLayer;
+                            webcamLayer.UpdateEngineSize();
+                            webcamLayer.EffectEngine.Attach(webcamLayer.RootEffectElem);
+                        }
                     }
             }
         }
@@ -618,7 +624,7 @@ namespace WPFEffects
 
                 audioTimeline.DestroyGraph();
                 audioTimeline.RemoveAllTracks();
-                
+                audioTimeline.DestroyTimeline();
 
                 audioTimeline = new TimelineBuilderNET();
                 audioTimeline.CreateTimeline(256, 256, 25, 25);
@@ -968,14 +974,14 @@ namespace WPFEffects
             if (state == EngineState.Run) return;
             if (PlaybackMode)
             {
-                // Manual sync runs the storyboard at a tenth of normal speed; Update then seeks it
-                // to the exact time.
-                if (manualSync) PlaybackStoryboard.SetSpeedRatio(grid, 0.1);
                 if (state == EngineState.Paused) PlaybackStoryboard.Resume(grid);
                 else if (state == EngineState.Stopped)
                 {
                     PlaybackStoryboard.Begin(grid, true);
                 }
+                // Manual sync runs the storyboard at a tenth of normal speed; Update then seeks it
+                // to the exact time. The ratio is set once the storyboard has begun.
+                if (manualSync) PlaybackStoryboard.SetSpeedRatio(grid, 0.1);
             }
             else Storyboard.Begin(grid, true);
 

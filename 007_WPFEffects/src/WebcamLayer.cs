@@ -79,8 +79,8 @@ namespace WPFEffects
             {
                 // Fits the image to the root while keeping its aspect ratio. For a 640x480 source
                 // in a 400x400 root, the scaled width would be 533 at full height, which is wider
-                // than 400, so it uses height 400 and width 533.
-                if (rootElem.Height * image.Source.Width / image.Source.Height >= rootElem.Width)
+                // than 400, so it uses width 400 and height 300.
+                if (rootElem.Height * image.Source.Width / image.Source.Height <= rootElem.Width)
                 {
                     image.Height = rootElem.Height;
                     image.Width = rootElem.Height * image.Source.Width / image.Source.Height;
