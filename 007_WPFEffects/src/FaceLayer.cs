@@ -169,17 +169,18 @@ namespace WPFEffects
         public bool DoPublish(string outputFile, IProgressUI ui, bool quietMode = false)
         {
             if (engines.Count == 0) return false;
+            currentIndex = 0;
 
             // Listen to publish complete event
             bool publishCompleted = false;
             BranoVio.GraphCompletedEventHandler handler = () => { publishCompleted = true; };
-            // The handler is removed after publishing, so repeated publishes do not pile up
-            // subscribers.
-            timelineBuilder.OnGraphCompleted += handler;
 
             timelineBuilder.BuildTranscodeGraph(outputFile, frameProcessor);
             // Clocks are linked only after the transcode graph exists.
             SetSyncClocks();
+            // The handler is added once the graph is built and removed after publishing, so
+            // repeated publishes do not pile up subscribers.
+            timelineBuilder.OnGraphCompleted += handler;
 
             var duration = timelineBuilder.GetDuration();
             System.Diagnostics.Trace.WriteLine("publish duration: " + duration);

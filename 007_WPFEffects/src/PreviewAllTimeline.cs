@@ -75,21 +75,20 @@ namespace WPFEffects
                         Completed(null, null);
                     Stop();
                 }
+            }
 
-                // Music is switched only inside this branch, when the position passes the current
-                // engine's end.
-                if (currentMusicPlayer != null && position > currentMusicPlayer.End)
-                {
-                    currentMusicPlayer.Stop();
-                    currentMusicPlayer = null;
-                }
+            // Music is switched on its own, when the position passes the current player's end.
+            if (currentMusicPlayer != null && position > currentMusicPlayer.End)
+            {
+                currentMusicPlayer.Stop();
+                currentMusicPlayer = null;
+            }
 
-                if (currentMusicPlayer == null)
-                {
-                    this.SelectCurrentMusic();
-                    if (currentMusicPlayer != null)
-                        currentMusicPlayer.Run();
-                }
+            if (currentMusicPlayer == null)
+            {
+                this.SelectCurrentMusic();
+                if (currentMusicPlayer != null)
+                    currentMusicPlayer.Run();
             }
 
 
@@ -149,10 +148,16 @@ namespace WPFEffects
             }
 
             engines[0].Show();
+            currentIndex = 0;
 
             this.startTime = DateTime.Now;
             this.position = engines[0].Start;
 
+            if (currentMusicPlayer != null)
+            {
+                currentMusicPlayer.Stop();
+                currentMusicPlayer.Seek(0);
+            }
             SelectCurrentMusic();
         }
 
