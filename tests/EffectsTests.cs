@@ -39,5 +39,12 @@ namespace DorriRo.Tests
             Assert.Equal("你好。", TextUtils.ExtractChineseWords("你(ni)好(hao)。", out pinyins));
             Assert.Equal(new[] { "ni", "hao", "" }, pinyins);
         }
+
+        // Words on two lines or split by a tab count one each.
+        [Fact]
+        public void WordsCountAcrossLineBreaksAndTabs()
+        {
+            Assert.Equal(4, TextUtils.CountWords("The fox\nran.\tHome", false));
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace WPFEffects.Utils
 
         /// <summary>
         /// For Chinese, counts characters with pinyin and newlines removed. For other text, counts
-        /// non-empty tokens between spaces and punctuation.
+        /// non-empty tokens between spaces, line breaks, tabs and punctuation.
         /// </summary>
         public static int CountWords(string content, bool isChinese)
         {
@@ -68,7 +68,7 @@ namespace WPFEffects.Utils
             else
             {
                 int count = 0;
-                foreach (var token in content.Split(new char[] { ' ', ':', ';', ',', '.', '?', '!', '\"', '(', ')' }))
+                foreach (var token in content.Split(new char[] { ' ', '\n', '\r', '\t', ':', ';', ',', '.', '?', '!', '\"', '(', ')' }))
                 {
                     if (token != "")
                     {
