@@ -303,12 +303,13 @@ namespace WPFEffects
                         // Words beyond the supplied timings keep -1 and are never lit by timing.
                         if (wordCounter < startingTimes.Count)
                         {
-                            // Splits the word's span into length+1 steps, so the last letter
+                            // Splits the word's span into one step per block added plus one (a
+                            // block per letter, or per syllable in Malay), so the last block
                             // lights one step before the word's end time. With start 1000, end
                             // 1600 and a 5-letter word, the step is 600/6 = 100 and the letters
                             // get 1000, 1100, 1200, 1300, 1400. The division is on integers.
-                            int charTime = ((endingTimes[wordCounter] - startingTimes[wordCounter]) / (textSegment.Length+1));
-                            for (int k = 0; k < textSegment.Length; k++)
+                            int charTime = ((endingTimes[wordCounter] - startingTimes[wordCounter]) / (textBlocks.Count - firstBlock + 1));
+                            for (int k = 0; firstBlock + k < textBlocks.Count; k++)
                             {
                                 charsTiming[firstBlock + k] = startingTimes[wordCounter] + charTime * k;
                             }
@@ -412,6 +413,8 @@ namespace WPFEffects
                     subPanel = new MySubTextPanel(language, font, baseFontSize);
                     subPanel.HorizontalAlignment = HorizontalAlignment.Stretch;
                     this.Children.Add(subPanel);
+                    // A line break has no text block and no timing pair.
+                    continue;
                 }
                 else
                 {
@@ -451,7 +454,7 @@ namespace WPFEffects
                 // "你好。" the times are 0, 500 and 500.
                 if (wordsTiming.Count > 0)
                 {
-                    this.charsTiming[i] = wordsTiming[iTiming];
+                    this.charsTiming[this.textBlocks.Count - 1] = wordsTiming[iTiming];
 
                     if (i + 1 < chars.Length)
                     {
