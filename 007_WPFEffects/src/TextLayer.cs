@@ -177,9 +177,10 @@ namespace WPFEffects {
 
         public void MoveToBottom(double marginBottom = 0, double marginSide = 0)
         {
-            // The top margin places the layer at a fraction of the grid height from the top.
-            // Example: marginBottom 0.2 on a 500 px grid gives a 400 px top margin.
-            rootElem.Margin = new Thickness(marginSide * engine.Grid.Width, (1 - marginBottom) * engine.Grid.Height, 0, 0);
+            // The top margin places the layer's bottom edge at a fraction of the grid height from
+            // the bottom. Example: marginBottom 0.2 on a 500 px grid with a 100 px layer gives a
+            // 300 px top margin.
+            rootElem.Margin = new Thickness(marginSide * engine.Grid.Width, (1 - marginBottom) * engine.Grid.Height - rootElem.ActualHeight, 0, 0);
             rootElem.Width = engine.Grid.Width * (1 - 2 * marginSide);
         }
 
@@ -257,6 +258,13 @@ namespace WPFEffects {
 
 
         private void scroller_LayoutUpdated(object sender, EventArgs e) {
+            // Edited text changes the scrolled height without a resize; the scroll is rebuilt
+            // once the new height is laid out.
+            double scrollAmount = scroller.ViewportHeight + scroller.ScrollableHeight;
+            if (multiLineMode && animStyle == "Scroll" && scrollAmount != lastScrollAmount) {
+                lastScrollAmount = scrollAmount;
+                UpdateAnim();
+            }
         }
 
 		public override void Initialize(System.Xml.Linq.XElement xLayer) {
@@ -303,8 +311,8 @@ namespace WPFEffects {
 				Trace.WriteLine("scrollable Height: " + scroller.ScrollableHeight + " viewport: " + scroller.ViewportHeight);
 
 				dirty = true;
-				// Only pagination depends on the text content; scroll timing is rebuilt on resize
-				// instead.
+				// Pagination is rebuilt here; the scroll is rebuilt by the scroller's layout hook
+				// once the new text is measured.
 				if (animStyle == "Pagination") {
 					UpdateAnim();
 				}
@@ -474,7 +482,8 @@ namespace WPFEffects {
 
 		public override void Deselect() {
 			base.Deselect();
-			EscapeEditMode(true);
+			if (EditMode)
+				EscapeEditMode(true);
 		}
 
 		public void CreatePlaybackAnim() {
