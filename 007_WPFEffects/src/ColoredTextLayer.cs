@@ -68,7 +68,7 @@ namespace WPFEffects {
             rootElem.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
             // The layer is pinned to the bottom edge, so marginBottom is a fraction of the grid
             // height measured from the bottom. Example: 0.1 on 600 px gives 60 px.
-            rootElem.Margin = new Thickness(marginSide * engine.Grid.Width, 0, 0, marginBottom * engine.Grid.Height);
+            rootElem.Margin = new Thickness(marginSide * engine.Grid.Width, 0, marginSide * engine.Grid.Width, marginBottom * engine.Grid.Height);
             // The width is shrunk by the side margin on both sides. Example: marginSide 0.05 gives
             // 90% of the grid width.
             rootElem.Width = engine.Grid.Width * (1 - 2 * marginSide);

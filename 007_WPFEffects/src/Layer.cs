@@ -226,8 +226,6 @@ namespace WPFEffects
             }
             xLayer.Add(xSize);
 
-            // Center alignment enters this block but writes no attribute, so it is saved as an
-            // empty align element and loads back as top-left.
             if (rootElem.HorizontalAlignment != HorizontalAlignment.Left || rootElem.VerticalAlignment != VerticalAlignment.Top)
             {
                 XElement xAlign = new XElement("align");
@@ -241,6 +239,10 @@ namespace WPFEffects
                     {
                         xAlign.SetAttributeValue("horizontal", "stretch");
                     }
+                    else if (rootElem.HorizontalAlignment == HorizontalAlignment.Center)
+                    {
+                        xAlign.SetAttributeValue("horizontal", "center");
+                    }
                 }
                 if (rootElem.VerticalAlignment != VerticalAlignment.Top)
                 {
@@ -251,6 +253,10 @@ namespace WPFEffects
                     else if (rootElem.VerticalAlignment == VerticalAlignment.Stretch)
                     {
                         xAlign.SetAttributeValue("vertical", "stretch");
+                    }
+                    else if (rootElem.VerticalAlignment == VerticalAlignment.Center)
+                    {
+                        xAlign.SetAttributeValue("vertical", "center");
                     }
                 }
                 xLayer.Add(xAlign);
@@ -432,7 +438,8 @@ namespace WPFEffects
                         animation.KeyFrames.Add(new SplineThicknessKeyFrame(value, keyTime));
                     }
 
-                    playbackStoryboard.Children.Add(animation);
+                    animStoryboard.Children.Add(animation);
+                    playbackStoryboard.Children.Add(animStoryboard);
                 }
 
                 // Fill defaults to holding the end value. Only "stop" returns the property to its
@@ -535,11 +542,12 @@ namespace WPFEffects
         }
         
         /// <summary>
-        /// Each call adds 90 degrees and wraps at 360, giving 0, 90, 180, 270, 0.
+        /// Each call turns 90 degrees, clockwise or with ccw counterclockwise, and wraps at 360,
+        /// giving 0, 90, 180, 270, 0 (or 0, 270, 180, 90, 0).
         /// </summary>
         public virtual void Rotate(bool ccw)
         {
-            rotation = (rotation + 90.0) % 360.0;
+            rotation = (rotation + (ccw ? 270.0 : 90.0)) % 360.0;
             rootElem.LayoutTransform = new RotateTransform(rotation);
         }
 
