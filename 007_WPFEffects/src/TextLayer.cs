@@ -311,9 +311,10 @@ namespace WPFEffects {
 				Trace.WriteLine("scrollable Height: " + scroller.ScrollableHeight + " viewport: " + scroller.ViewportHeight);
 
 				dirty = true;
-				// Pagination is rebuilt here; the scroll is rebuilt by the scroller's layout hook
-				// once the new text is measured.
+				// Pagination is rebuilt here, on the new text's measured height; the scroll is
+				// rebuilt by the scroller's layout hook once the new text is measured.
 				if (animStyle == "Pagination") {
+					scroller.UpdateLayout();
 					UpdateAnim();
 				}
 			} else {
