@@ -285,6 +285,8 @@ namespace DorriRo_3.ViewModels
 
             ProjectSync projectSync = new ProjectSync(remoteProject, savePath);
             projectSync.DownloadAndTranscode(worker, null);
+            if (worker.CancellationPending)
+                return;
             project = new Project(story, savePath);
             project.Load(Account.Instance.PhotoUnknown);
         }
@@ -443,6 +445,13 @@ namespace DorriRo_3.ViewModels
                 }
                 BackgroundMusicPlayer backgroundMusicPlayer = new BackgroundMusicPlayer(continuousEngines[0].BackgroundAudioTracks[1].FileName, continuousEngines[0].Start, continuousEngines.Last().End, volumeEnvelope);
                 this.timeline.BackgroundMusicPlayers.Add(backgroundMusicPlayer);
+
+                // Disable built-in music track to allow crossfading.
+                foreach (Engine engine in continuousEngines)
+                {
+                    engine.DisableMusic = true;
+                    engine.RebuildBackgroundAudio();
+                }
             }
             continuousEngines.Clear();
             Trace.WriteLine("timeline Duration: " + this.timeline.Duration);
