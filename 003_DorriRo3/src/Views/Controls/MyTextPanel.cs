@@ -23,8 +23,8 @@ namespace DorriRo_3.Views.Controls
     {
         private List<TextBlock> textBlocks = new List<TextBlock>();
         /// <summary>
-        /// One slot per character of content, filled with -1; StartWordsPlayback only starts the
-        /// timer when at least one slot is positive.
+        /// One slot per character of content, -1 but where a timed word starts; StartWordsPlayback
+        /// only starts the timer when at least one slot is positive.
         /// </summary>
         private List<int> charsTiming = new List<int>();
         private string language = "en-US";
@@ -178,6 +178,10 @@ namespace DorriRo_3.Views.Controls
                     // alphanumeric
                     while (j < content.Length && IsAlphaNumeric(content[j]))
                     {
+                        // A word starting at a timed position takes that time in the slot of the
+                        // block it becomes, which playback lights by the same index.
+                        if (wordPos.Contains(j))
+                            charsTiming[textBlocks.Count + line.Length] = wordTimings[wordPos.IndexOf(j)];
                         line += content[j];
                         // Each character keeps its own style. Because a '[' does not flush line,
                         // "wo[b]rd" still becomes one word "word" with a bold "rd".
@@ -431,7 +435,7 @@ namespace DorriRo_3.Views.Controls
                 myColorAnimation.To = Colors.Transparent;
                 myColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(4000));
                 shadow.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
-                for (int i = currentChar; i < charsTiming.Count; i++)
+                for (int i = currentChar; i < charsTiming.Count && i < textBlocks.Count; i++)
                 {
                     textBlocks[i].Background = shadow;
                 }
