@@ -23,6 +23,7 @@ namespace DorriRo_3.Views
 
         private PageChannelViewModel vm = new PageChannelViewModel();
         private FeedAPI api = new FeedAPI();
+        private BackgroundWorker feedsWorker = new BackgroundWorker();
 
         public PageChannel()
         {
@@ -70,6 +71,13 @@ namespace DorriRo_3.Views
             // handle auto playing
             if (app.AutoVideoID > 0)
             {
+                // The lookup waits for the videos that Enter started loading, if the page is
+                // still shown then.
+                if (feedsWorker.IsBusy)
+                {
+                    feedsWorker.RunWorkerCompleted += (s0, e0) => { if (this.IsEnabled) Entered(); };
+                    return;
+                }
                 // Only videos already in vm.Feeds are searched; with no match SelectedFeed becomes
                 // null.
                 Feed f = vm.Feeds.Where(feed => feed.VideoID == app.AutoVideoID).FirstOrDefault();
@@ -129,8 +137,11 @@ namespace DorriRo_3.Views
 
             List<Feed> feeds = new List<Feed>();
 
-            // use background thread for get list of videos
-            BackgroundWorker worker = new BackgroundWorker();
+            // use background thread for get list of videos; each load has its own worker and
+            // FeedAPI, so a load that a newer one replaced shows nothing and leaves the newer
+            // cursor alone
+            BackgroundWorker worker = feedsWorker = new BackgroundWorker();
+            FeedAPI feedAPI = api = new FeedAPI();
 
             // get needed parameters for getFeed request
             int selectedFeedGroupId = this.listFeedGroup.SelectedIndex;
@@ -147,19 +158,25 @@ namespace DorriRo_3.Views
             {
                 // get videos
                 if (selectedFeedGroupId == 0)  // all video
-                    feeds = api.GetAllFeeds();
+                    feeds = feedAPI.GetAllFeeds();
                 else if (selectedFeedGroupId == 1)  // my video
-                    feeds = api.GetMyFeeds();
+                    feeds = feedAPI.GetMyFeeds();
                 else if (selectedFeedGroupId == 2)  // my favorite video
-                    feeds = api.GetFavouriteFeeds();
+                    feeds = feedAPI.GetFavouriteFeeds();
                 else   // my class
-                    feeds = api.GetClassFeeds(feedGroupID);
+                    feeds = feedAPI.GetClassFeeds(feedGroupID);
             };
 
             // The worker was started on the UI thread, so this handler runs there and may update
             // bound view model properties.
             worker.RunWorkerCompleted += (s0, e0) =>
             {
+                if (worker != feedsWorker)
+                    return;
+                // A failed load is reported and leaves the list empty.
+                if (e0.Error != null)
+                    app.HandleException(e0.Error, "GetFeeds", GetMainWindow());
+
                 // bind all videos to screen
                 this.vm.Feeds = new BindingList<Feed>(feeds);
 

@@ -30,9 +30,8 @@ namespace DorriRo_3.Views.Dialogs
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
-            // Setting DialogResult closes the window; it requires the dialog to have been opened
-            // with ShowDialog.
-            this.DialogResult = false;
+            // The wrapper opens this dialog with Show, where setting DialogResult throws.
+            this.Close();
         }
 
 
