@@ -39,12 +39,15 @@ namespace DorriRo_3.ViewModels {
 		public bool OfflineMode {
 			get { return this.offlineMode; }
 			set {
+				// Setting the same mode again changes nothing, so the saved EnterEnabled stays.
+				if (this.offlineMode == value)
+					return;
 				this.offlineMode = value;
 				this.OnPropertyChanged("LoginBackgroundColor");
 				this.OnPropertyChanged("LoginEnabled");
 				if (this.offlineMode) {
 					// Going offline saves EnterEnabled and forces it true, and going back online
-					// restores it. Setting true twice in a row saves true over the earlier value.
+					// restores it.
 					wasEnterEnabled = enterEnabled;
 					EnterEnabled = true;
 				} else {

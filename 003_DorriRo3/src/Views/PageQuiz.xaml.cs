@@ -384,6 +384,8 @@ namespace DorriRo_3.Views
         private void ShowGameOver()
         {
             vm.IsGameOver = true;
+            // The last word's points may still be waiting on the timer, so they are added first.
+            timerAddPoint_Tick(timerAddPoint, EventArgs.Empty);
             vm.CheckHiScore();
 
             // Logging
@@ -392,9 +394,7 @@ namespace DorriRo_3.Views
                 try
                 {
                     ActivityAPI api = new ActivityAPI(Account.Instance.Token, AutoUpdate.Instance.GetCurrentVersion());
-                    // Adds newPoints because the last word's points may still be waiting on the
-                    // timer when the game ends.
-                    api.Log("quiz", app.SelectedStory.ID, (vm.Points + newPoints).ToString() + "/" + vm.MaxPoints.ToString());
+                    api.Log("quiz", app.SelectedStory.ID, vm.Points.ToString() + "/" + vm.MaxPoints.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -513,9 +513,9 @@ namespace DorriRo_3.Views
             try
             {
                 wordPlayer.Stop();
-                // Rewinds whatever wordPlayer last opened. After a Check, that is the buzzer or
-                // rocket sound, not the word.
-                wordPlayer.Position = TimeSpan.FromSeconds(0);
+                // After a Check wordPlayer holds the buzzer or rocket sound, so the word is opened
+                // again.
+                wordPlayer.Open(new Uri(vm.Words[vm.Progress - 1].SoundFile));
                 wordPlayer.Play();
             }
             catch (Exception ex)
