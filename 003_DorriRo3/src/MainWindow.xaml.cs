@@ -116,17 +116,20 @@ namespace DorriRo_3
 							if (!app.OfflineMode)
 							{
 								// Auto-login needs a non-empty stored token. A failure in
-								// GetAccount is ignored and the stories page still opens.
+								// GetAccount is shown and the login page opens instead.
 								if (app.AutoLogin && Account.Instance.Token != "")
 								{
 									try
 									{
 										Account.Instance.GetAccount();
+										GoToPage("stories");
 									}
-									catch (Exception)
+									catch (Exception ex)
 									{
+										MyDialog.ShowDialog("Login", ex.Message, MessageBoxButton.OK, this);
+										this.pageLogin.Enter();
+										pageLogin.Entered();
 									}
-									GoToPage("stories");
 								}
 								else
 								{

@@ -148,8 +148,8 @@ namespace DorriRo_3.Views
                                     try
                                     {
                                         // Directory.Move fails if the target exists, and localPath
-                                        // was created above, so it is removed first. Failures are
-                                        // only traced and loading continues.
+                                        // was created above, so it is removed first. A failure is
+                                        // traced and ends the load with its error.
                                         System.IO.Directory.Delete(localPath, true);
                                         System.IO.Directory.Move(localGuestPath, localPath);
                                         ProjectSync sync = new ProjectSync(remoteProject, localPath);
@@ -158,6 +158,7 @@ namespace DorriRo_3.Views
                                     catch (Exception eex)
                                     {
                                         Trace.WriteLine(eex.Message);
+                                        throw;
                                     }
                                 }
                             }

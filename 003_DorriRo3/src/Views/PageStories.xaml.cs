@@ -107,10 +107,10 @@ namespace DorriRo_3.Views
                 lastTime = DateTime.Now;
                 try
                 {
-                    this.incomingProjects = projectAPI.GetInvitedProjects();
+                    e.Result = projectAPI.GetInvitedProjects();
                     // Polling ends once any invitation arrives. A failed call is traced and
                     // polling continues.
-                    if (this.incomingProjects.Count > 0)
+                    if (((List<RemoteProject>)e.Result).Count > 0)
                         break;
                 }
                 catch (Exception ex) { Trace.WriteLine(ex.ToString()); };
@@ -119,9 +119,12 @@ namespace DorriRo_3.Views
 
         /// <summary>
         /// A poll cancelled by a refused move that ends after the page was taken back starts again.
+        /// Invitations polled after Leave are dropped with the poll.
         /// </summary>
         private void workerPoll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (this.IsEnabled && e.Error == null && e.Result != null)
+                this.incomingProjects = (List<RemoteProject>)e.Result;
             if (this.IsEnabled && this.incomingProjects.Count == 0)
                 workerPoll.RunWorkerAsync();
         }
@@ -226,8 +229,8 @@ namespace DorriRo_3.Views
             // FirstOrDefault leaves SelectedStory null when no story has that FileID.
             if (app.AutoStory != "") // auto story, enter from the first project
                 app.SelectedStory = app.Stories.Where(story => story.FileID == app.AutoStory).FirstOrDefault();
-            // AutoActivity takes precedence over AutoChannel.
-            if (app.AutoActivity != "") // auto story, enter from activity
+            // AutoActivity, with its story found, takes precedence over AutoChannel.
+            if (app.AutoActivity != "" && app.SelectedStory != null) // auto story, enter from activity
                 this.SelectActivity(app.AutoActivity);
             else if (app.AutoChannel) // auto channel, enter from channel
                 GetMainWindow().GoToPage("channel");

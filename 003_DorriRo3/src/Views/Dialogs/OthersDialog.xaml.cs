@@ -69,7 +69,7 @@ namespace DorriRo_3.Views.Dialogs
             DialogResult = false;
         }
 
-        private void UpdateCasting()
+        private bool UpdateCasting()
         {
             try
             {
@@ -82,10 +82,12 @@ namespace DorriRo_3.Views.Dialogs
                     this.snapshot.SaveAs(casting.PhotoFile);
                     casting.Photo = this.snapshot;
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 app.HandleException(ex, "UpdateCasting", this);
+                return false;
             }
         }
 
@@ -101,7 +103,9 @@ namespace DorriRo_3.Views.Dialogs
                 }
             }
 
-            UpdateCasting();
+            // A photo that could not be saved keeps the dialog open.
+            if (!UpdateCasting())
+                return;
 
             app.StopCamera();
             DialogResult = true;
@@ -142,6 +146,13 @@ namespace DorriRo_3.Views.Dialogs
         {
             this.isBack = true;
             this.DialogResult = false;
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Back and the window's close button close the dialog too, so the camera stops
+            // however it closes.
+            app.StopCamera();
         }
     }
 }

@@ -61,11 +61,14 @@ namespace DorriRo_3.Views.Dialogs
 
         /// <summary>
         /// Runs after DoWork, on the thread that started the worker. The list reaches the view
-        /// model only here, so the binding first sees it once DoWork has filled it.
+        /// model only here, so the binding first sees it once DoWork has filled it. An error that
+        /// ended DoWork is shown.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             vm.Loading = false;
+            if (e.Error != null)
+                app.HandleException(e.Error, "Load Projects", this);
             vm.Projects = projects;
 
             // Distinct loads each story image once when several projects share a story.
@@ -259,9 +262,9 @@ namespace DorriRo_3.Views.Dialogs
                 Project project = Project.FromRemote(rp, app.SelectedStory, localPath);
                 selectedProject = project;
             } else {
-                // The "Guest" prefix is what LoadOfflineProjects looks for. The stamp has minute
-                // resolution, so two guest projects made in the same minute share one folder.
-                string projname = "Guest " + DateTime.Now.ToString("yyyy-MM-dd HHmm");
+                // The "Guest" prefix is what LoadOfflineProjects looks for. The stamp has second
+                // resolution, so two guest projects made in the same minute get their own folders.
+                string projname = "Guest " + DateTime.Now.ToString("yyyy-MM-dd HHmmss");
                 string localPath = Path.Combine(Settings.Instance.SavePath, projname);
                 Project project = new Project(app.SelectedStory, localPath);
                 project.Name = projname;

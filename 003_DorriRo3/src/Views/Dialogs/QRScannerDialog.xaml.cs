@@ -78,5 +78,11 @@ namespace DorriRo_3.Views.Dialogs {
 				this.DialogResult = false;
 			}
 		}
+
+		private void Window_Closed(object sender, EventArgs e) {
+			// However the dialog closes, the camera stops and no frame reaches it any more.
+			app.StopCamera();
+			app.GraphBuilder.FrameObserver.FrameUpdated -= FrameObserver_FrameUpdated;
+		}
 	}
 }
