@@ -81,6 +81,8 @@ namespace DorriRo_3.ViewModels
 
             ProjectSync projectSync = new ProjectSync(remoteProject, savePath);
             projectSync.DownloadAndTranscode(worker);
+            if (worker.CancellationPending)
+                return;
 
             speakProject = new Project();
             speakProject.Load(story.SpeakProjectFile);

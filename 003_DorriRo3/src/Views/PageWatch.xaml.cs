@@ -233,6 +233,8 @@ namespace DorriRo_3.Views
                     activityAPI.Log("video", story.ID, "");
 
                     vm.DownloadStoryAndProject(story, remoteProject, worker);
+                    if (worker.CancellationPending)
+                        return;
 
                     worker.ReportProgress(0, "Rendering video");
 
@@ -247,7 +249,8 @@ namespace DorriRo_3.Views
 
                     return;
                 }
-
+                if (form.IsCancelled)
+                    return;
 
                 downloaded = true;
 
