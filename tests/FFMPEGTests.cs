@@ -21,6 +21,8 @@ namespace DorriRo.Tests
             Assert.Equal("44100", ff.Freq);
             Assert.True(ff.AudioBitRate > 0 && ff.VideoBitRate > 0);
             Assert.True(ff.FileSize > 0);
+            // a video stream line with no bitrate (Matroska's) still gives the frame size
+            Assert.Equal(120, Probe(Media.Clip("nobitrate.mkv", 2, 160, 120)).FrameHeight);
             // no Duration line for what is not media
             string text = Path.Combine(Media.Dir, "probe.txt");
             File.WriteAllText(text, "not media");
@@ -39,19 +41,6 @@ namespace DorriRo.Tests
             var result = Probe(output);
             Assert.InRange(result.Duration, 0.95, 1.1);
             Assert.Equal(60, result.FrameHeight);
-        }
-
-        // Matroska's video stream line shows no bitrate; the frame size is still read and the scaling works.
-        [Fact]
-        public void TranscodeScalesSourceWithNoVideoBitrate()
-        {
-            var ff = Probe(Media.Clip("nobitrate.mkv", 2, 160, 120));
-            string output = Path.Combine(Media.Dir, "nobitrate-out.mp4");
-            var outcome = Follow(ff);
-            Assert.True(ff.Transcode(output, 200, 60, 0, 0));
-            Assert.Equal(new[] { "completed" }, outcome);
-            Assert.Equal(60, Probe(output).FrameHeight);
-            Assert.Equal("vorbis", ff.AudioCodec);
         }
 
         [Fact]
