@@ -1,4 +1,4 @@
-// Stand-in for the maker's file server as 001_FileServerSDK calls it: chunked upload (create, upload_part,
+// Stand-in for the maker's file server as FileServerSDK calls it: chunked upload (create, upload_part,
 // resume), delete, download, and folder listing. Each file is <data>/files/<guid>.json (name, folder, size,
 // created_time) beside <guid>.bin (the bytes received so far).
 using System;

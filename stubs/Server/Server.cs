@@ -1,4 +1,4 @@
-// Stand-in for the maker's servers (the file server that 001_FileServerSDK calls, FileServer.cs, and the web API
+// Stand-in for the maker's servers (the file server that FileServerSDK calls, FileServer.cs, and the web API
 // that 004_DorriRoSDK calls, WebApi.cs), which cannot be had here. One HttpListener on 127.0.0.1; state lives in a
 // data folder.
 // Usage: mono Server.exe <port> [dataFolder]
