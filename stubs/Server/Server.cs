@@ -1,5 +1,5 @@
 // Stand-in for the maker's servers (the file server that FileServerSDK calls, FileServer.cs, and the web API
-// that 004_DorriRoSDK calls, WebApi.cs), which cannot be had here. One HttpListener on 127.0.0.1; state lives in a
+// that DorriRo_SDK calls, WebApi.cs), which cannot be had here. One HttpListener on 127.0.0.1; state lives in a
 // data folder.
 // Usage: mono Server.exe <port> [dataFolder]
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's web API as 004_DorriRoSDK calls it (Globals.ServerURL): sign-in, account, stories and
+// Stand-in for the maker's web API as DorriRo_SDK calls it (Globals.ServerURL): sign-in, account, stories and
 // their files, videos, friends, feeds, projects, the latest version, activity logs and bug reports. State is kept in
 // the data folder: users, classes, stories, projects, videos, activities and bugs (<name>.json, arrays), software.json
 // (the latest version per sku), and stories/ (<FileID>.xml and <FileID>/..., as the app keeps them).
