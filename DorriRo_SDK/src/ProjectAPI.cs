@@ -26,7 +26,7 @@ namespace DorriRo_SDK
         protected string RemoveProjectURL { get { return Globals.Instance.ServerURL + "projects/{0}/remove"; } }
         protected string PublishProjectURL { get { return Globals.Instance.ServerURL + "projects/{0}/publish"; } }
         protected string OpenProjectURL { get { return Globals.Instance.ServerURL + "projects/{0}/open"; } }
-        protected string SetProjectCastingtURL { get { return Globals.Instance.ServerURL + "projects/{0}/casting"; } }
+        protected string SetProjectCastingURL { get { return Globals.Instance.ServerURL + "projects/{0}/casting"; } }
 
 		public ProjectAPI( string token ): base( token ) {}
         
@@ -36,17 +36,17 @@ namespace DorriRo_SDK
             
 			string response = GetRequest( url );
             
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
             
             // A missing "status" or "error" field throws a NullReferenceException rather than this
             // API exception.
-            if( O[ "status" ].ToString() == "ok" )
+            if( json[ "status" ].ToString() == "ok" )
             {
-                return FromJsonToken( O[ "project" ] );
+                return FromJsonToken( json[ "project" ] );
             }
             else // must be error
             {
-                throw new Exception( "GetProject API fail: " + O[ "error" ].ToString() );
+                throw new Exception( "GetProject API fail: " + json[ "error" ].ToString() );
             }
         }
 
@@ -115,12 +115,12 @@ namespace DorriRo_SDK
             string response = GetRequest( url );
 			
             List< RemoteProject > resultList = new List< RemoteProject >();
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
             
-            if( O[ "status" ].ToString() == "ok" )
+            if( json[ "status" ].ToString() == "ok" )
             {
                 // An empty "projects" array yields an empty list, not an error.
-                var items = ( JToken[] ) O[ "projects" ].ToArray();
+                var items = ( JToken[] ) json[ "projects" ].ToArray();
                 foreach( var item in items )
                 {
                     RemoteProject rp = FromJsonToken( item );
@@ -132,7 +132,7 @@ namespace DorriRo_SDK
             }
             else // must be error
             {
-                throw new Exception( "GetProjects API fail: " + O[ "error" ].ToString() );
+                throw new Exception( "GetProjects API fail: " + json[ "error" ].ToString() );
             }
         }
 
@@ -143,11 +143,11 @@ namespace DorriRo_SDK
             string response = GetRequest( url );
 			
             List< RemoteProject > resultList = new List< RemoteProject >();
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
             
-            if( O[ "status" ].ToString() == "ok" )
+            if( json[ "status" ].ToString() == "ok" )
             {
-                var items = ( JToken[] ) O[ "projects" ].ToArray();
+                var items = ( JToken[] ) json[ "projects" ].ToArray();
                 foreach( var item in items )
                 {
                     RemoteProject rp = FromJsonToken( item );
@@ -159,7 +159,7 @@ namespace DorriRo_SDK
             }
             else // must be error
             {
-                throw new Exception( "GetInvitedProjects API fail: " + O[ "error" ].ToString() );
+                throw new Exception( "GetInvitedProjects API fail: " + json[ "error" ].ToString() );
             }
         }
         
@@ -170,29 +170,29 @@ namespace DorriRo_SDK
             data.Add( "project_name", projectName );
             
             string response = PostRequest( CreateProjectURL, data );
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
             
-            if( O[ "status" ].ToString() == "ok" )
+            if( json[ "status" ].ToString() == "ok" )
             {
                 // Owner comes from the local account and both dates are the local clock, since the
                 // create response carries neither.
                 RemoteProject rp = new RemoteProject()
                 {
                     StoryFile = storyFile,
-                    ProjectID = O[ "project_id" ].Value< long >(),
+                    ProjectID = json[ "project_id" ].Value< long >(),
                     Owner = Account.Instance.UserName,
-                    OwnerFullName = O[ "project_owner" ].ToString(),
-                    Name = O[ "project_name" ].ToString(),
+                    OwnerFullName = json[ "project_owner" ].ToString(),
+                    Name = json[ "project_name" ].ToString(),
                     LastUpdated = DateTime.Now,
                     CreationDate = DateTime.Now,
-                    FileServer = O[ "file_server" ].ToString(),
-                    FolderID = O[ "folder_id" ].ToString()
+                    FileServer = json[ "file_server" ].ToString(),
+                    FolderID = json[ "folder_id" ].ToString()
                 };
                 return rp;
             }
             else // must be error
             {
-                throw new Exception( O[ "error" ].ToString() );
+                throw new Exception( json[ "error" ].ToString() );
             }
         }
 
@@ -206,7 +206,7 @@ namespace DorriRo_SDK
             NameValueCollection data = new NameValueCollection();
             string response = PostRequest( url, data );
             System.Diagnostics.Trace.WriteLine("RemoveProject: " + response);
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
         }
         
         public void PublishProject( RemoteProject rp )
@@ -214,7 +214,7 @@ namespace DorriRo_SDK
             string url = string.Format( PublishProjectURL, rp.ProjectID );
             NameValueCollection data = new NameValueCollection();
             string response = PostRequest( url, data );
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
         }
 
         public void OpenProject( RemoteProject rp )
@@ -222,12 +222,12 @@ namespace DorriRo_SDK
             string url = string.Format( OpenProjectURL, rp.ProjectID );
             NameValueCollection data = new NameValueCollection();
             string response = PostRequest( url, data );
-            JObject O = JObject.Parse( response );
+            JObject json = JObject.Parse( response );
         }
         
         public void SetCasting( Project project )
         {
-            string url = string.Format( SetProjectCastingtURL, project.RemoteProject.ProjectID );
+            string url = string.Format( SetProjectCastingURL, project.RemoteProject.ProjectID );
             
             List< string > names = new List< string >( );
             
