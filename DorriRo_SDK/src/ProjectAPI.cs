@@ -120,7 +120,7 @@ namespace DorriRo_SDK
             if( json[ "status" ].ToString() == "ok" )
             {
                 // An empty "projects" array yields an empty list, not an error.
-                var items = ( JToken[] ) json[ "projects" ].ToArray();
+                var items = json[ "projects" ].ToArray();
                 foreach( var item in items )
                 {
                     RemoteProject rp = FromJsonToken( item );
@@ -147,7 +147,7 @@ namespace DorriRo_SDK
             
             if( json[ "status" ].ToString() == "ok" )
             {
-                var items = ( JToken[] ) json[ "projects" ].ToArray();
+                var items = json[ "projects" ].ToArray();
                 foreach( var item in items )
                 {
                     RemoteProject rp = FromJsonToken( item );
