@@ -50,7 +50,7 @@ namespace DorriRo_SDK
                 version = json["version"].ToString(),
                 chksum = json["chksum"].ToString(),
                 url = json["upgrade_url"].ToString(),
-            }; ;
+            };
         }
     }
 }
