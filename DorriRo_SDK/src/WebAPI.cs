@@ -217,11 +217,11 @@ namespace DorriRo_SDK
         /// </summary>
         public List<Story> GetStoriesOffline()
         {
-            string openfilecontent = "";
+            string content = "";
             try
             {
                 var reader = new StreamReader(Globals.Instance.CommonOfflineStoryFile);
-                openfilecontent = reader.ReadToEnd();
+                content = reader.ReadToEnd();
                 reader.Close();
             }
             catch (Exception)
@@ -229,7 +229,7 @@ namespace DorriRo_SDK
                 try
                 {
                     var reader = new StreamReader(Globals.Instance.MyOfflineStoryFile);
-                    openfilecontent = reader.ReadToEnd();
+                    content = reader.ReadToEnd();
                     reader.Close();
                 }
                 catch (Exception ex)
@@ -239,7 +239,7 @@ namespace DorriRo_SDK
                 }
             }
 
-            return GetStories(openfilecontent, true);
+            return GetStories(content, true);
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace DorriRo_SDK
                             ClassName = name,
                         };
 
-                        var photoURL = (string)member.PhotoURL;
+                        var photoURL = member.PhotoURL;
                         var fields = photoURL.Split(new char[] { '/' });
                         // The photo file is named after the last URL segment inside tempDir;
                         // duplicate names across members share the same file.
