@@ -70,25 +70,25 @@ namespace DorriRo_SDK.Models
             Stack<CharacterStyle> stack = new Stack<CharacterStyle>();
             stack.Push(new CharacterStyle() { IsDefaultColor = true });
             var currentStyle = stack.Peek();
-            bool builtPinyin = false;
+            bool inPinyin = false;
             string pinyin = "";
             for (int i = 0; i < content.Length; i++)
             {
                 if (content[i] == '(')
                 {
-                    builtPinyin = true;
+                    inPinyin = true;
                     pinyin = "";
                     continue;
                 }
                 else if (content[i] == ')')
                 {
-                    builtPinyin = false;
+                    inPinyin = false;
                     // A ")" with no "(" still adds an entry and can put pinyin out of step with
                     // the characters.
                     pinyins.Add(pinyin);
                     continue;
                 }
-                else if (builtPinyin)
+                else if (inPinyin)
                 {
                     pinyin += content[i];
                     continue;
@@ -235,15 +235,15 @@ namespace DorriRo_SDK.Models
         {
             var elements = new List<StackPanel>();
             var chars = word;
-            var chinessFont = new FontFamily("SimSun");
+            var chineseFont = new FontFamily("SimSun");
             var englishFont = new FontFamily("Century Gothic");
             for (int i = 0; i < chars.Length; i++)
             {
-                var Panel = new StackPanel();
+                var panel = new StackPanel();
                 var style = characterStyles[i];
                 var textBlock = new TextBlock();
                 textBlock.Text = chars[i].ToString();
-                textBlock.FontFamily = chinessFont;
+                textBlock.FontFamily = chineseFont;
                 textBlock.FontSize = defaultSize + style.FontSizeDelta;
                 textBlock.FontWeight = style.FontWeight;
                 textBlock.FontStyle = style.FontStyle;
@@ -255,7 +255,7 @@ namespace DorriRo_SDK.Models
                 {
                     textBlock.Foreground = new SolidColorBrush(style.Color);
                 }
-                Panel.Children.Add(textBlock);
+                panel.Children.Add(textBlock);
                 // Characters beyond the pinyin count are drawn without pinyin; pinyin is shown at
                 // 35 percent of the base size, for example 14 at size 40.
                 if (pinyins.Count > i)
@@ -266,9 +266,9 @@ namespace DorriRo_SDK.Models
                     pyBlock.FontFamily = englishFont;
                     pyBlock.FontSize = defaultSize * 0.35;
                     pyBlock.Foreground = new SolidColorBrush(defaultColor);
-                    Panel.Children.Add(pyBlock);
+                    panel.Children.Add(pyBlock);
                 }
-                elements.Add(Panel);
+                elements.Add(panel);
             }
             return elements;
         }
