@@ -10,11 +10,11 @@ namespace DorriRo_SDK.Models
         public double Y { get; set; }
         public double Size { get; set; }
 
-        public CharacterPosition( double x, double y, double s )
+        public CharacterPosition( double x, double y, double size )
         {
             X = x;
             Y = y;
-            Size = s;
+            Size = size;
         }
     }
 }
