@@ -186,7 +186,7 @@ namespace FileServerSDK
                 // Fresh upload
                 if (UploadInitalizing != null)
                 {
-                    UploadInitalizing(this, new UploadEventArgs((double)0));
+                    UploadInitalizing(this, new UploadEventArgs(0.0));
                 }
 
                 // Prepare for upload
@@ -204,7 +204,7 @@ namespace FileServerSDK
 
                 if (UploadStarted != null)
                 {
-                    UploadStarted(this, new UploadEventArgs((double)0));
+                    UploadStarted(this, new UploadEventArgs(0.0));
                 }
             }
             else
@@ -212,7 +212,7 @@ namespace FileServerSDK
                 // Resume upload
                 if (UploadResuming != null)
                 {
-                    UploadResuming(this, new UploadEventArgs((double)0));
+                    UploadResuming(this, new UploadEventArgs(0.0));
                 }
 
                 // Get server file offset
@@ -330,7 +330,7 @@ namespace FileServerSDK
             {
                 if (UploadCompleted != null)
                 {
-                    UploadCompleted(this, new UploadEventArgs((double)1.0));
+                    UploadCompleted(this, new UploadEventArgs(1.0));
                 }
             }
         }
@@ -345,7 +345,7 @@ namespace FileServerSDK
             try
             {
                 NameValueCollection data = new NameValueCollection();
-                string locaclFilePath = ClientFileInfo.ContentPath;
+                string localFilePath = ClientFileInfo.ContentPath;
 
                 data.Add("file_size", this.ClientFileInfo.ContentLength.ToString());
 
@@ -356,14 +356,14 @@ namespace FileServerSDK
                 // and is sent as it is.
                 if (strFileName == "")
                 {
-                    strFileName = Path.GetFileName(locaclFilePath);
+                    strFileName = Path.GetFileName(localFilePath);
                 }
                 string utf8FileName = utf8Encoding.GetString(utf8Encoding.GetBytes(strFileName));
                 data.Add("file_name", utf8FileName);
 
                 // The file's last write time is sent in UTC, formatted as year-month-day and a
                 // 24-hour time.
-                string strTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", File.GetLastWriteTimeUtc(locaclFilePath));
+                string strTime = string.Format("{0:yyyy-MM-dd HH:mm:ss}", File.GetLastWriteTimeUtc(localFilePath));
                 Trace.WriteLine("strTime = " + strTime);
 
                 data.Add("created_time", strTime);
