@@ -436,8 +436,7 @@ namespace FileServerSDK
 
             // ContentLength must equal exactly the three parts written below. Adding or changing a
             // write without updating this sum breaks the request.
-            long length = preValue.Length + data.Length + postValue.Length;
-            request.ContentLength = length;
+            request.ContentLength = preValue.Length + data.Length + postValue.Length;
 
             try
             {
