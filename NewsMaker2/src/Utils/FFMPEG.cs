@@ -85,8 +85,7 @@ namespace NewsMaker2.Utils
         public void GetFileInfo()
         {
             Trace.WriteLine("GetFileInfo: "+inputFile);
-            FileInfo fi = new FileInfo(inputFile);
-            fileSize = fi.Length;
+            fileSize = new FileInfo(inputFile).Length;
 
             ProcessStartInfo processInfo = new ProcessStartInfo(ffmpegPath);
             processInfo.UseShellExecute = false;
@@ -213,12 +212,12 @@ namespace NewsMaker2.Utils
                 args.Add("-r 25");
                 // Fixed culture so the seconds always use a dot as the decimal separator. For
                 // example, 12.5 becomes "12.5".
-                var inv = new CultureInfo("en-US");
+                var culture = new CultureInfo("en-US");
                 if (start > 0)
-                    args.Add("-ss "+String.Format(inv, "{0:0.###}", start));
+                    args.Add("-ss "+String.Format(culture, "{0:0.###}", start));
 
                 if (maxDuration > 0)
-                    args.Add("-t " + String.Format(inv, "{0:0.###}", maxDuration));
+                    args.Add("-t " + String.Format(culture, "{0:0.###}", maxDuration));
 
                 if (maxHeight > 0)
                 {
