@@ -23,12 +23,12 @@ namespace NewsMaker2.Models
 
             // Uri needs an absolute path here. Freezing makes the bitmap usable from other
             // threads.
-            BitmapImage biUrl = new BitmapImage();
-            biUrl.BeginInit();
-            biUrl.UriSource = new Uri(thumbFile);
-            biUrl.EndInit();
-            biUrl.Freeze();
-            Thumbnail = biUrl;
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.UriSource = new Uri(thumbFile);
+            bitmap.EndInit();
+            bitmap.Freeze();
+            Thumbnail = bitmap;
 
             var parts = scriptFile.Split(new char[] { '\\', '/' } );
             // The ID is the last folder plus the file name: C:\fx\Fire\main.txt gives
