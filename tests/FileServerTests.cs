@@ -120,8 +120,8 @@ namespace DorriRo.Tests
             };
             api.UploadAsync(first, null, "");
             Assert.True(completed.Wait(10000));
-            Assert.True(restarted);
             Assert.True(completed.Wait(10000));
+            Assert.True(restarted);
             Assert.Equal(File.ReadAllBytes(first), new WebClient().DownloadData(links[0]));
             Assert.Equal(File.ReadAllBytes(second), new WebClient().DownloadData(links[1]));
         }
