@@ -299,10 +299,10 @@ namespace WPFEffects
                 }
                 if (xMargin.Attribute("unit") != null && xMargin.Attribute("unit").Value == "viewport")
                 {
-                    left *= (double)engine.CanvasWidth;
-                    top *= (double)engine.CanvasHeight;
-                    right *= (double)engine.CanvasWidth;
-                    bottom *= (double)engine.CanvasHeight;
+                    left *= engine.CanvasWidth;
+                    top *= engine.CanvasHeight;
+                    right *= engine.CanvasWidth;
+                    bottom *= engine.CanvasHeight;
                 }
                 rootElem.Margin = new Thickness(left, top, right, bottom);
 
@@ -427,8 +427,8 @@ namespace WPFEffects
                         double.TryParse(xKey.Attribute("time").Value, NumberStyles.Number, CultureInfo.InvariantCulture, out time);
                         double.TryParse(xKey.Attribute("dx").Value, NumberStyles.Number, CultureInfo.InvariantCulture, out dx);
                         double.TryParse(xKey.Attribute("dy").Value, NumberStyles.Number, CultureInfo.InvariantCulture, out dy);
-                        dx *= (double)engine.CanvasWidth;
-                        dy *= (double)engine.CanvasHeight;
+                        dx *= engine.CanvasWidth;
+                        dy *= engine.CanvasHeight;
 
                         KeyTime keyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(time));
                         // Only left and top are animated; right and bottom are set to 0 at each
@@ -502,8 +502,8 @@ namespace WPFEffects
             string filePath = xFile.Value;
             // Files with these four extensions, in either all-lower or all-upper case, are loaded
             // from a sibling ".wmv" file instead. Mixed case such as ".Mp4" is not matched.
-            HashSet<string> tsbSet = new HashSet<string> { ".mov", ".MOV", ".mp4", ".MP4" };
-            if (tsbSet.Contains(System.IO.Path.GetExtension(filePath)))
+            HashSet<string> altExtSet = new HashSet<string> { ".mov", ".MOV", ".mp4", ".MP4" };
+            if (altExtSet.Contains(System.IO.Path.GetExtension(filePath)))
             {
                 filePath = System.IO.Path.ChangeExtension(filePath, ".wmv");
             }
