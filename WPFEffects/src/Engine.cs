@@ -406,25 +406,25 @@ namespace WPFEffects
                 }
                 else if (sizing > 0 && selectedLayer != null)
                 {
-                    double pnW = 0, pnH = 0;
+                    double newWidth = 0, newHeight = 0;
                     int minWidth = 20, minHeight = 20;
-                    double pnX = orgLeft, pnY = orgTop;
+                    double newLeft = orgLeft, newTop = orgTop;
                     if (sizing == 1 || sizing == 2)
                     {
                         // On the left edge, dragging left should grow the layer. The offset is
                         // negated and the left margin moves by the same amount. Example: orgLeft
-                        // 100, width 200, drag 30 px left: offX becomes 30, pnX 70, pnW 230.
+                        // 100, width 200, drag 30 px left: offX becomes 30, newLeft 70, newWidth 230.
                         if (sizing == 1)
                         {
                             offX = -offX;
-                            pnX = orgLeft - offX;
+                            newLeft = orgLeft - offX;
                         }
-                        pnW = orgWidth + offX;
+                        newWidth = orgWidth + offX;
                         // With KeepAspectRatio the height scales with the new width. Example:
                         // 200x100 widened to 230 gives height 115.
                         if (selectedLayer.KeepAspectRatio)
-                            pnH = orgHeight * pnW / orgWidth;
-                        else pnH = orgHeight;
+                            newHeight = orgHeight * newWidth / orgWidth;
+                        else newHeight = orgHeight;
 
                     }
                     else if (sizing == 3 || sizing == 4)
@@ -435,24 +435,24 @@ namespace WPFEffects
                         if (sizing == 3)
                         {
                             offY = -offY;
-                            pnY -= offY;
+                            newTop -= offY;
                         }
-                        pnH = orgHeight + offY;
+                        newHeight = orgHeight + offY;
                         if (selectedLayer.KeepAspectRatio)
-                            pnW = orgWidth * pnH / orgHeight;
-                        else pnW = orgWidth;
+                            newWidth = orgWidth * newHeight / orgHeight;
+                        else newWidth = orgWidth;
 
                     }
                     // The change is applied only if both sides stay at least 20 px, so a layer can
                     // never be shrunk below that size. Too small an update is dropped whole,
                     // margin included.
-                    if (pnW >= minWidth && pnH >= minHeight)
+                    if (newWidth >= minWidth && newHeight >= minHeight)
                     {
-                        selectedLayer.RootElem.Margin = new Thickness(pnX, pnY, 0, 0);
+                        selectedLayer.RootElem.Margin = new Thickness(newLeft, newTop, 0, 0);
                         // Width and height are set only on axes the layer allows to size. The
                         // margin is still updated.
-                        if (selectedLayer.HorizontalSizable) selectedLayer.RootElem.Width = pnW;
-                        if (selectedLayer.VerticalSizable) selectedLayer.RootElem.Height = pnH;
+                        if (selectedLayer.HorizontalSizable) selectedLayer.RootElem.Width = newWidth;
+                        if (selectedLayer.VerticalSizable) selectedLayer.RootElem.Height = newHeight;
 
                     }
                 }
