@@ -48,20 +48,20 @@ namespace WPFEffects
             // Change the engine.
             if (position > this.CurrentEngine.End)
             {
-                int ne = currentIndex + 1;
-                for (; ne < engines.Count; ne++)
+                int nextIndex = currentIndex + 1;
+                for (; nextIndex < engines.Count; nextIndex++)
                 {
-                    if (engines[ne].SelectedDuration.TotalSeconds > 0)
+                    if (engines[nextIndex].SelectedDuration.TotalSeconds > 0)
                         break;
                 }
 
-                if (ne < engines.Count)
+                if (nextIndex < engines.Count)
                 {
-                    Trace.WriteLine("Engine -> " + ne);
+                    Trace.WriteLine("Engine -> " + nextIndex);
                     CurrentEngine.Stop();
                     CurrentEngine.Hide();
 
-                    currentIndex = ne;
+                    currentIndex = nextIndex;
 
                     CurrentEngine.Show();
                     CurrentEngine.Run();
