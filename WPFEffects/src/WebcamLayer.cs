@@ -119,9 +119,7 @@ namespace WPFEffects
             }
             
             double sf = rootEffectElem.Height / canvasHeight;
-            double iw = sf;
-            System.Windows.Media.ScaleTransform st = new ScaleTransform(iw, sf);
-            return st.Value;
+            return new ScaleTransform(sf, sf).Value;
         }
 
         public override void Update(double currentTime)
@@ -140,11 +138,11 @@ namespace WPFEffects
         public override void Serialize(XElement xLayer)
         {
             base.Serialize(xLayer);
-            foreach (Layer glayer in effectEngine.Layers)
+            foreach (Layer effectLayer in effectEngine.Layers)
             {
-                if (glayer.ScriptID != "")
+                if (effectLayer.ScriptID != "")
                 {
-                    xLayer.Add(new XElement("effect", glayer.ScriptID));
+                    xLayer.Add(new XElement("effect", effectLayer.ScriptID));
                 }
             }
         }
