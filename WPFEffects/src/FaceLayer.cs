@@ -215,7 +215,7 @@ namespace WPFEffects
                     }
                 }
             };
-            var start_time = DateTime.Now;
+            var startTime = DateTime.Now;
 
             state = TimelineState.Run;
             try
@@ -234,8 +234,8 @@ namespace WPFEffects
                 else
                     System.Windows.MessageBox.Show(e.Message);
             }
-            var elapsed_time = DateTime.Now - start_time;
-            System.Diagnostics.Trace.WriteLine("Publish time: " + elapsed_time.TotalSeconds);
+            var elapsedTime = DateTime.Now - startTime;
+            System.Diagnostics.Trace.WriteLine("Publish time: " + elapsedTime.TotalSeconds);
 
             timelineBuilder.OnGraphCompleted -= handler;
             // The graph is stopped even after completion or an error, and the current engine is
@@ -307,8 +307,7 @@ namespace WPFEffects
                         colStr = colStr.Substring(2);
                     // Hex colour, with an optional "0x" prefix. Values that fail to parse are
                     // ignored and leave colorize unchanged.
-                    int col = Int32.Parse(colStr, System.Globalization.NumberStyles.HexNumber);
-                    colorize = (uint)col;
+                    colorize = (uint)Int32.Parse(colStr, System.Globalization.NumberStyles.HexNumber);
                 }
                 catch { }
             }
