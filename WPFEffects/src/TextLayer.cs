@@ -575,7 +575,7 @@ namespace WPFEffects {
 
 				// Example: duration 6 with 3 pages gives 2 s per page, and the keyframes fall at
 				// 0, 2 and 4 s.
-				double timePerPage = (double) duration / (double) pages.Count;
+				double timePerPage = (double) duration / pages.Count;
 
 				ObjectAnimationUsingKeyFrames textAnim = new ObjectAnimationUsingKeyFrames();
 				Storyboard.SetTarget(textAnim, txt);
