@@ -237,15 +237,15 @@ namespace WPFEffects
                     {
                         // Unknown tags and tags with a colour or size that will not parse still
                         // push a copy. That keeps every opening tag balanced by one closing tag.
-                        CharacterFormat newFrmt = new CharacterFormat(currentFormat);
+                        CharacterFormat newFormat = new CharacterFormat(currentFormat);
                         if (format == "b")
                         {
-                            newFrmt.FontWeight = FontWeights.Bold;
+                            newFormat.FontWeight = FontWeights.Bold;
                         }
                         else
                             if (format == "i")
                         {
-                            newFrmt.FontStyle = FontStyles.Italic;
+                            newFormat.FontStyle = FontStyles.Italic;
                         }
                         else
                                 if (format.StartsWith("color:"))
@@ -258,7 +258,7 @@ namespace WPFEffects
                                 colorStr = "#C8A2C8";
                             try
                             {
-                                newFrmt.Color = (Color)ColorConverter.ConvertFromString(colorStr);
+                                newFormat.Color = (Color)ColorConverter.ConvertFromString(colorStr);
                             }
                             catch (Exception expt)
                             {
@@ -270,7 +270,7 @@ namespace WPFEffects
                         {
                             try
                             {
-                                newFrmt.FontSizeDelta = int.Parse(format.Substring(5));
+                                newFormat.FontSizeDelta = int.Parse(format.Substring(5));
                             }
                             catch (Exception expt)
                             {
@@ -278,7 +278,7 @@ namespace WPFEffects
                             }
                         }
 
-                        formatStack.Push(newFrmt);
+                        formatStack.Push(newFormat);
                         currentFormat = formatStack.Peek();
                     }
                 }
