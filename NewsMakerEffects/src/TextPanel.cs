@@ -165,15 +165,15 @@ namespace NewsMakerEffects
             Size currentLineSize = new Size();
             Size panelSize = new Size();
             panelSize.Width = arrangeBounds.Width;
-            double totalLenght = 0;
+            double totalLength = 0;
             foreach (UIElement elem in InternalChildren)
             {
-                totalLenght += elem.DesiredSize.Width;
+                totalLength += elem.DesiredSize.Width;
             }
 
             // Example: a total width of 900 over 3 measured rows gives 300. A row closes once it
             // passes 300, so rows come out near equal instead of the first row filling up.
-            double avgRowWidth = totalLenght / rowsCount;
+            double avgRowWidth = totalLength / rowsCount;
 
             List<UIElement> row = new List<UIElement>();
             string breakByCommaChars = "?,.:;!";
