@@ -315,12 +315,12 @@ namespace NewsMakerEffects
 
                 if (layer.IsVisible && layer.Selectable)
                 {
-                    int isOn = CheckPointOnEdge(layer, pt);
+                    int pos = CheckPointOnEdge(layer, pt);
 
-                    if (isOn > 0)
+                    if (pos > 0)
                     {
                         selectedLayer = layer;
-                        return isOn;
+                        return pos;
                     }
                 }
             }
@@ -472,14 +472,14 @@ namespace NewsMakerEffects
 
             // selectedLayer becomes null when nothing is hit, so clicking empty canvas clears the
             // selection.
-            int isOn = LayerHitTest(pt, ref selectedLayer);
+            int pos = LayerHitTest(pt, ref selectedLayer);
 
             if (oldLayer != null && oldLayer != selectedLayer)
             {
                 oldLayer.Deselect();
             }
 
-            if (isOn > 0 && selectedLayer != null)
+            if (pos > 0 && selectedLayer != null)
             {
                 startPoint = pt;
                 // Margin and actual size are saved here; the drag arithmetic in grid_MouseMove
@@ -491,13 +491,13 @@ namespace NewsMakerEffects
 
                 // Hit codes: 1 to 4 are the left, right, top and bottom edges, 5 is the body of a
                 // movable layer, and 9 is the body of a fixed layer.
-                if (isOn == 5)
+                if (pos == 5)
                 {
                     isMoving = true;
                 }
-                else if (isOn <= 4)
+                else if (pos <= 4)
                 {
-                    sizing = isOn;
+                    sizing = pos;
                 }
                 else
                 {
@@ -733,12 +733,12 @@ namespace NewsMakerEffects
 
             int ind = 0;
 
-            var bl = GetLayerById<ImageLayer>("background");
-            if (bl != null)
+            var bgLayer = GetLayerById<ImageLayer>("background");
+            if (bgLayer != null)
             {
                 // A layer with ID "background" stays lowest, so the target slot sits just above
                 // it.
-                ind = Layers.IndexOf(bl) + 1;
+                ind = Layers.IndexOf(bgLayer) + 1;
             }
             // Nothing is done when the target slot is at or past the last position.
             if (ind >= Layers.Count - 1)
@@ -819,7 +819,7 @@ namespace NewsMakerEffects
 
         public void ApplyScriptlet(string path)
         {
-            var scripteFile = XDocument.Load(path);
+            var xdoc = XDocument.Load(path);
 
             // Assets are read from a folder named after the script file with "_files" added, next
             // to that file.
@@ -827,9 +827,9 @@ namespace NewsMakerEffects
 
             Trace.WriteLine("scriptFolder: " + scriptFolder);
 
-            Trace.WriteLine("layers count: " + scripteFile.Root.Elements("layer").Count());
+            Trace.WriteLine("layers count: " + xdoc.Root.Elements("layer").Count());
 
-            foreach (XElement xLayer in scripteFile.Root.Elements("layer"))
+            foreach (XElement xLayer in xdoc.Root.Elements("layer"))
             {
                 // Each layer is wrapped on its own, so one bad entry is logged and the rest still
                 // load.
@@ -858,11 +858,11 @@ namespace NewsMakerEffects
                         AddLayer(layer);
 
 
-                        var pLayer = new FacePlaybackLayer(this);
-                        pLayer.Initialize(xLayer);
-                        AddLayer(pLayer);
+                        var facePlaybackLayer = new FacePlaybackLayer(this);
+                        facePlaybackLayer.Initialize(xLayer);
+                        AddLayer(facePlaybackLayer);
 
-                        pLayer.FaceTransformChanged += (obj, args) =>
+                        facePlaybackLayer.FaceTransformChanged += (obj, args) =>
                         {
                             // While the engine is not running, a face transform change forces a
                             // redraw at the current time.
@@ -870,7 +870,7 @@ namespace NewsMakerEffects
                                 Update(currentTime);
                         };
 
-                        pLayer.Hide();
+                        facePlaybackLayer.Hide();
                     }
                     else if(layerType=="scene")
                     {
