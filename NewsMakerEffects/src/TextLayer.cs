@@ -318,7 +318,7 @@ namespace NewsMakerEffects
             if (xTexts != null)
             {
 
-                foreach (XElement xText2 in xTexts.Elements("text"))
+                foreach (XElement xTextItem in xTexts.Elements("text"))
                 {
                     try
                     {
@@ -327,15 +327,15 @@ namespace NewsMakerEffects
                         // overwrites the earlier entry.
                         if (!multiLineMode)
                         {
-                            if (xText2.Attribute("time") != null)
+                            if (xTextItem.Attribute("time") != null)
                             {
-                                double time = double.Parse(xText2.Attribute("time").Value, CultureInfo.InvariantCulture);
-                                texts[time] = xText2.Value;
+                                double time = double.Parse(xTextItem.Attribute("time").Value, CultureInfo.InvariantCulture);
+                                texts[time] = xTextItem.Value;
                             }
                         }
                         else
                         {
-                            pages.Add(xText2.Value);
+                            pages.Add(xTextItem.Value);
                         }
                     }
                     catch { }
@@ -382,10 +382,10 @@ namespace NewsMakerEffects
                 xLayer.Add(xTexts);
                 foreach (KeyValuePair<double, String> textItem in texts)
                 {
-                    XElement xTextX = new XElement("text");
-                    xTextX.SetAttributeValue("time", textItem.Key);
-                    xTextX.Value = textItem.Value;
-                    xTexts.Add(xTextX);
+                    XElement xText = new XElement("text");
+                    xText.SetAttributeValue("time", textItem.Key);
+                    xText.Value = textItem.Value;
+                    xTexts.Add(xText);
                 }
             }
             else if (txt.Text != "")
@@ -628,8 +628,7 @@ namespace NewsMakerEffects
                     tb.Margin = new Thickness(0);
                     tb.VerticalAlignment = VerticalAlignment.Stretch;
 
-                    TranslateTransform tt = new TranslateTransform(0,0);
-                    txt.RenderTransform = tt;
+                    txt.RenderTransform = new TranslateTransform(0,0);
                 }
             }
         }
