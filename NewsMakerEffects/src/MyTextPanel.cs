@@ -330,14 +330,14 @@ namespace NewsMakerEffects
 
                     if (ShowPhonetic)
                     {
-                        TextBlock tb2 = new TextBlock();
-                        tb2.FontSize = 16;
+                        TextBlock phTb = new TextBlock();
+                        phTb.FontSize = 16;
                         // pinyin is indexed by the position in simplified, so it needs an entry at
                         // every index i reached here, or the indexer throws.
-                        tb2.Text = pinyin[i];
-                        tb2.Foreground = Brushes.DarkBlue;
-                        tb2.HorizontalAlignment = HorizontalAlignment.Center;
-                        sp.Children.Add(tb2);
+                        phTb.Text = pinyin[i];
+                        phTb.Foreground = Brushes.DarkBlue;
+                        phTb.HorizontalAlignment = HorizontalAlignment.Center;
+                        sp.Children.Add(phTb);
                     }
 
                     sp.Margin = new Thickness(3);
