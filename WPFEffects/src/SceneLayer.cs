@@ -40,16 +40,16 @@ namespace WPFEffects
                 {
                     // Duration is end - start. For start=2 and end=5, the animation begins at 2 s
                     // and runs for 3 s.
-                    DoubleAnimation da = new DoubleAnimation(from, to, TimeSpan.FromSeconds(end - start));
-                    Storyboard.SetTarget(da, engine.Grid.Parent);
-                    Storyboard.SetTargetProperty(da, new PropertyPath("RenderTransform.Children[0].ScaleX"));
+                    DoubleAnimation zoomX = new DoubleAnimation(from, to, TimeSpan.FromSeconds(end - start));
+                    Storyboard.SetTarget(zoomX, engine.Grid.Parent);
+                    Storyboard.SetTargetProperty(zoomX, new PropertyPath("RenderTransform.Children[0].ScaleX"));
 
-                    DoubleAnimation da2 = new DoubleAnimation(from, to, TimeSpan.FromSeconds(end - start));
-                    Storyboard.SetTarget(da2, engine.Grid.Parent);
-                    Storyboard.SetTargetProperty(da2, new PropertyPath("RenderTransform.Children[0].ScaleY"));
+                    DoubleAnimation zoomY = new DoubleAnimation(from, to, TimeSpan.FromSeconds(end - start));
+                    Storyboard.SetTarget(zoomY, engine.Grid.Parent);
+                    Storyboard.SetTargetProperty(zoomY, new PropertyPath("RenderTransform.Children[0].ScaleY"));
 
-                    sb.Children.Add(da);
-                    sb.Children.Add(da2);
+                    sb.Children.Add(zoomX);
+                    sb.Children.Add(zoomY);
                     sb.BeginTime = TimeSpan.FromSeconds(start);
                 }
                 else if (xe.Attribute("target").Value == "panX")
