@@ -480,18 +480,18 @@ namespace WPFEffects
             // lowercased before lookup, so dictionary keys must be lower case.
             foreach (MySubTextPanel subpanel in this.Children)
             {
-                foreach (var val in subpanel.Children)
+                foreach (var child in subpanel.Children)
                 {
-                    if (val is StackPanel)
+                    if (child is StackPanel)
                     {
-                        var tb = val as StackPanel;
-                        if (tb.Tag != null)
+                        var wordPanel = child as StackPanel;
+                        if (wordPanel.Tag != null)
                         {
-                            string word = (tb.Tag as string).ToLower();
+                            string word = (wordPanel.Tag as string).ToLower();
                             if (this.Dictionary.ContainsKey(word))
                             {
-                                tb.Cursor = Cursors.Hand;
-                                tb.MouseLeftButtonUp += new MouseButtonEventHandler(tb_MouseLeftButtonUp);
+                                wordPanel.Cursor = Cursors.Hand;
+                                wordPanel.MouseLeftButtonUp += new MouseButtonEventHandler(wordPanel_MouseLeftButtonUp);
                             }
                             else
                                 if (word.Trim(new char[] { ' ', ',', '.', ';', '?', '!' }) != "")
@@ -578,7 +578,7 @@ namespace WPFEffects
             }
         }
 
-        private void tb_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void wordPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             var panel = (Panel)sender;
             string word = (string)panel.Tag;
