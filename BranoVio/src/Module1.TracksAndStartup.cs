@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
 using ATL;
-using d;
+using CrtImplementationDetails;
 using std;
 using BranoVio;
 
@@ -814,7 +814,7 @@ internal partial class Module1
 
 	internal unsafe static void RegisterExitHandler()
 	{
-		_atexit_m(dob);
+		_atexit_m(ModuleExitHandler);
 	}
 
 	[SpecialName]
@@ -996,11 +996,11 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool IsRuntimeShuttingDown()
+	internal static bool NeedsInitialization()
 	{
-		// True when the first check holds while blo is clear, or when the second check holds while
-		// blq is clear and native startup never got past uninitialized.
-		return (dpn() && !blo) || (dpo() && !blq && __native_startup_state == __enative_startup_state.__uninitialized);
+		// True when per-process parts exist and are not initialized yet, or when native parts exist and
+		// are not initialized yet while native startup never got past uninitialized.
+		return (HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1011,12 +1011,12 @@ internal partial class Module1
 
 	internal static void ResetStartupCounter()
 	{
-		blg = 0;
+		DomainInitialized = 0;
 	}
 
 	internal static void ResetExitFlag()
 	{
-		bkw = 0;
+		DomainUninitialized = 0;
 	}
 
 	internal static void ClearPendingFlag()
@@ -1045,12 +1045,12 @@ internal partial class Module1
 	}
 
 	[SecurityCritical]
-	internal unsafe static void HandleDefaultAppDomainFailure(LanguageSupport* _Myproxy)
+	internal unsafe static void InitializeDefaultAppDomain(LanguageSupport* _Myproxy)
 	{
-		// The message is set before dpr runs, so a failure during default domain startup reports
-		// this stage.
-		SetHandleMessage((xw*)_Myproxy, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		dpr();
+		// The message is set before InitializeDefaultDomain runs, so a failure during default domain
+		// startup reports this stage.
+		SetHandleMessage((MessageHandle*)_Myproxy, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		InitializeDefaultDomain();
 	}
 
 	[SecurityCritical]
@@ -1059,7 +1059,7 @@ internal partial class Module1
 	{
 		// The message is set before the handler is registered, so a failure at this point reports
 		// the unload registration stage.
-		SetHandleMessage((xw*)_Myproxy, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleMessage((MessageHandle*)_Myproxy, "The C++ module failed to load during registration for the unload events.\n");
 		AddUninitializeHandler(new EventHandler(OnUnloadEvent));
 	}
 
@@ -1072,18 +1072,18 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int RunExitCallbacks(void* cookie)
 	{
-		// Order matters: the exit callbacks run first, then blo is cleared, and only if blz was
-		// set does the CRT get torn down with _cexit and the startup state go back to
-		// uninitialized.
+		// Order matters: the exit callbacks run first, then InitializedPerProcess is cleared, and only if
+		// InitializedNativeFromCCTOR was set does the CRT get torn down with _cexit and the startup
+		// state go back to uninitialized.
 		_exit_callback();
-		blo = false;
-		if (blz)
+		InitializedPerProcess = false;
+		if (InitializedNativeFromCCTOR)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			blz = false;
+			InitializedNativeFromCCTOR = false;
 		}
-		blq = false;
+		InitializedNative = false;
 		return 0;
 	}
 
@@ -1092,21 +1092,21 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static void OnUnloadEvent(object source, EventArgs arguments)
 	{
-		// Runs only after startup has bumped blg, and the exchange on bkw lets exactly one caller
-		// through; a second unload event or a repeat call returns without touching the counter
-		// again.
-		if (blg == 0 || Interlocked.Exchange(ref bkw, 1) != 0)
+		// Runs only after startup has bumped DomainInitialized, and the exchange on DomainUninitialized
+		// lets exactly one caller through; a second unload event or a repeat call returns without
+		// touching the counter again.
+		if (DomainInitialized == 0 || Interlocked.Exchange(ref DomainUninitialized, 1) != 0)
 		{
 			return;
 		}
-		// The interlocked decrement on blr counts live users of the module; only the caller that
-		// brings it to zero runs dqi, so the final teardown happens once even with several domains
-		// unloading.
-		int num = Interlocked.Decrement(ref blr);
+		// The interlocked decrement on DomainCount counts live users of the module; only the caller that
+		// brings it to zero runs UninitializeDefaultDomain, so the final teardown happens once even with
+		// several domains unloading.
+		int num = Interlocked.Decrement(ref DomainCount);
 		RunAppExitCallback();
 		if (num == 0)
 		{
-			dqi();
+			UninitializeDefaultDomain();
 		}
 	}
 
@@ -1119,11 +1119,11 @@ internal partial class Module1
 		{
 			// Same decrement-and-teardown as the unload event, but any exception here is wrapped
 			// with the exception that caused the failure, so neither is lost.
-			int num = Interlocked.Decrement(ref blr);
+			int num = Interlocked.Decrement(ref DomainCount);
 			RunAppExitCallback();
 			if (num == 0)
 			{
-				dqi();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception ex)
@@ -1139,13 +1139,13 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static LanguageSupport* PassThroughLanguageSupport(LanguageSupport* _Myproxy)
 	{
-		AllocateHandleSlot((xw*)_Myproxy);
+		AllocateHandleSlot((MessageHandle*)_Myproxy);
 		return _Myproxy;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void ReleaseLanguageSupport(LanguageSupport* _Myproxy)
 	{
-		FreeHandleSlot((xw*)_Myproxy);
+		FreeHandleSlot((MessageHandle*)_Myproxy);
 	}
 }

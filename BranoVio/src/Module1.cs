@@ -14,17 +14,17 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static int StartupFlags;
     [FixedAddressValueType]
-    internal static d.Progress.State PrimaryState;
+    internal static CrtImplementationDetails.Progress.State PrimaryState;
     [FixedAddressValueType]
     internal static bool IsInitialized;
     [FixedAddressValueType]
-    internal static d.Progress.State SecondaryState;
+    internal static CrtImplementationDetails.Progress.State SecondaryState;
     [FixedAddressValueType]
     internal static int RetryCount;
     [FixedAddressValueType]
-    internal static d.Progress.State TertiaryState;
+    internal static CrtImplementationDetails.Progress.State TertiaryState;
     [FixedAddressValueType]
-    internal static d.Progress.State CurrentState;
+    internal static CrtImplementationDetails.Progress.State CurrentState;
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     /// <summary>

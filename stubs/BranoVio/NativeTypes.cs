@@ -66,7 +66,7 @@ internal struct CRect { }
 internal struct CAtlReleaseManagedClassFactories { }
 internal struct LanguageSupport { }
 internal struct __EventingCriticalSectionStub { }
-internal struct xw { }
+internal struct MessageHandle { }
 internal struct nt { }
 internal struct EventSink { }
 internal struct NodeLink { }
@@ -156,7 +156,7 @@ namespace std
     internal struct TreeNodeType { internal struct _Node { } }
 }
 
-namespace d
+namespace CrtImplementationDetails
 {
     internal struct Progress { internal enum State { Uninitialized } }
 }

@@ -27,9 +27,9 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* AssignFromCString(std.StringStorage* str, char* src, uint length);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* boe(std.StringStorage* str, std.StringStorage* right, uint offset, uint count);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dji(std.StringStorage* left, uint offset, uint count, char* right, uint rightCount);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AllocateHandleSlot(xw* slot);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void FreeHandleSlot(xw* slot);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetHandleMessage(xw* slot, string message);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AllocateHandleSlot(MessageHandle* slot);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void FreeHandleSlot(MessageHandle* slot);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetHandleMessage(MessageHandle* slot, string message);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int bzc(uint devices, char* name, IBaseFilter** filter);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void cof(std.kd* vector, uint count);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern IFXTraceListener** cph(uint count, void* hint);
@@ -54,11 +54,11 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtm(CSource* source);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtp(int locale);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int fwprintf(uint file, char* format, char* text);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool dpn();
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool dpo();
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dpr();
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dqi();
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dob();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool HasPerProcess();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool HasNative();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void InitializeDefaultDomain();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void UninitializeDefaultDomain();
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ModuleExitHandler();
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int _atexit_m(Action func);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _app_exit_callback();
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _exit_callback();
@@ -66,9 +66,9 @@ internal unsafe partial class Module1
     internal static IFXTrace* ajv;
     internal static uint __native_dllmain_reason = uint.MaxValue, __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
-    internal static bool blo, blp, blq, blz, blb;
-    internal static int blg, bkw, blr;
-    internal static d.Progress.State blj, ble, blm, bkz;
+    internal static bool InitializedPerProcess, blp, InitializedNative, InitializedNativeFromCCTOR, blb;
+    internal static int DomainInitialized, DomainUninitialized, DomainCount;
+    internal static CrtImplementationDetails.Progress.State blj, ble, blm, bkz;
 }
 
 internal class ModuleUninitializer
