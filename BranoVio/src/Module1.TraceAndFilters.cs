@@ -54,7 +54,7 @@ internal partial class Module1
     internal static unsafe void SafeCopyMemory(void* dest, uint destSize, void* source, uint count)
     {
         // 0 and 80 both count as success here. Each other listed code becomes an HRESULT raised
-        // through bnw.
+        // through AtlThrow.
         switch (memmove_s(dest, destSize, source, count))
         {
             case 0:
@@ -62,16 +62,16 @@ internal partial class Module1
                 return;
             case 12:
                 // E_OUTOFMEMORY
-                bnw(-2147024882);
+                AtlThrow(-2147024882);
                 break;
             case 22:
             case 34:
                 // E_INVALIDARG
-                bnw(-2147024809);
+                AtlThrow(-2147024809);
                 break;
             default:
                 // E_FAIL
-                bnw(-2147467259);
+                AtlThrow(-2147467259);
                 break;
         }
     }
@@ -120,7 +120,7 @@ internal partial class Module1
 
     internal static unsafe void WriteTraceLine(FileTraceListener* listener, char* content)
     {
-        // A zero file handle means no file is open. The text still goes to drx in that case.
+        // A zero file handle means no file is open. The text still goes to WriteDebugString in that case.
         uint file = *(uint*)((byte*)listener + 4);
         if (file != 0u)
         {
@@ -128,7 +128,7 @@ internal partial class Module1
             // Flushed on every line so the trace survives a crash.
             fflush((_iobuf*)file);
         }
-        drx(content);
+        WriteDebugString(content);
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
@@ -136,12 +136,12 @@ internal partial class Module1
     {
         // The single instance is created lazily on first use. The method is synchronized, so two
         // threads arriving at once get the same one.
-        if (ajv == null)
+        if (TraceInstance == null)
         {
             IFXTrace* trace = (IFXTrace*)New(16u);
-            ajv = trace != null ? ResetTraceState(trace) : null;
+            TraceInstance = trace != null ? ResetTraceState(trace) : null;
         }
-        return ajv;
+        return TraceInstance;
     }
 
     internal static unsafe IFXTrace* ResetTraceState(IFXTrace* trace)
@@ -169,7 +169,7 @@ internal partial class Module1
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         if (fields[0] != null)
         {
-            dsc((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete((void*)fields[0]);
         }
         fields[0] = null;
@@ -204,7 +204,7 @@ internal partial class Module1
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         // When the value points into the vector's own storage, its index is kept first, because
-        // growing in cof may move the block and leave the value pointer dangling.
+        // growing in ReserveVector may move the block and leave the value pointer dangling.
         if (IsPointerInRange(vector, value))
         {
             long index = value - fields[0];
@@ -212,7 +212,7 @@ internal partial class Module1
             // writing at the end.
             if (fields[1] == fields[2])
             {
-                cof(vector, 1u);
+                ReserveVector(vector, 1u);
             }
             IFXTraceListener** slot = fields[1];
             if (slot != null)
@@ -227,7 +227,7 @@ internal partial class Module1
         {
             if (fields[1] == fields[2])
             {
-                cof(vector, 1u);
+                ReserveVector(vector, 1u);
             }
             IFXTraceListener** slot = fields[1];
             if (slot != null)
@@ -292,7 +292,7 @@ internal partial class Module1
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         if (fields[0] != null)
         {
-            dsc((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete((void*)fields[0]);
         }
         fields[0] = null;
@@ -440,7 +440,7 @@ internal partial class Module1
 
     internal static unsafe IFXTraceListener** AllocateBlock(ObjectRef* allocator, uint count)
     {
-        return cph(count, null);
+        return AllocateListenerArray(count, null);
     }
 
     internal static unsafe uint GetAllocatorMaxSize(ObjectRef* allocator)
@@ -496,15 +496,15 @@ internal partial class Module1
     {
         if (buffer == null)
         {
-            bnw(-2147024809);
+            AtlThrow(-2147024809);
         }
         if (length < 0)
         {
-            bnw(-2147024809);
+            AtlThrow(-2147024809);
         }
         if (fixedBuffer == null)
         {
-            bnw(-2147024809);
+            AtlThrow(-2147024809);
         }
         sbyte* current = *buffer;
         // The buffer already lives on the heap. It is either resized in place or freed when the
@@ -519,7 +519,7 @@ internal partial class Module1
                 sbyte* resized = (sbyte*)_recalloc((void*)current, (uint)length, 1u);
                 if (resized == null)
                 {
-                    bnw(-2147024882);
+                    AtlThrow(-2147024882);
                 }
                 *buffer = resized;
             }
@@ -540,7 +540,7 @@ internal partial class Module1
         // This catches a failed calloc on the path from the inline buffer to the heap.
         if (*buffer == null)
         {
-            bnw(-2147024882);
+            AtlThrow(-2147024882);
         }
     }
 
@@ -618,7 +618,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Converts GetLastError into an HRESULT and raises it through bnw. It must run right after the
+    /// Converts GetLastError into an HRESULT and raises it through AtlThrow. It must run right after the
     /// failing call, before anything else can overwrite the last error.
     /// </summary>
     internal static void ThrowLastWin32Error()
@@ -636,7 +636,7 @@ internal partial class Module1
             // unchanged.
             hr = error & 65535u | 2147942400u;
         }
-        bnw((int)hr);
+        AtlThrow((int)hr);
     }
 
     internal static unsafe int CreateDirectory(char* pathName, _SECURITY_ATTRIBUTES* securityAttributes)

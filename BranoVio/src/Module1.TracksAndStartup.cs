@@ -104,7 +104,7 @@ internal partial class Module1
 		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
 		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
 		tag = defaultTag;
-		return djo(_First, _Last, _Ptr, (TupleBox*)((byte*)_Arg + 12), 0, tag);
+		return UninitializedCopyVolumes(_First, _Last, _Ptr, (TupleBox*)((byte*)_Arg + 12), 0, tag);
 	}
 
 	internal unsafe static ng* PassThroughNode(ng* _Val)
@@ -119,7 +119,7 @@ internal partial class Module1
 		// zeroed so a second reset on the same node never frees twice.
 		if (*(int*)ptr != 0)
 		{
-			dsc((_Container_base0*)ptr);
+			OrphanAll((_Container_base0*)ptr);
 			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
@@ -152,7 +152,7 @@ internal partial class Module1
 		ma* ptr = (ma*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
-			dsc((_Container_base0*)ptr);
+			OrphanAll((_Container_base0*)ptr);
 			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
@@ -224,7 +224,7 @@ internal partial class Module1
 			}
 			while (*(ushort*)ptr != 0);
 		}
-		return dji(_Left, 0u, (uint)(*(int*)((byte*)_Left + 16)), _Right, (uint)(ptr - _Right)) == 0;
+		return CompareSubstring(_Left, 0u, (uint)(*(int*)((byte*)_Left + 16)), _Right, (uint)(ptr - _Right)) == 0;
 	}
 
 	internal unsafe static ng* PassThroughValue(ng* _Arg)
@@ -291,7 +291,7 @@ internal partial class Module1
 		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
 		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
 		tag = defaultTag;
-		return djo(_First, _Last, _Dest, _Al, 0, tag);
+		return UninitializedCopyVolumes(_First, _Last, _Dest, _Al, 0, tag);
 	}
 
 	internal unsafe static _Nonscalar_ptr_iterator_tag CreateNonscalarIteratorTag(AudioVolume* first, AudioVolume* last)
@@ -315,7 +315,7 @@ internal partial class Module1
 		ma* ptr = (ma*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
-			dsc((_Container_base0*)ptr);
+			OrphanAll((_Container_base0*)ptr);
 			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
@@ -355,7 +355,7 @@ internal partial class Module1
 		ma* ptr = (ma*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
-			dsc((_Container_base0*)ptr);
+			OrphanAll((_Container_base0*)ptr);
 			delete((void*)*(int*)ptr);
 		}
 		*(int*)ptr = 0;
@@ -381,7 +381,7 @@ internal partial class Module1
 			}
 			while (*(ushort*)ptr != 0);
 		}
-		return dji(_Myproxy, 0u, (uint)(*(int*)((byte*)_Myproxy + 16)), _Ptr, (uint)(ptr - _Ptr));
+		return CompareSubstring(_Myproxy, 0u, (uint)(*(int*)((byte*)_Myproxy + 16)), _Ptr, (uint)(ptr - _Ptr));
 	}
 
 	internal unsafe static void CopyNode(EventSink* _Alval, ng* _Pdest, ng* _Src)
@@ -429,13 +429,13 @@ internal partial class Module1
 			if (_Ptr != null)
 			{
 				*(int*)_Ptr = *(int*)_Val;
-				// The three words of the inner buffer are zeroed before dgj fills them from the
+				// The three words of the inner buffer are zeroed before CopyVolumeVector fills them from the
 				// source, so the copy never starts from leftover memory.
 				ptr = (ma*)((byte*)_Ptr + 4);
 				*(int*)ptr = 0;
 				*(int*)((byte*)ptr + 4) = 0;
 				*(int*)((byte*)ptr + 8) = 0;
-				dgj(ptr, (ma*)((byte*)_Val + 4));
+				CopyVolumeVector(ptr, (ma*)((byte*)_Val + 4));
 			}
 			flag = true;
 		}
@@ -459,7 +459,7 @@ internal partial class Module1
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
 		*(int*)((byte*)ptr + 8) = 0;
-		dgj(ptr, (ma*)((byte*)_Right + 4));
+		CopyVolumeVector(ptr, (ma*)((byte*)_Right + 4));
 		return _Ptr;
 	}
 
@@ -474,7 +474,7 @@ internal partial class Module1
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
 		*(int*)((byte*)ptr + 8) = 0;
-		dgj(ptr, _Val2);
+		CopyVolumeVector(ptr, _Val2);
 		return _Ptr;
 	}
 
@@ -566,7 +566,7 @@ internal partial class Module1
 			{
 				return bstr;
 			}
-			bnw(-2147024882);
+			AtlThrow(-2147024882);
 		}
 		*(int*)bstr = 0;
 		return bstr;
@@ -587,7 +587,7 @@ internal partial class Module1
 			delete((void*)ptr);
 		}
 		*(int*)((byte*)_Myproxy + 8) = size;
-		*(int*)((byte*)_Myproxy + 4) = (int)drs((uint)size);
+		*(int*)((byte*)_Myproxy + 4) = (int)NewBuffer((uint)size);
 	}
 
 	internal unsafe static void UpdateFrameRate(VideoGrabberCB* _Myproxy, uint now)
@@ -762,7 +762,7 @@ internal partial class Module1
 		*(int*)_Myproxy = (int)ptr;
 		if (*(int*)src != 0 && ptr == null)
 		{
-			bnw(-2147024882);
+			AtlThrow(-2147024882);
 		}
 		return _Myproxy;
 	}
@@ -786,7 +786,7 @@ internal partial class Module1
 		{
 			*(ushort*)_Myproxy = 10;
 			*(int*)((byte*)_Myproxy + 8) = num;
-			bnw(num);
+			AtlThrow(num);
 		}
 		return _Myproxy;
 	}
@@ -803,7 +803,7 @@ internal partial class Module1
 		{
 			*(ushort*)_Myproxy = 10;
 			*(int*)((byte*)_Myproxy + 8) = num;
-			bnw(num);
+			AtlThrow(num);
 		}
 	}
 
@@ -862,7 +862,7 @@ internal partial class Module1
 	{
 		*(int*)target = 0;
 		*(int*)((byte*)target + 4) = 0;
-		doh(target, _Right);
+		AdoptIterator(target, _Right);
 		return target;
 	}
 
@@ -878,28 +878,28 @@ internal partial class Module1
 
 	internal unsafe static void DestroyRuntimeError(runtime_error* _Myproxy)
 	{
-		drn((exception*)_Myproxy);
+		DestroyExceptionBase((exception*)_Myproxy);
 	}
 
 	[SpecialName]
 	internal unsafe static locale* CopyLocale(locale* _Myproxy, locale* _Right)
 	{
-		// The locale pointer is shared, and dtp is called on it after the store so the copy holds
+		// The locale pointer is shared, and AddLocaleReference is called on it after the store so the copy holds
 		// its own claim on it.
 		int num = *(int*)_Right;
 		*(int*)_Myproxy = num;
-		dtp(num);
+		AddLocaleReference(num);
 		return _Myproxy;
 	}
 
 	internal unsafe static void DestroySystemError(system_error* _Myproxy)
 	{
-		drn((exception*)_Myproxy);
+		DestroyExceptionBase((exception*)_Myproxy);
 	}
 
 	internal unsafe static void DestroyIosFailure(ios_base.failure* _Myproxy)
 	{
-		drn((exception*)_Myproxy);
+		DestroyExceptionBase((exception*)_Myproxy);
 	}
 
 	[SpecialName]
@@ -908,7 +908,7 @@ internal partial class Module1
 		*(int*)((byte*)_Myproxy + 20) = 7;
 		*(int*)((byte*)_Myproxy + 16) = 0;
 		*(ushort*)_Myproxy = 0;
-		boe(_Myproxy, _Right, 0u, uint.MaxValue);
+		AssignSubstring(_Myproxy, _Right, 0u, uint.MaxValue);
 		return _Myproxy;
 	}
 

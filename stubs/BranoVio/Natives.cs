@@ -7,7 +7,7 @@ using BranoVio;
 
 internal unsafe partial class Module1
 {
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void bnw(int hr);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AtlThrow(int hr);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ThrowHResult(int hr);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern char* A2WBSTR(sbyte* psz, int length);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern char* AllocateCharArray(uint count, int hint);
@@ -25,34 +25,34 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReallocateBuffer(ATL.SimpleString* str, int length);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetContent(ATL.SimpleString* str, char* src, int length);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* AssignFromCString(std.StringStorage* str, char* src, uint length);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* boe(std.StringStorage* str, std.StringStorage* right, uint offset, uint count);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dji(std.StringStorage* left, uint offset, uint count, char* right, uint rightCount);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern std.StringStorage* AssignSubstring(std.StringStorage* str, std.StringStorage* right, uint offset, uint count);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int CompareSubstring(std.StringStorage* left, uint offset, uint count, char* right, uint rightCount);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AllocateHandleSlot(MessageHandle* slot);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void FreeHandleSlot(MessageHandle* slot);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetHandleMessage(MessageHandle* slot, string message);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int bzc(uint devices, char* name, IBaseFilter** filter);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void cof(std.kd* vector, uint count);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern IFXTraceListener** cph(uint count, void* hint);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReserveVector(std.kd* vector, uint count);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern IFXTraceListener** AllocateListenerArray(uint count, void* hint);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyAudioGrabber* cqj(CMyAudioGrabber* mem, IUnknown* outer, int* hr, int flags);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyGrabber* cte(CMyGrabber* mem, IUnknown* outer, int* hr, int flags);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyTransformFilter* cui(CMyTransformFilter* mem, int outer, int* hr);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CVirtualCam* dki(CVirtualCam* mem, IUnknown* outer, int* hr);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dgj(ma* vector, ma* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void CopyVolumeVector(ma* vector, ma* right);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void din(nt* node);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern AudioVolume* djo(AudioVolume* first, AudioVolume* last, AudioVolume* dest, TupleBox* allocator, int unused, std._Nonscalar_ptr_iterator_tag tag);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void doh(std._Iterator_base12* iterator, std._Iterator_base12* right);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drn(std.exception* e);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void* drs(uint size);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern AudioVolume* UninitializedCopyVolumes(AudioVolume* first, AudioVolume* last, AudioVolume* dest, TupleBox* allocator, int unused, std._Nonscalar_ptr_iterator_tag tag);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AdoptIterator(std._Iterator_base12* iterator, std._Iterator_base12* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void DestroyExceptionBase(std.exception* e);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void* NewBuffer(uint size);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drv(CBaseReferenceClock* clock);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void drx(char* text);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dsc(std._Container_base0* container);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void WriteDebugString(char* text);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void OrphanAll(std._Container_base0* container);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dsl(CTransformInputPin* pin, CMediaType* mediaType);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dss(CBaseFilter* filter, _GUID* riid, void** ppv);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dst(CTransformFilter* filter);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dsw(CBaseInputPin* pin);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int dta(CTransformFilter* filter, tagQuality quality);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtm(CSource* source);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void dtp(int locale);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AddLocaleReference(int locale);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int fwprintf(uint file, char* format, char* text);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool HasPerProcess();
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern bool HasNative();
@@ -63,7 +63,7 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _app_exit_callback();
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _exit_callback();
 
-    internal static IFXTrace* ajv;
+    internal static IFXTrace* TraceInstance;
     internal static uint __native_dllmain_reason = uint.MaxValue, __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
     internal static bool InitializedPerProcess, blp, InitializedNative, InitializedNativeFromCCTOR, blb;
