@@ -651,12 +651,12 @@ internal partial class Module1
 
     internal static unsafe void ReleaseInPlaceInputPin(CTransInPlaceInputPin* pin)
     {
-        dsw((CBaseInputPin*)pin);
+        DestroyInputPinBase((CBaseInputPin*)pin);
     }
 
     internal static unsafe void ReleaseTransformInputPin(CTransformInputPin* pin)
     {
-        dsw((CBaseInputPin*)pin);
+        DestroyInputPinBase((CBaseInputPin*)pin);
     }
 
     internal static unsafe int IsAudioGrabberStopped(CMyAudioGrabber* grabber)
@@ -675,7 +675,7 @@ internal partial class Module1
 
     internal static unsafe CUnknown* CreateAudioGrabber(IUnknown* outerUnknown, int* hr)
     {
-        // The 272 bytes must match the grabber object's size expected by the constructor cqj.
+        // The 272 bytes must match the grabber object's size expected by the constructor ConstructAudioGrabber.
         CMyAudioGrabber* memory = (CMyAudioGrabber*)New(272u);
         CMyAudioGrabber* grabber = null;
         if (memory != null)
@@ -684,7 +684,7 @@ internal partial class Module1
             // leaked. The same holds for the other creators.
             try
             {
-                grabber = cqj(memory, outerUnknown, hr, 0);
+                grabber = ConstructAudioGrabber(memory, outerUnknown, hr, 0);
             }
             catch
             {
@@ -704,7 +704,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyInPlaceFilter(CTransInPlaceFilter* filter)
     {
-        dst((CTransformFilter*)filter);
+        DestroyTransformFilterBase((CTransformFilter*)filter);
     }
 
     internal static unsafe int QueryAudioGrabberInterface(CMyAudioGrabber* grabber, _GUID* riid, void** ppv)
@@ -715,13 +715,13 @@ internal partial class Module1
             // E_POINTER
             return -2147467261;
         }
-        return dss((CBaseFilter*)grabber, riid, ppv);
+        return NonDelegatingQueryInterface((CBaseFilter*)grabber, riid, ppv);
     }
 
     internal static unsafe int SetAudioInputMediaType(CMyAudioGrabberInPin* pin, CMediaType* mediaType)
     {
         *(int*)((byte*)pin + 256) = 1;
-        return dsl((CTransformInputPin*)pin, mediaType);
+        return SetInputPinMediaType((CTransformInputPin*)pin, mediaType);
     }
 
     internal static unsafe int GetInPlacePinMediaType(CTransInPlaceFilter* filter, int position, CMediaType* mediaType)
@@ -874,7 +874,7 @@ internal partial class Module1
         {
             try
             {
-                grabber = cte(memory, outerUnknown, hr, 0);
+                grabber = ConstructGrabber(memory, outerUnknown, hr, 0);
             }
             catch
             {
@@ -897,23 +897,23 @@ internal partial class Module1
             // E_POINTER
             return -2147467261;
         }
-        return dss((CBaseFilter*)grabber, riid, ppv);
+        return NonDelegatingQueryInterface((CBaseFilter*)grabber, riid, ppv);
     }
 
     internal static unsafe int SetGrabberQuality(CMyGrabber* grabber, tagQuality quality)
     {
-        return dta((CTransformFilter*)grabber, quality);
+        return AlterQuality((CTransformFilter*)grabber, quality);
     }
 
     internal static unsafe int SetGrabberInputMediaType(CMyGrabberInPin* pin, CMediaType* mediaType)
     {
         *(int*)((byte*)pin + 256) = 1;
-        return dsl((CTransformInputPin*)pin, mediaType);
+        return SetInputPinMediaType((CTransformInputPin*)pin, mediaType);
     }
 
     internal static unsafe void ReleaseClock(MyClock* clock)
     {
-        drv((CBaseReferenceClock*)clock);
+        ReleaseBaseClock((CBaseReferenceClock*)clock);
     }
 
     internal static unsafe CMyTransformFilter* CreateTransformFilter(int* hr)
@@ -924,7 +924,7 @@ internal partial class Module1
         {
             try
             {
-                filter = cui(memory, 0, hr);
+                filter = ConstructTransformFilter(memory, 0, hr);
             }
             catch
             {

@@ -620,7 +620,7 @@ internal partial class Module1
 		{
 			if (ptr2 != null)
 			{
-				ptr = dki(ptr2, lpunk, phr);
+				ptr = ConstructVirtualCam(ptr2, lpunk, phr);
 			}
 			flag = true;
 		}
@@ -642,7 +642,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyVirtualCam(CVirtualCam* _Myproxy)
 	{
-		dtm((CSource*)_Myproxy);
+		DestroySourceBase((CSource*)_Myproxy);
 	}
 
 	internal unsafe static void SetStreamSize(CVirtualCamStream* _Myproxy, int w, int h)
@@ -723,7 +723,7 @@ internal partial class Module1
 		{
 			return -2147467259;
 		}
-		return bzc(num, deviceName, (IBaseFilter**)((byte*)_Myproxy + 8));
+		return FindDeviceFilter(num, deviceName, (IBaseFilter**)((byte*)_Myproxy + 8));
 	}
 
 	internal unsafe static double ProcessBuffer(RecordGraphBuilder* _Myproxy, double sampleTime, byte* pBuffer, int lBufferSize)
@@ -733,7 +733,7 @@ internal partial class Module1
 
 	internal unsafe static void SetObserver(RecordGraphBuilder* _Myproxy, IFrameObserver* pSource)
 	{
-		dkm(*(int*)((byte*)_Myproxy + 28), pSource);
+		SetVirtualCamObserver(*(int*)((byte*)_Myproxy + 28), pSource);
 	}
 
 	internal unsafe static int ReleaseCriticalSection(CComCriticalSection* _Myproxy)

@@ -142,7 +142,7 @@ internal unsafe partial class Module1
         return 0;
     }
     internal static int SelfDiagnose(RecordGraphBuilder* r) { return 0; }
-    internal static void dkm(int stream, IFrameObserver* observer) { }
+    internal static void SetVirtualCamObserver(int stream, IFrameObserver* observer) { }
 
     internal static FrameProcessor* ConstructFrameProcessor(FrameProcessor* mem, FrameProcessorWPF owner)
     {
