@@ -27,7 +27,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe IBaseFilter** CopyPointerRangeChecked(IBaseFilter** first, IBaseFilter** last, IBaseFilter** dest, ValueCell* cell, IBaseFilter** unused, std._Scalar_ptr_iterator_tag tag)
+    internal static unsafe IBaseFilter** CopyPointerRangeChecked(IBaseFilter** first, IBaseFilter** last, IBaseFilter** dest, FilterAllocator* allocator, IBaseFilter** unused, std._Scalar_ptr_iterator_tag tag)
     {
         uint byteCount = (uint)((last - first) * sizeof(IBaseFilter*));
         return (IBaseFilter**)((byte*)memmove((void*)dest, (void*)first, byteCount) + byteCount);
@@ -153,7 +153,7 @@ internal partial class Module1
         return trace;
     }
 
-    internal static unsafe std.kd* InitEmptyVector(std.kd* vector)
+    internal static unsafe std.ListenerVector* InitEmptyVector(std.ListenerVector* vector)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         fields[0] = null;
@@ -162,7 +162,7 @@ internal partial class Module1
         return vector;
     }
 
-    internal static unsafe void ReleaseVector(std.kd* vector)
+    internal static unsafe void ReleaseVector(std.ListenerVector* vector)
     {
         // Elements are pointers that are not owned, so only the storage block is released. All
         // three fields are reset so a second call does nothing.
@@ -177,30 +177,30 @@ internal partial class Module1
         fields[2] = null;
     }
 
-    internal static unsafe std.ke* AssignFirstIterator(std.kd* vector, std.ke* iterator)
+    internal static unsafe std.ListenerIterator* AssignFirstIterator(std.ListenerVector* vector, std.ListenerIterator* iterator)
     {
         *(IFXTraceListener***)iterator = ((IFXTraceListener***)vector)[0];
         return iterator;
     }
 
-    internal static unsafe std.ke* AssignLastIterator(std.kd* vector, std.ke* iterator)
+    internal static unsafe std.ListenerIterator* AssignLastIterator(std.ListenerVector* vector, std.ListenerIterator* iterator)
     {
         *(IFXTraceListener***)iterator = ((IFXTraceListener***)vector)[1];
         return iterator;
     }
 
-    internal static unsafe uint GetVectorSize(std.kd* vector)
+    internal static unsafe uint GetVectorSize(std.ListenerVector* vector)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         return (uint)(fields[1] - fields[0]);
     }
 
-    internal static unsafe IFXTraceListener** GetElementAt(std.kd* vector, uint position)
+    internal static unsafe IFXTraceListener** GetElementAt(std.ListenerVector* vector, uint position)
     {
         return ((IFXTraceListener***)vector)[0] + position;
     }
 
-    internal static unsafe void AppendListener(std.kd* vector, IFXTraceListener** value)
+    internal static unsafe void AppendListener(std.ListenerVector* vector, IFXTraceListener** value)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         // When the value points into the vector's own storage, its index is kept first, because
@@ -238,14 +238,14 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe ATL.he* AssignString(ATL.he* text, char* source)
+    internal static unsafe ATL.CW2A* AssignString(ATL.CW2A* text, char* source)
     {
         *(sbyte**)text = (sbyte*)text + 4;
         ConvertWideToMultibyte(text, source, 3u);
         return text;
     }
 
-    internal static unsafe void ReleaseString(ATL.he* text)
+    internal static unsafe void ReleaseString(ATL.CW2A* text)
     {
         sbyte* buffer = *(sbyte**)text;
         // Only heap buffers are freed. The inline buffer is part of the string object itself.
@@ -255,39 +255,39 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe sbyte* GetStringBuffer(ATL.he* text)
+    internal static unsafe sbyte* GetStringBuffer(ATL.CW2A* text)
     {
         return *(sbyte**)text;
     }
 
-    internal static unsafe std.ke* ClearIterator(std.ke* iterator)
+    internal static unsafe std.ListenerIterator* ClearIterator(std.ListenerIterator* iterator)
     {
         *(IFXTraceListener***)iterator = null;
         return iterator;
     }
 
-    internal static unsafe IFXTraceListener** GetIteratorTarget(std.ke* iterator)
+    internal static unsafe IFXTraceListener** GetIteratorTarget(std.ListenerIterator* iterator)
     {
         return *(IFXTraceListener***)iterator;
     }
 
-    internal static unsafe bool IteratorsDiffer(std.kc* left, std.kc* right)
+    internal static unsafe bool IteratorsDiffer(std.ListenerConstIterator* left, std.ListenerConstIterator* right)
     {
         return *(IFXTraceListener***)left != *(IFXTraceListener***)right;
     }
 
-    internal static unsafe void ClearRange(std.kd* vector, IFXTraceListener** first, IFXTraceListener** last)
+    internal static unsafe void ClearRange(std.ListenerVector* vector, IFXTraceListener** first, IFXTraceListener** last)
     {
     }
 
-    internal static unsafe bool IsPointerInRange(std.kd* vector, IFXTraceListener** pointer)
+    internal static unsafe bool IsPointerInRange(std.ListenerVector* vector, IFXTraceListener** pointer)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         // Half-open range: the end pointer itself is not inside the vector.
         return pointer < fields[1] && fields[0] <= pointer;
     }
 
-    internal static unsafe void ReleaseVectorStorage(std.kd* vector)
+    internal static unsafe void ReleaseVectorStorage(std.ListenerVector* vector)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         if (fields[0] != null)
@@ -300,11 +300,11 @@ internal partial class Module1
         fields[2] = null;
     }
 
-    internal static unsafe void EraseRangeNoop(std.kd* vector, IFXTraceListener** first, IFXTraceListener** last)
+    internal static unsafe void EraseRangeNoop(std.ListenerVector* vector, IFXTraceListener** first, IFXTraceListener** last)
     {
     }
 
-    internal static unsafe std.kh* InitVectorWithAllocator(std.kh* vector, ObjectRef* allocator)
+    internal static unsafe std.ListenerVectorStorage* InitVectorWithAllocator(std.ListenerVectorStorage* vector, ListenerAllocator* allocator)
     {
         int* fields = (int*)vector;
         fields[0] = 0;
@@ -313,21 +313,21 @@ internal partial class Module1
         return vector;
     }
 
-    internal static unsafe void DestroyEmptyBuffer(std.kh* vector)
+    internal static unsafe void DestroyEmptyBuffer(std.ListenerVectorStorage* vector)
     {
     }
 
-    internal static unsafe ObjectRef* GetAllocatorSelf(ObjectRef* allocator)
-    {
-        return allocator;
-    }
-
-    internal static unsafe ObjectRef* AllocatorAssign(ObjectRef* allocator, ObjectRef* other)
+    internal static unsafe ListenerAllocator* GetAllocatorSelf(ListenerAllocator* allocator)
     {
         return allocator;
     }
 
-    internal static unsafe void ConvertWideToMultibyte(ATL.he* text, char* source, uint codePage)
+    internal static unsafe ListenerAllocator* AllocatorAssign(ListenerAllocator* allocator, ListenerAllocator* other)
+    {
+        return allocator;
+    }
+
+    internal static unsafe void ConvertWideToMultibyte(ATL.CW2A* text, char* source, uint codePage)
     {
         // A null source leaves a null buffer pointer rather than an empty string, so callers of
         // GetStringBuffer must handle null.
@@ -363,46 +363,46 @@ internal partial class Module1
         ThrowLastWin32Error();
     }
 
-    internal static unsafe std.ke* InitIteratorAt(std.ke* iterator, IFXTraceListener** target, std._Container_base0* container)
+    internal static unsafe std.ListenerIterator* InitIteratorAt(std.ListenerIterator* iterator, IFXTraceListener** target, std._Container_base0* container)
     {
         *(IFXTraceListener***)iterator = target;
         return iterator;
     }
 
-    internal static unsafe std.ke* AdvanceIterator(std.ke* iterator)
+    internal static unsafe std.ListenerIterator* AdvanceIterator(std.ListenerIterator* iterator)
     {
         (*(IFXTraceListener***)iterator)++;
         return iterator;
     }
 
-    internal static unsafe std.kc* ClearConstIterator(std.kc* iterator)
+    internal static unsafe std.ListenerConstIterator* ClearConstIterator(std.ListenerConstIterator* iterator)
     {
         *(IFXTraceListener***)iterator = null;
         return iterator;
     }
 
-    internal static unsafe IFXTraceListener** GetConstIteratorTarget(std.kc* iterator)
+    internal static unsafe IFXTraceListener** GetConstIteratorTarget(std.ListenerConstIterator* iterator)
     {
         return *(IFXTraceListener***)iterator;
     }
 
-    internal static unsafe bool ConstIteratorsEqual(std.kc* left, std.kc* right)
+    internal static unsafe bool ConstIteratorsEqual(std.ListenerConstIterator* left, std.ListenerConstIterator* right)
     {
         return *(IFXTraceListener***)left == *(IFXTraceListener***)right;
     }
 
-    internal static unsafe uint GetVectorCapacity(std.kd* vector)
+    internal static unsafe uint GetVectorCapacity(std.ListenerVector* vector)
     {
         IFXTraceListener*** fields = (IFXTraceListener***)vector;
         return (uint)(fields[2] - fields[0]);
     }
 
-    internal static unsafe uint GetMaxVectorSize(std.kd* vector)
+    internal static unsafe uint GetMaxVectorSize(std.ListenerVector* vector)
     {
         return 1073741823u;
     }
 
-    internal static unsafe uint CalculateGrowth(std.kd* vector, uint count)
+    internal static unsafe uint CalculateGrowth(std.ListenerVector* vector, uint count)
     {
         uint capacity = GetVectorCapacity(vector);
         uint half = capacity >> 1;
@@ -417,33 +417,33 @@ internal partial class Module1
         return grown;
     }
 
-    internal static unsafe void FreeAllocatedBlock(ObjectRef* allocator, IFXTraceListener** block, uint count)
+    internal static unsafe void FreeAllocatedBlock(ListenerAllocator* allocator, IFXTraceListener** block, uint count)
     {
         delete((void*)block);
     }
 
-    internal static unsafe std.kc* InitConstIteratorAt(std.kc* iterator, IFXTraceListener** target, std._Container_base0* container)
+    internal static unsafe std.ListenerConstIterator* InitConstIteratorAt(std.ListenerConstIterator* iterator, IFXTraceListener** target, std._Container_base0* container)
     {
         *(IFXTraceListener***)iterator = target;
         return iterator;
     }
 
-    internal static unsafe std.kc* AdvanceConstIterator(std.kc* iterator)
+    internal static unsafe std.ListenerConstIterator* AdvanceConstIterator(std.ListenerConstIterator* iterator)
     {
         (*(IFXTraceListener***)iterator)++;
         return iterator;
     }
 
-    internal static unsafe void ConstIteratorNoop(std.kc* iterator, std.kc* other)
+    internal static unsafe void ConstIteratorNoop(std.ListenerConstIterator* iterator, std.ListenerConstIterator* other)
     {
     }
 
-    internal static unsafe IFXTraceListener** AllocateBlock(ObjectRef* allocator, uint count)
+    internal static unsafe IFXTraceListener** AllocateBlock(ListenerAllocator* allocator, uint count)
     {
         return AllocateListenerArray(count, null);
     }
 
-    internal static unsafe uint GetAllocatorMaxSize(ObjectRef* allocator)
+    internal static unsafe uint GetAllocatorMaxSize(ListenerAllocator* allocator)
     {
         return 1073741823u;
     }
@@ -453,7 +453,7 @@ internal partial class Module1
         return value;
     }
 
-    internal static unsafe void ConstructElement(ObjectRef* allocator, IFXTraceListener** dest, IFXTraceListener** source)
+    internal static unsafe void ConstructElement(ListenerAllocator* allocator, IFXTraceListener** dest, IFXTraceListener** source)
     {
         if (dest != null)
         {
@@ -461,7 +461,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ConstructElementSafe(ObjectRef* allocator, IFXTraceListener** dest, IFXTraceListener** source)
+    internal static unsafe void ConstructElementSafe(ListenerAllocator* allocator, IFXTraceListener** dest, IFXTraceListener** source)
     {
         if (dest != null)
         {
@@ -484,7 +484,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyRange(IFXTraceListener** first, IFXTraceListener** last, ObjectRef* allocator)
+    internal static unsafe void DestroyRange(IFXTraceListener** first, IFXTraceListener** last, ListenerAllocator* allocator)
     {
     }
 
@@ -544,13 +544,13 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe IFXTraceListener** CopyRangeToPointer(std.kd* vector, IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest)
+    internal static unsafe IFXTraceListener** CopyRangeToPointer(std.ListenerVector* vector, IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest)
     {
         uint byteCount = (uint)((last - first) * sizeof(IFXTraceListener*));
         return (IFXTraceListener**)((byte*)memmove((void*)dest, (void*)first, byteCount) + byteCount);
     }
 
-    internal static unsafe void ConstructAtPointer(ObjectRef* allocator, IFXTraceListener** target, IFXTraceListener** value)
+    internal static unsafe void ConstructAtPointer(ListenerAllocator* allocator, IFXTraceListener** target, IFXTraceListener** value)
     {
         if (target != null)
         {
@@ -563,7 +563,7 @@ internal partial class Module1
         return argument;
     }
 
-    internal static unsafe void ConstructAtPointerSafe(ObjectRef* allocator, IFXTraceListener** target, IFXTraceListener** value)
+    internal static unsafe void ConstructAtPointerSafe(ListenerAllocator* allocator, IFXTraceListener** target, IFXTraceListener** value)
     {
         if (target != null)
         {
@@ -588,11 +588,11 @@ internal partial class Module1
         return (IFXTraceListener**)((byte*)dest + byteCount);
     }
 
-    internal static unsafe void DestroyRangeTagged(IFXTraceListener** first, IFXTraceListener** last, ObjectRef* allocator, std._Scalar_ptr_iterator_tag tag)
+    internal static unsafe void DestroyRangeTagged(IFXTraceListener** first, IFXTraceListener** last, ListenerAllocator* allocator, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
-    internal static unsafe IFXTraceListener** CopyRangeAllocated(IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest, ObjectRef* allocator)
+    internal static unsafe IFXTraceListener** CopyRangeAllocated(IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest, ListenerAllocator* allocator)
     {
         uint byteCount = (uint)((last - first) * sizeof(IFXTraceListener*));
         return (IFXTraceListener**)((byte*)memmove((void*)dest, (void*)first, byteCount) + byteCount);
@@ -611,7 +611,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe IFXTraceListener** CopyRangeWithAllocator(IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest, ObjectRef* allocator, IFXTraceListener** unused, std._Scalar_ptr_iterator_tag tag)
+    internal static unsafe IFXTraceListener** CopyRangeWithAllocator(IFXTraceListener** first, IFXTraceListener** last, IFXTraceListener** dest, ListenerAllocator* allocator, IFXTraceListener** unused, std._Scalar_ptr_iterator_tag tag)
     {
         uint byteCount = (uint)((last - first) * sizeof(IFXTraceListener*));
         return (IFXTraceListener**)((byte*)memmove((void*)dest, (void*)first, byteCount) + byteCount);

@@ -13,7 +13,7 @@ using BranoVio;
 /// Module-level code for the C++ module that consists of this compilation
 internal partial class Module1
 {
-	internal unsafe static void CopyTrackPointer(StreamBuffer* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
+	internal unsafe static void CopyTrackPointer(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
 		IAMTimelineTrack** ppIAMTimelineTrack = _Pdest;
 		bool flag = false;
@@ -36,7 +36,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void CopyTrackSlot(StreamBuffer* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
+	internal static unsafe void CopyTrackSlot(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
 		IAMTimelineTrack** ptr;
 		IAMTimelineTrack** ptr2 = (ptr = _Pdest);
@@ -68,7 +68,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static int* CastToIntPointer(ng* _Val)
+	internal unsafe static int* CastToIntPointer(VolumesEntry* _Val)
 	{
 		return (int*)_Val;
 	}
@@ -84,7 +84,7 @@ internal partial class Module1
 		return (IAMTimelineTrack**)((byte*)_Dest + num);
 	}
 
-	internal unsafe static ma* PassThroughBuffer(ma* _Arg)
+	internal unsafe static VolumeVector* PassThroughBuffer(VolumeVector* _Arg)
 	{
 		return _Arg;
 	}
@@ -95,26 +95,26 @@ internal partial class Module1
 		return (IAMTimelineTrack**)((byte*)memmove((void*)_Ptr, (void*)_First, num) + num);
 	}
 
-	internal unsafe static void DestroyTrackRange(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, StreamBuffer* _Al)
+	internal unsafe static void DestroyTrackRange(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, TrackAllocator* _Al)
 	{
 	}
 
-	internal unsafe static AudioVolume* CopyVolumes(ma* _Arg, AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Ptr)
+	internal unsafe static AudioVolume* CopyVolumes(VolumeVector* _Arg, AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Ptr)
 	{
 		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
 		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
 		tag = defaultTag;
-		return UninitializedCopyVolumes(_First, _Last, _Ptr, (TupleBox*)((byte*)_Arg + 12), 0, tag);
+		return UninitializedCopyVolumes(_First, _Last, _Ptr, (VolumeAllocator*)((byte*)_Arg + 12), 0, tag);
 	}
 
-	internal unsafe static ng* PassThroughNode(ng* _Val)
+	internal unsafe static VolumesEntry* PassThroughNode(VolumesEntry* _Val)
 	{
 		return _Val;
 	}
 
-	internal unsafe static void ResetNodeBuffer(EventSink* _Alval, ng* _Pdest)
+	internal unsafe static void ResetNodeBuffer(VolumesEntryAllocator* _Alval, VolumesEntry* _Pdest)
 	{
-		ma* ptr = (ma*)((byte*)_Pdest + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Pdest + 4);
 		// The buffer is freed only when its start pointer is non-zero; all three words are then
 		// zeroed so a second reset on the same node never frees twice.
 		if (*(int*)ptr != 0)
@@ -127,29 +127,29 @@ internal partial class Module1
 		*(int*)((byte*)ptr + 8) = 0;
 	}
 
-	internal unsafe static nw* PassThroughAllocator(nw* _Arg, EventSink* _Al)
+	internal unsafe static nw* PassThroughAllocator(nw* _Arg, VolumesEntryAllocator* _Al)
 	{
 		return _Arg;
 	}
 
-	internal unsafe static ma* PassThroughHolder(ma* _Arg)
+	internal unsafe static VolumeVector* PassThroughHolder(VolumeVector* _Arg)
 	{
 		return _Arg;
 	}
 
-	internal unsafe static void DestroyVolumeRange(AudioVolume* _First, AudioVolume* _Last, TupleBox* _Al)
+	internal unsafe static void DestroyVolumeRange(AudioVolume* _First, AudioVolume* _Last, VolumeAllocator* _Al)
 	{
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AreAllocatorsEqual(TupleBox* _Left, TupleBox* _Right)
+	internal unsafe static bool AreAllocatorsEqual(VolumeAllocator* _Left, VolumeAllocator* _Right)
 	{
 		return false;
 	}
 
-	internal unsafe static void ClearNodeBuffer(EventSink* _Alval, ng* _Ptr)
+	internal unsafe static void ClearNodeBuffer(VolumesEntryAllocator* _Alval, VolumesEntry* _Ptr)
 	{
-		ma* ptr = (ma*)((byte*)_Ptr + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
 			OrphanAll((_Container_base0*)ptr);
@@ -160,7 +160,7 @@ internal partial class Module1
 		*(int*)((byte*)ptr + 8) = 0;
 	}
 
-	internal unsafe static void AssignTrackSlot(StreamBuffer* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
+	internal unsafe static void AssignTrackSlot(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
 		IAMTimelineTrack** ptr;
 		IAMTimelineTrack** ptr2 = (ptr = _Pdest);
@@ -204,7 +204,7 @@ internal partial class Module1
 		return _Keyval;
 	}
 
-	internal unsafe static uint GetMaxAllocation(EventSink* _Left)
+	internal unsafe static uint GetMaxAllocation(VolumesEntryAllocator* _Left)
 	{
 		return 214748364u;
 	}
@@ -227,7 +227,7 @@ internal partial class Module1
 		return CompareSubstring(_Left, 0u, (uint)(*(int*)((byte*)_Left + 16)), _Right, (uint)(ptr - _Right)) == 0;
 	}
 
-	internal unsafe static ng* PassThroughValue(ng* _Arg)
+	internal unsafe static VolumesEntry* PassThroughValue(VolumesEntry* _Arg)
 	{
 		return _Arg;
 	}
@@ -237,7 +237,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void AssignTrackValue(StreamBuffer* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
+	internal unsafe static void AssignTrackValue(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
 		IAMTimelineTrack** ptr = _Pdest;
 		bool flag = false;
@@ -276,17 +276,17 @@ internal partial class Module1
 		return (IAMTimelineTrack**)((byte*)_Dest + num);
 	}
 
-	internal unsafe static IAMTimelineTrack** CopyTracksAdvance(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, StreamBuffer* _Al)
+	internal unsafe static IAMTimelineTrack** CopyTracksAdvance(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, TrackAllocator* _Al)
 	{
 		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
 		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, num) + num);
 	}
 
-	internal unsafe static void DestroyTrackRangeTagged(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, StreamBuffer* _Al, _Scalar_ptr_iterator_tag tag)
+	internal unsafe static void DestroyTrackRangeTagged(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, TrackAllocator* _Al, _Scalar_ptr_iterator_tag tag)
 	{
 	}
 
-	internal unsafe static AudioVolume* CopyVolumeRange(AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Dest, TupleBox* _Al)
+	internal unsafe static AudioVolume* CopyVolumeRange(AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Dest, VolumeAllocator* _Al)
 	{
 		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
 		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
@@ -300,19 +300,19 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void DestroyVolumeRangeTagged(AudioVolume* _First, AudioVolume* _Last, TupleBox* _Al, _Nonscalar_ptr_iterator_tag tag)
+	internal unsafe static void DestroyVolumeRangeTagged(AudioVolume* _First, AudioVolume* _Last, VolumeAllocator* _Al, _Nonscalar_ptr_iterator_tag tag)
 	{
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AlwaysEqualAllocators(TupleBox* left, TupleBox* right)
+	internal unsafe static bool AlwaysEqualAllocators(VolumeAllocator* left, VolumeAllocator* right)
 	{
 		return true;
 	}
 
-	internal unsafe static void ResetNodeBufferData(ng* _Ptr)
+	internal unsafe static void ResetNodeBufferData(VolumesEntry* _Ptr)
 	{
-		ma* ptr = (ma*)((byte*)_Ptr + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
 			OrphanAll((_Container_base0*)ptr);
@@ -350,9 +350,9 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void* ReleaseNodeBuffer(ng* _Ptr, uint _Flags)
+	internal unsafe static void* ReleaseNodeBuffer(VolumesEntry* _Ptr, uint _Flags)
 	{
-		ma* ptr = (ma*)((byte*)_Ptr + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Ptr + 4);
 		if (*(int*)ptr != 0)
 		{
 			OrphanAll((_Container_base0*)ptr);
@@ -384,7 +384,7 @@ internal partial class Module1
 		return CompareSubstring(_Myproxy, 0u, (uint)(*(int*)((byte*)_Myproxy + 16)), _Ptr, (uint)(ptr - _Ptr));
 	}
 
-	internal unsafe static void CopyNode(EventSink* _Alval, ng* _Pdest, ng* _Src)
+	internal unsafe static void CopyNode(VolumesEntryAllocator* _Alval, VolumesEntry* _Pdest, VolumesEntry* _Src)
 	{
 		CopyConstructNode(_Alval, _Pdest, _Src);
 	}
@@ -394,7 +394,7 @@ internal partial class Module1
 		return null;
 	}
 
-	internal unsafe static IAMTimelineTrack** CopyTracksWithTags(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, StreamBuffer* allocator, IAMTimelineTrack** unused, _Scalar_ptr_iterator_tag tag)
+	internal unsafe static IAMTimelineTrack** CopyTracksWithTags(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, TrackAllocator* allocator, IAMTimelineTrack** unused, _Scalar_ptr_iterator_tag tag)
 	{
 		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
 		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, num) + num);
@@ -405,7 +405,7 @@ internal partial class Module1
 		return null;
 	}
 
-	internal unsafe static void DestroyVolumeSlot(TupleBox* _Alval, AudioVolume* _Pdest)
+	internal unsafe static void DestroyVolumeSlot(VolumeAllocator* _Alval, AudioVolume* _Pdest)
 	{
 	}
 
@@ -419,10 +419,10 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void CopyConstructNode(EventSink* _Alval, ng* _Ptr, ng* _Val)
+	internal unsafe static void CopyConstructNode(VolumesEntryAllocator* _Alval, VolumesEntry* _Ptr, VolumesEntry* _Val)
 	{
-		ma* ptr;
-		ng* ptr2 = _Ptr;
+		VolumeVector* ptr;
+		VolumesEntry* ptr2 = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -431,11 +431,11 @@ internal partial class Module1
 				*(int*)_Ptr = *(int*)_Val;
 				// The three words of the inner buffer are zeroed before CopyVolumeVector fills them from the
 				// source, so the copy never starts from leftover memory.
-				ptr = (ma*)((byte*)_Ptr + 4);
+				ptr = (VolumeVector*)((byte*)_Ptr + 4);
 				*(int*)ptr = 0;
 				*(int*)((byte*)ptr + 4) = 0;
 				*(int*)((byte*)ptr + 8) = 0;
-				CopyVolumeVector(ptr, (ma*)((byte*)_Val + 4));
+				CopyVolumeVector(ptr, (VolumeVector*)((byte*)_Val + 4));
 			}
 			flag = true;
 		}
@@ -448,18 +448,18 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void DestroyVolumeAt(TupleBox* allocator, AudioVolume* _Ptr)
+	internal unsafe static void DestroyVolumeAt(VolumeAllocator* allocator, AudioVolume* _Ptr)
 	{
 	}
 
-	internal unsafe static ng* AssignNode(ng* _Ptr, ng* _Right)
+	internal unsafe static VolumesEntry* AssignNode(VolumesEntry* _Ptr, VolumesEntry* _Right)
 	{
 		*(int*)_Ptr = *(int*)_Right;
-		ma* ptr = (ma*)((byte*)_Ptr + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Ptr + 4);
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
 		*(int*)((byte*)ptr + 8) = 0;
-		CopyVolumeVector(ptr, (ma*)((byte*)_Right + 4));
+		CopyVolumeVector(ptr, (VolumeVector*)((byte*)_Right + 4));
 		return _Ptr;
 	}
 
@@ -467,10 +467,10 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static nl* ConstructPair(nl* _Ptr, int* _Val1, ma* _Val2)
+	internal unsafe static VolumesPair* ConstructPair(VolumesPair* _Ptr, int* _Val1, VolumeVector* _Val2)
 	{
 		*(int*)_Ptr = *_Val1;
-		ma* ptr = (ma*)((byte*)_Ptr + 4);
+		VolumeVector* ptr = (VolumeVector*)((byte*)_Ptr + 4);
 		*(int*)ptr = 0;
 		*(int*)((byte*)ptr + 4) = 0;
 		*(int*)((byte*)ptr + 8) = 0;

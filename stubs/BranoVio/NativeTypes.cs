@@ -68,19 +68,19 @@ internal struct LanguageSupport { }
 internal struct __EventingCriticalSectionStub { }
 internal struct MessageHandle { }
 internal struct nt { }
-internal struct EventSink { }
+internal struct VolumesEntryAllocator { }
 internal struct NodeLink { }
-internal struct StreamBuffer { }
-internal struct TupleBox { }
-internal struct ValueCell { }
-internal struct ObjectRef { }
+internal struct TrackAllocator { }
+internal struct VolumeAllocator { }
+internal struct FilterAllocator { }
+internal struct ListenerAllocator { }
 internal struct da { }
 internal struct kv { }
-internal struct ma { }
+internal struct VolumeVector { }
 internal struct md { }
 internal struct me { }
-internal struct ng { }
-internal struct nl { }
+internal struct VolumesEntry { }
+internal struct VolumesPair { }
 internal struct nw { }
 internal struct px { }
 internal struct CBaseAllocator { internal struct CSampleList { } }
@@ -93,7 +93,7 @@ namespace ATL
     internal struct CStringData { }
     internal struct SimpleString { }
     internal struct StringHandle { }
-    internal struct he { }
+    internal struct CW2A { }
 }
 
 namespace Gdiplus
@@ -147,10 +147,10 @@ namespace std
     internal struct TreeUncheckedIterator { }
     internal struct TreeValue { }
     internal struct ComparerWrapper { }
-    internal struct kc { }
-    internal struct kd { }
-    internal struct ke { }
-    internal struct kh { }
+    internal struct ListenerConstIterator { }
+    internal struct ListenerVector { }
+    internal struct ListenerIterator { }
+    internal struct ListenerVectorStorage { }
     internal struct locale { internal struct facet { } }
     internal struct ios_base { internal struct failure { } }
     internal struct TreeNodeType { internal struct _Node { } }

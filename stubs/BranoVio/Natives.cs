@@ -31,15 +31,15 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void FreeHandleSlot(MessageHandle* slot);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void SetHandleMessage(MessageHandle* slot, string message);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int FindDeviceFilter(uint devices, char* name, IBaseFilter** filter);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReserveVector(std.kd* vector, uint count);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ReserveVector(std.ListenerVector* vector, uint count);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern IFXTraceListener** AllocateListenerArray(uint count, void* hint);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyAudioGrabber* ConstructAudioGrabber(CMyAudioGrabber* mem, IUnknown* outer, int* hr, int flags);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyGrabber* ConstructGrabber(CMyGrabber* mem, IUnknown* outer, int* hr, int flags);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CMyTransformFilter* ConstructTransformFilter(CMyTransformFilter* mem, int outer, int* hr);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern CVirtualCam* ConstructVirtualCam(CVirtualCam* mem, IUnknown* outer, int* hr);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void CopyVolumeVector(ma* vector, ma* right);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void CopyVolumeVector(VolumeVector* vector, VolumeVector* right);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void din(nt* node);
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern AudioVolume* UninitializedCopyVolumes(AudioVolume* first, AudioVolume* last, AudioVolume* dest, TupleBox* allocator, int unused, std._Nonscalar_ptr_iterator_tag tag);
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern AudioVolume* UninitializedCopyVolumes(AudioVolume* first, AudioVolume* last, AudioVolume* dest, VolumeAllocator* allocator, int unused, std._Nonscalar_ptr_iterator_tag tag);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void AdoptIterator(std._Iterator_base12* iterator, std._Iterator_base12* right);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void DestroyExceptionBase(std.exception* e);
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void* NewBuffer(uint size);
