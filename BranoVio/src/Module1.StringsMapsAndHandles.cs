@@ -385,7 +385,7 @@ internal partial class Module1
     /// The caller must keep _Newsize within the capacity, because the terminator is written at
     /// index _Newsize without a check.
     /// </summary>
-    internal static unsafe void SetSize2(std.StringStorage* self, uint _Newsize)
+    internal static unsafe void SetStringSize(std.StringStorage* self, uint _Newsize)
     {
         *(int*)((byte*)self + 16) = (int)_Newsize;
         char* _First;
@@ -541,7 +541,7 @@ internal partial class Module1
         return (BranoVio.FrameProcessorWPF)gCHandle.Target;
     }
 
-    internal static unsafe void SetEnabled(GraphBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
+    internal static unsafe void SetVideoRendererEnabled(GraphBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
     {
         *(bool*)((byte*)self + 84) = bEnable;
     }
@@ -566,12 +566,12 @@ internal partial class Module1
         return *(long*)((byte*)self + 88);
     }
 
-    internal static unsafe void SetEnabledFlag(TimelineBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
+    internal static unsafe void SetVideoRendererEnabled(TimelineBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
     {
         *(bool*)((byte*)self + 96) = bEnable;
     }
 
-    internal static unsafe void SetSecondaryFlag(TimelineBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
+    internal static unsafe void SetAudioRendererEnabled(TimelineBuilder* self, [MarshalAs(UnmanagedType.U1)] bool bEnable)
     {
         *(bool*)((byte*)self + 97) = bEnable;
     }
@@ -599,7 +599,7 @@ internal partial class Module1
         return *(int*)((byte*)self + 60);
     }
 
-    internal static unsafe int GetFlagValue(TimelineBuilder* self)
+    internal static unsafe int HasGraph(TimelineBuilder* self)
     {
         // Any nonzero value becomes 1.
         return (*(int*)((byte*)self + 24) == 0) ? 0 : 1;

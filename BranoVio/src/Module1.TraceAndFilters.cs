@@ -95,7 +95,7 @@ internal partial class Module1
         return (int)(end - text);
     }
 
-    internal static unsafe _GUID* GetFormatBlock(CMediaType* mediaType)
+    internal static unsafe _GUID* GetFormatTypeGuid(CMediaType* mediaType)
     {
         return (_GUID*)((byte*)mediaType + 44);
     }

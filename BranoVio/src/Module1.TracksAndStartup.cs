@@ -687,7 +687,7 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal unsafe static int GetMediaTypeSize(CMediaType* _Myproxy)
+	internal unsafe static int IsFixedSize(CMediaType* _Myproxy)
 	{
 		return *(int*)((byte*)_Myproxy + 32);
 	}

@@ -913,7 +913,7 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint GetMediaTypeSize2(CMediaType* p0);
+    internal static extern unsafe uint GetMediaTypeSize(CMediaType* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]

@@ -53,7 +53,7 @@ namespace BranoVio
         internal string GetAudioDeviceName(int i) { return audioNames[i]; }
     }
 
-    // Fields sit where Module1 reads them by offset (enableVMR: SetEnabled).
+    // Fields sit where Module1 reads them by offset (enableVMR: SetVideoRendererEnabled).
     [StructLayout(LayoutKind.Explicit, Size = 104)]
     internal struct GraphBuilder
     {
@@ -62,7 +62,7 @@ namespace BranoVio
         [FieldOffset(84)] internal bool enableVMR;
     }
 
-    // Fields sit where Module1 reads them by offset (GetFlagValue, GetFrameWidth/Height, GetDuration, SetEnabledFlag).
+    // Fields sit where Module1 reads them by offset (HasGraph, GetFrameWidth/Height, GetDuration, SetVideoRendererEnabled).
     [StructLayout(LayoutKind.Explicit, Size = 176)]
     internal unsafe struct TimelineBuilder
     {
