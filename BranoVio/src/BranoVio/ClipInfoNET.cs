@@ -24,7 +24,7 @@ namespace BranoVio
             fixed (char* name = fileName) hr = m_pClipInfo->Initialize(name);
             if (hr < 0)
             {
-                this.dts();
+                this.Destruct();
                 throw new Exception("Failed to open clip " + fileName + " " + hr);
             }
         }
@@ -33,7 +33,7 @@ namespace BranoVio
         /// Uninitializes and frees the native object, then nulls the pointer so a repeat call is a
         /// no-op.
         /// </summary>
-        unsafe void dts()
+        unsafe void Destruct()
         {
             BranoVio.ClipInfo* pTemp;
             if ((pTemp = m_pClipInfo) != null)
@@ -44,7 +44,7 @@ namespace BranoVio
             }
         }
 
-        unsafe void dtt()
+        unsafe void FinalizeNative()
         {
             BranoVio.ClipInfo* pTemp;
             if ((pTemp = m_pClipInfo) != null)
@@ -87,9 +87,9 @@ namespace BranoVio
         DateTime modifiedTime;
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        unsafe protected virtual void Dispose(bool b)
+        unsafe protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 BranoVio.ClipInfo* pTemp;
                 if ((pTemp = this.m_pClipInfo) != null)
@@ -101,8 +101,8 @@ namespace BranoVio
             }
             else
             {
-                // This path releases through dtt, which does the same release as the branch above.
-                this.dtt();
+                // This path releases through FinalizeNative, the same release as the branch above.
+                this.FinalizeNative();
             }
         }
 

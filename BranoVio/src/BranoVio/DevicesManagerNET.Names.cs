@@ -25,7 +25,7 @@ namespace BranoVio
         /// <summary>
         /// Frees the native object once; after that the pointer is null and a repeat call does nothing.
         /// </summary>
-        protected unsafe virtual void Dispose(bool b)
+        protected unsafe virtual void Dispose(bool disposing)
         {
             BranoVio.DevicesManager* pTemp;
             if ((pTemp = m_pDevicesManager) != null)

@@ -32,11 +32,11 @@ namespace BranoVio
 			}
 		}
 
-		protected override void Dispose(bool b)
+		protected override void Dispose(bool disposing)
 		{
 			try
 			{
-				if (b)
+				if (disposing)
 				{
 					// Calls the private parameterless overload, which only disposes the designer
 					// component container.
@@ -45,7 +45,7 @@ namespace BranoVio
 			}
 			finally
 			{
-				base.Dispose(b);
+				base.Dispose(disposing);
 			}
 		}
 

@@ -201,9 +201,9 @@ namespace BranoVio
         /// release m_processed and the native processor.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 this.Destruct();
             }

@@ -162,7 +162,7 @@ namespace BranoVio
 		/// <summary>
 		/// Tears down the graph and frees the native builder once; a repeat call finds the pointer null.
 		/// </summary>
-		protected virtual void Dispose(bool b)
+		protected virtual void Dispose(bool disposing)
 		{
 			GraphBuilder* builder = m_pGraphBuilder;
 			if (builder != null)

@@ -117,7 +117,7 @@ namespace BranoVio
 		/// <summary>
 		/// Frees the native builder once; a repeat call finds the pointer null.
 		/// </summary>
-		protected virtual void Dispose(bool b)
+		protected virtual void Dispose(bool disposing)
 		{
 			RecordGraphBuilder* builder = m_pGraphBuilder;
 			if (builder != null)

@@ -36,9 +36,9 @@ namespace BranoVio
         }
 
         [HandleProcessCorruptedStateExceptions()]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 this.FinalizeNative();
             }
