@@ -155,33 +155,33 @@ namespace BranoVio
             this.m_buf = null;
             this.m_processed = null;
 
-            // If ConstructFrameProcessor throws, flag stays false, the finally block frees the raw
+            // If ConstructFrameProcessor throws, constructed stays false, the finally block frees the raw
             // block, and the exception propagates. If New returns null, m_fp stays null and no
             // exception is thrown.
-            FrameProcessor *TMP = (FrameProcessor *) Module1.New(8u);
-            bool flag = false;
-            FrameProcessor *TMP2;
+            FrameProcessor *memory = (FrameProcessor *) Module1.New(8u);
+            bool constructed = false;
+            FrameProcessor *processor;
             try
             {
-                if (TMP != null)
+                if (memory != null)
                 {
-                    TMP2 = Module1.ConstructFrameProcessor(TMP, this);
-                    flag = true;
+                    processor = Module1.ConstructFrameProcessor(memory, this);
+                    constructed = true;
                 }
                 else
                 {
-                    TMP2 = null;
-                    flag = true;
+                    processor = null;
+                    constructed = true;
                 }
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
-                    Module1.delete(TMP);
+                    Module1.delete(memory);
                 }
             }
-            this.m_fp = TMP2;
+            this.m_fp = processor;
 
             this.visual = v;
             this.arrOutput = null;
@@ -223,10 +223,10 @@ namespace BranoVio
         private void Destruct()
         {
             Trace.WriteLine("FrameProcessorWPF::~FrameProcessorWPF\n");
-            byte *TMP = this.m_processed;
-            if (TMP != null)
+            byte *processed = this.m_processed;
+            if (processed != null)
             {
-                Module1.FreeMemoryBlock(TMP);
+                Module1.FreeMemoryBlock(processed);
             }
             FrameProcessor *fp = this.m_fp;
             if (fp != null)
@@ -239,10 +239,10 @@ namespace BranoVio
 
         private void FinalizeNative()
         {
-            byte *TMP = this.m_processed;
-            if (TMP != null)
+            byte *processed = this.m_processed;
+            if (processed != null)
             {
-                Module1.FreeMemoryBlock(TMP);
+                Module1.FreeMemoryBlock(processed);
             }
             FrameProcessor *fp = this.m_fp;
             if (fp != null)
@@ -290,10 +290,10 @@ namespace BranoVio
             this.arrOutput = new byte[length];
 
             // Buffer where we hold the 32bpp frame
-            byte *TMP = this.m_processed;
-            if (TMP != null)
+            byte *processed = this.m_processed;
+            if (processed != null)
             {
-                Module1.FreeMemoryBlock(TMP);
+                Module1.FreeMemoryBlock(processed);
             }
             this.m_processed = (byte *) Module1.AllocateBlock((uint) length);
         }

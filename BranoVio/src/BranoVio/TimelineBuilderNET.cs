@@ -296,33 +296,33 @@ namespace BranoVio
 			// passed into ConstructTimelineBuilder.
 			this.frameObserver = new FrameObserverNET();
 
-			TimelineBuilder *TMP = (TimelineBuilder *) Module1.New(176u);
-			bool flag = false;
-			TimelineBuilder *TMP2;
+			TimelineBuilder *memory = (TimelineBuilder *) Module1.New(176u);
+			bool constructed = false;
+			TimelineBuilder *builder;
 			try
 			{
-				if (TMP != null)
+				if (memory != null)
 				{
-					TMP2 =
+					builder =
 						Module1.ConstructTimelineBuilder(
-							TMP,
+							memory,
 							(IFrameObserver *) this.frameObserver._getInternalObject());
-					flag = true;
+					constructed = true;
 				}
 				else
 				{
-					TMP2 = null;
-					flag = true;
+					builder = null;
+					constructed = true;
 				}
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
-					Module1.delete(TMP);
+					Module1.delete(memory);
 				}
 			}
-			m_pTimelineBuilder = TMP2;
+			m_pTimelineBuilder = builder;
 
 			this.duration = 0.0;
 			FormEvents formEvents = new FormEvents();
@@ -369,32 +369,32 @@ namespace BranoVio
 
 		public TimelineTrack AddVideoTrack()
 		{
-			TimelineTrack TimelineTrack;
+			TimelineTrack track;
 
 			// On a null track an exception is thrown before anything is added to the list.
-			IAMTimelineTrack *TMP = Module1.TimelineBuilderAddVideoTrack(m_pTimelineBuilder);
-			if (TMP == null)
+			IAMTimelineTrack *nativeTrack = Module1.TimelineBuilderAddVideoTrack(m_pTimelineBuilder);
+			if (nativeTrack == null)
 			{
 				throw new Exception("cannot add video track!?");
 			}
 
-			TimelineTrack = new TimelineTrack(TMP, m_pTimelineBuilder);
-			(this.videoTracks).Add(TimelineTrack);
-			return TimelineTrack;
+			track = new TimelineTrack(nativeTrack, m_pTimelineBuilder);
+			this.videoTracks.Add(track);
+			return track;
 		}
 
 		public TimelineTrack AddAudioTrack()
 		{
-			TimelineTrack TimelineTrack;
-			IAMTimelineTrack *TMP = Module1.TimelineBuilderAddAudioTrack(m_pTimelineBuilder);
-			if (TMP == null)
+			TimelineTrack track;
+			IAMTimelineTrack *nativeTrack = Module1.TimelineBuilderAddAudioTrack(m_pTimelineBuilder);
+			if (nativeTrack == null)
 			{
 				throw new Exception("cannot add audio track!?");
 			}
 
-			TimelineTrack = new TimelineTrack(TMP, m_pTimelineBuilder);
-			(this.audioTracks).Add(TimelineTrack);
-			return TimelineTrack;
+			track = new TimelineTrack(nativeTrack, m_pTimelineBuilder);
+			this.audioTracks.Add(track);
+			return track;
 		}
 
 		public void AddClip(
