@@ -135,16 +135,16 @@ namespace BranoVio {
 			frame = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
 				
 			{
-				int h = width * channels;
-				m_srcStride = h;
+				int rowBytes = width * channels;
+				m_srcStride = rowBytes;
 
 				// Source rows are padded to a multiple of 4 bytes, e.g. width 3 with 3 channels
 				// gives 9, padded to 12.
-				if((h&3) != 0) {
-					int w = h;
+				if((rowBytes&3) != 0) {
+					int stride = rowBytes;
 					while((m_srcStride&3)!=0) {
-						++w;
-						m_srcStride = w;
+						++stride;
+						m_srcStride = stride;
 					}
 				}
 			}

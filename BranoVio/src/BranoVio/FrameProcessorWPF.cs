@@ -103,14 +103,14 @@ namespace BranoVio
             }
         }
 
-        protected void raise_FrameUpdated(Double value0)
+        protected void raise_FrameUpdated(Double frameTime)
         {
             // The handler list is copied to a local first, so an unsubscribe between the null
             // check and the call cannot leave a null delegate to invoke.
             FrameEventHandler FrameUpdatedEvent = this.FrameUpdatedEvent;
             if (FrameUpdatedEvent != null)
             {
-                FrameUpdatedEvent(value0);
+                FrameUpdatedEvent(frameTime);
             }
         }
 

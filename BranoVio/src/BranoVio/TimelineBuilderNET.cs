@@ -33,30 +33,30 @@ namespace BranoVio
 		{
 			if ((len & 1) == 0)
 			{
-				int c = len / 2;
-				PositionChangedHandler f;
-				AudioReceivedHandler d;
+				int sampleCount = len / 2;
+				PositionChangedHandler positionChanged;
+				AudioReceivedHandler audioReceived;
 
-				int[] data = new int[c];
+				int[] data = new int[sampleCount];
 
-				for (int i = 0; i < c; ++i)
+				for (int i = 0; i < sampleCount; ++i)
 				{
 					data[i] = *(short *)&pBits[i * 2];
 				}
 
-				d = this.AudioReceivedEvent;
-				if (d != null)
+				audioReceived = this.AudioReceivedEvent;
+				if (audioReceived != null)
 				{
-					d(frameTime, data);
+					audioReceived(frameTime, data);
 				}
 
-				f = this.PositionChangedEvent;
-				if (f != null)
+				positionChanged = this.PositionChangedEvent;
+				if (positionChanged != null)
 				{
 					// The second argument is the fraction of the timeline played. The total is
 					// held in 100 ns units, so 300,000,000 means 30 s, and frameTime 15 then gives
 					// 0.5. A zero total gives infinity or NaN rather than an exception.
-					f(frameTime, frameTime / ((double)m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7));
+					positionChanged(frameTime, frameTime / ((double)m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7));
 				}
 			}
 		}
@@ -85,12 +85,12 @@ namespace BranoVio
 		/// Each raise helper copies the handler list to a local before the null check, so a
 		/// concurrent unsubscribe cannot null it mid-call.
 		/// </summary>
-		protected void raise_OnGraphEvent(int value0, int value1, int value2)
+		protected void raise_OnGraphEvent(int eventCode, int param1, int param2)
 		{
 			GraphEventHandler GraphEventEvent = this.GraphEventEvent;
 			if (GraphEventEvent != null)
 			{
-				GraphEventEvent(value0, value1, value2);
+				GraphEventEvent(eventCode, param1, param2);
 			}
 		}
 
@@ -143,12 +143,12 @@ namespace BranoVio
 			}
 		}
 
-		protected void raise_OnAudioReceived(double value0, int[] value1)
+		protected void raise_OnAudioReceived(double frameTime, int[] data)
 		{
 			AudioReceivedHandler AudioReceivedEvent = this.AudioReceivedEvent;
 			if (AudioReceivedEvent != null)
 			{
-				AudioReceivedEvent(value0, value1);
+				AudioReceivedEvent(frameTime, data);
 			}
 		}
 
@@ -172,12 +172,12 @@ namespace BranoVio
 			}
 		}
 
-		protected void raise_OnPositionChanged(double value0, double value1)
+		protected void raise_OnPositionChanged(double frameTime, double position)
 		{
 			PositionChangedHandler PositionChangedEvent = this.PositionChangedEvent;
 			if (PositionChangedEvent != null)
 			{
-				PositionChangedEvent(value0, value1);
+				PositionChangedEvent(frameTime, position);
 			}
 		}
 
