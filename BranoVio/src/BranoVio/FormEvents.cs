@@ -54,10 +54,9 @@ namespace BranoVio
 
 		private void Dispose()
 		{
-			System.ComponentModel.Container components2 = components;
-			if (components2 != null)
+			if (components != null)
 			{
-				components2.Dispose();
+				components.Dispose();
 			}
 		}
 

@@ -265,25 +265,23 @@ namespace BranoVio
 
             if (this.m_ignoreInput == 0)
             {
-                PixelFormat pixelFormat = PixelFormats.Bgr24;
                 this.frame = new
                     WriteableBitmap(
                         width, // px
                         height, // px
                         96,
                         96,
-                        pixelFormat,
+                        PixelFormats.Bgr24,
                         (BitmapPalette) null);
             }
 
-            PixelFormat pixelFormat2 = PixelFormats.Pbgra32;
             this.target = new
                 RenderTargetBitmap(
                     width,
                     height,
                     96,
                     96,
-                    pixelFormat2);
+                    PixelFormats.Pbgra32);
 
             // This intermediate buffer used to write 32 bpp frame into
             var length = width * height * 4 /* 32 bits = 4 bytes */;

@@ -56,7 +56,7 @@ namespace BranoVio
 					// The second argument is the fraction of the timeline played. The total is
 					// held in 100 ns units, so 300,000,000 means 30 s, and frameTime 15 then gives
 					// 0.5. A zero total gives infinity or NaN rather than an exception.
-					positionChanged(frameTime, frameTime / ((double)m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7));
+					positionChanged(frameTime, frameTime / (m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7));
 				}
 			}
 		}
@@ -208,7 +208,7 @@ namespace BranoVio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return ((this.graphState == GraphState.Running) ? 1 : 0) != 0;
+				return this.graphState == GraphState.Running;
 			}
 		}
 
@@ -217,7 +217,7 @@ namespace BranoVio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return ((this.graphState == GraphState.Stopped) ? 1 : 0) != 0;
+				return this.graphState == GraphState.Stopped;
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace BranoVio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return ((this.graphState == GraphState.Paused) ? 1 : 0) != 0;
+				return this.graphState == GraphState.Paused;
 			}
 		}
 
@@ -351,10 +351,8 @@ namespace BranoVio
 			// The track lists and the observer size are reset before the result is checked. A
 			// failed create still empties VideoTracks and AudioTracks.
 			int value = Module1.TimelineBuilderCreateTimeline(m_pTimelineBuilder, width, height, vidFrameRate, audFrameRate);
-			List<TimelineTrack> list;
 			this.videoTracks = new List<TimelineTrack>();
-			list = new List<TimelineTrack>();
-			this.audioTracks = list;
+			this.audioTracks = new List<TimelineTrack>();
 
 			// The observer is sized at 3 bytes per pixel, to match 24 bpp frames.
 			this.frameObserver.SetSize(width, height, 3);
@@ -515,7 +513,7 @@ namespace BranoVio
 		public double GetTotalTime()
 		{
 			// The native total is in 100 ns units. 10,000,000 units is one second.
-			return (double) m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7;
+			return m_pTimelineBuilder->m_rtTotalTimeLarge / 1e7;
 		}
 
 		public void StopWhenReady()
@@ -596,8 +594,7 @@ namespace BranoVio
 		public bool HasGraph()
 		{
 			// True while the native graph pointer is set. It does not track graphState.
-			int num = m_pTimelineBuilder->m_pGraph != null ? 1 : 0;
-			return ((num != 0) ? 1 : 0) != 0;
+			return m_pTimelineBuilder->m_pGraph != null;
 		}
 
 		public void DestroyTimeline()
