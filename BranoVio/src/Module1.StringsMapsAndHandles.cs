@@ -41,8 +41,8 @@ internal partial class Module1
             _First++;
         }
         // The length is counted in characters up to, but not including, the terminator.
-        uint num = (uint)(_First - _Ptr);
-        return AssignFromCString(self, _Ptr, num);
+        uint length = (uint)(_First - _Ptr);
+        return AssignFromCString(self, _Ptr, length);
     }
 
     internal static unsafe ATL.CStringData* GetStringData(ATL.SimpleString* self)
@@ -55,11 +55,11 @@ internal partial class Module1
 
     internal static unsafe ATL.StringHandle* AssignFromPsz(ATL.StringHandle* self, char* pszSrc)
     {
-        int num;
+        int nLength;
         // A null source is treated as an empty string of length 0.
         if (pszSrc == null)
         {
-            num = 0;
+            nLength = 0;
         }
         else
         {
@@ -68,9 +68,9 @@ internal partial class Module1
             {
                 _First++;
             }
-            num = (int)(_First - pszSrc);
+            nLength = (int)(_First - pszSrc);
         }
-        SetContent((ATL.SimpleString*)self, pszSrc, num);
+        SetContent((ATL.SimpleString*)self, pszSrc, nLength);
         return self;
     }
 
@@ -198,22 +198,22 @@ internal partial class Module1
         {
             // Growth rule: up to the threshold the capacity grows by half, and above it by a fixed
             // step. For example, 100 becomes 150, and if 200 was asked for, 200 is used instead.
-            int num = nAllocLength;
-            if (num > 1073741824)
+            int nNewLength = nAllocLength;
+            if (nNewLength > 1073741824)
             {
-                num = num + 1048576;
+                nNewLength = nNewLength + 1048576;
             }
             else
             {
-                num = num / 2 + num;
+                nNewLength = nNewLength / 2 + nNewLength;
             }
             // The growth step may still fall short of a large request, so the request is the lower
             // bound.
-            if (num < nLength)
+            if (nNewLength < nLength)
             {
-                num = nLength;
+                nNewLength = nLength;
             }
-            ReallocateBuffer(self, num);
+            ReallocateBuffer(self, nNewLength);
         }
     }
 
@@ -334,8 +334,8 @@ internal partial class Module1
         {
             _First++;
         }
-        uint num = (uint)(_First - _Ptr);
-        return AssignFromCString(self, _Ptr, num);
+        uint length = (uint)(_First - _Ptr);
+        return AssignFromCString(self, _Ptr, length);
     }
 
     internal static unsafe void ReleaseString(std.StringStorage* self)
@@ -583,10 +583,10 @@ internal partial class Module1
         {
             _First++;
         }
-        uint num = (uint)(_First - fileName);
+        uint length = (uint)(_First - fileName);
         // The file name is stored as its own copy in the string at offset 104. A null name is not
         // allowed, because the length loop reads through it.
-        AssignFromCString((std.StringStorage*)((byte*)self + 104), fileName, num);
+        AssignFromCString((std.StringStorage*)((byte*)self + 104), fileName, length);
     }
 
     internal static unsafe int GetFrameWidth(TimelineBuilder* self)
@@ -1108,9 +1108,9 @@ internal partial class Module1
         {
             _First++;
         }
-        uint num = (uint)(_First - fileName);
+        uint length = (uint)(_First - fileName);
         // This works the same as SetFileName, but the output name is stored at offset 36.
-        AssignFromCString((std.StringStorage*)((byte*)self + 36), fileName, num);
+        AssignFromCString((std.StringStorage*)((byte*)self + 36), fileName, length);
     }
 
     internal static unsafe void FreeGdiMemory(void* in_pVoid)
