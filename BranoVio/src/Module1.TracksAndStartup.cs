@@ -78,10 +78,10 @@ internal partial class Module1
 		// Byte count is the element count times 4, so a range of 3 track pointers copies 12 bytes;
 		// memmove keeps overlapping source and destination correct. An empty range copies nothing
 		// and returns _Dest.
-		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
-		memmove((void*)_Dest, (void*)_First, num);
+		uint byteCount = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
+		memmove((void*)_Dest, (void*)_First, byteCount);
 		// Returns one past the last written slot so callers can chain further copies.
-		return (IAMTimelineTrack**)((byte*)_Dest + num);
+		return (IAMTimelineTrack**)((byte*)_Dest + byteCount);
 	}
 
 	internal unsafe static VolumeVector* PassThroughBuffer(VolumeVector* _Arg)
@@ -91,8 +91,8 @@ internal partial class Module1
 
 	internal unsafe static IAMTimelineTrack** CopyTracksToPointer(da* _Arg, IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Ptr)
 	{
-		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
-		return (IAMTimelineTrack**)((byte*)memmove((void*)_Ptr, (void*)_First, num) + num);
+		uint byteCount = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
+		return (IAMTimelineTrack**)((byte*)memmove((void*)_Ptr, (void*)_First, byteCount) + byteCount);
 	}
 
 	internal unsafe static void DestroyTrackRange(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, TrackAllocator* _Al)
@@ -215,16 +215,16 @@ internal partial class Module1
 		// Scans to the terminating zero to get the length, then compares that many characters
 		// against the whole stored string, whose length sits at offset 16. An empty string gives
 		// length 0.
-		char* ptr = _Right;
+		char* end = _Right;
 		if (*(ushort*)_Right != 0)
 		{
 			do
 			{
-				ptr++;
+				end++;
 			}
-			while (*(ushort*)ptr != 0);
+			while (*(ushort*)end != 0);
 		}
-		return CompareSubstring(_Left, 0u, (uint)(*(int*)((byte*)_Left + 16)), _Right, (uint)(ptr - _Right)) == 0;
+		return CompareSubstring(_Left, 0u, (uint)(*(int*)((byte*)_Left + 16)), _Right, (uint)(end - _Right)) == 0;
 	}
 
 	internal unsafe static VolumesEntry* PassThroughValue(VolumesEntry* _Arg)
@@ -271,15 +271,15 @@ internal partial class Module1
 
 	internal unsafe static IAMTimelineTrack** CopyTracksTagged(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, _Scalar_ptr_iterator_tag tag)
 	{
-		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
-		memmove((void*)_Dest, (void*)_First, num);
-		return (IAMTimelineTrack**)((byte*)_Dest + num);
+		uint byteCount = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
+		memmove((void*)_Dest, (void*)_First, byteCount);
+		return (IAMTimelineTrack**)((byte*)_Dest + byteCount);
 	}
 
 	internal unsafe static IAMTimelineTrack** CopyTracksAdvance(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, TrackAllocator* _Al)
 	{
-		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
-		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, num) + num);
+		uint byteCount = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
+		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, byteCount) + byteCount);
 	}
 
 	internal unsafe static void DestroyTrackRangeTagged(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, TrackAllocator* _Al, _Scalar_ptr_iterator_tag tag)
@@ -372,16 +372,16 @@ internal partial class Module1
 
 	internal unsafe static int CompareWideCString(StringStorage* _Myproxy, char* _Ptr)
 	{
-		char* ptr = _Ptr;
+		char* end = _Ptr;
 		if (*(ushort*)_Ptr != 0)
 		{
 			do
 			{
-				ptr++;
+				end++;
 			}
-			while (*(ushort*)ptr != 0);
+			while (*(ushort*)end != 0);
 		}
-		return CompareSubstring(_Myproxy, 0u, (uint)(*(int*)((byte*)_Myproxy + 16)), _Ptr, (uint)(ptr - _Ptr));
+		return CompareSubstring(_Myproxy, 0u, (uint)(*(int*)((byte*)_Myproxy + 16)), _Ptr, (uint)(end - _Ptr));
 	}
 
 	internal unsafe static void CopyNode(VolumesEntryAllocator* _Alval, VolumesEntry* _Pdest, VolumesEntry* _Src)
@@ -396,8 +396,8 @@ internal partial class Module1
 
 	internal unsafe static IAMTimelineTrack** CopyTracksWithTags(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, TrackAllocator* allocator, IAMTimelineTrack** unused, _Scalar_ptr_iterator_tag tag)
 	{
-		uint num = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
-		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, num) + num);
+		uint byteCount = (uint)(int)(((long)_Last - (long)_First >> 2) * 4L);
+		return (IAMTimelineTrack**)((byte*)memmove((void*)_Dest, (void*)_First, byteCount) + byteCount);
 	}
 
 	internal unsafe static AudioVolume* GetNullVolume(AudioVolume* volume)
@@ -496,12 +496,12 @@ internal partial class Module1
 			// and a zero count returns 0.
 			if (*(ushort*)_S1 != *(ushort*)_S2)
 			{
-				int num = -1;
+				int order = -1;
 				if ((uint)(*(ushort*)_S1) >= (uint)(*(ushort*)_S2))
 				{
-					num = -num;
+					order = -order;
 				}
-				return num;
+				return order;
 			}
 			_S1++;
 			_S2++;
@@ -512,25 +512,25 @@ internal partial class Module1
 
 	internal unsafe static int CompareWideChars(char* _First1, char* _First2, uint _Count)
 	{
-		uint num = _Count;
-		char* ptr = _First2;
-		char* _S = _First1;
+		uint remaining = _Count;
+		char* right = _First2;
+		char* left = _First1;
 		int result = 0;
-		while (0u < num)
+		while (0u < remaining)
 		{
-			if (*(ushort*)_S != *(ushort*)ptr)
+			if (*(ushort*)left != *(ushort*)right)
 			{
-				int num2 = -1;
-				if ((uint)(*(ushort*)_S) >= (uint)(*(ushort*)ptr))
+				int order = -1;
+				if ((uint)(*(ushort*)left) >= (uint)(*(ushort*)right))
 				{
-					num2 = -num2;
+					order = -order;
 				}
-				result = num2;
+				result = order;
 				break;
 			}
-			_S++;
-			ptr++;
-			num--;
+			left++;
+			right++;
+			remaining--;
 		}
 		return result;
 	}
@@ -560,9 +560,9 @@ internal partial class Module1
 		{
 			// A null source leaves a null BSTR with no error; a failed conversion of a non-null
 			// source raises -2147024882.
-			char* ptr = A2WBSTR(pSrc, -1);
-			*(int*)bstr = (int)ptr;
-			if (ptr != null)
+			char* converted = A2WBSTR(pSrc, -1);
+			*(int*)bstr = (int)converted;
+			if (converted != null)
 			{
 				return bstr;
 			}
@@ -581,10 +581,10 @@ internal partial class Module1
 	{
 		// The old buffer is freed before the new one is allocated, so the previous contents never
 		// survive a resize; the new size is stored before the pointer.
-		uint ptr = *(uint*)((byte*)_Myproxy + 4);
-		if (ptr != 0)
+		uint buffer = *(uint*)((byte*)_Myproxy + 4);
+		if (buffer != 0)
 		{
-			delete((void*)ptr);
+			delete((void*)buffer);
 		}
 		*(int*)((byte*)_Myproxy + 8) = size;
 		*(int*)((byte*)_Myproxy + 4) = (int)NewBuffer((uint)size);
@@ -595,13 +595,13 @@ internal partial class Module1
 		// A start time of zero means no window is open yet. Once more than 1000 ms pass, the
 		// window restarts and the count goes back to zero; the current frame is then counted, so a
 		// fresh window reads 1.
-		uint num = *(uint*)((byte*)_Myproxy + 28);
-		if (num == 0u)
+		uint windowStart = *(uint*)((byte*)_Myproxy + 28);
+		if (windowStart == 0u)
 		{
 			*(int*)((byte*)_Myproxy + 28) = (int)now;
 			*(int*)((byte*)_Myproxy + 24) = 0;
 		}
-		else if (now - num > 1000)
+		else if (now - windowStart > 1000)
 		{
 			*(int*)((byte*)_Myproxy + 28) = (int)now;
 			*(int*)((byte*)_Myproxy + 24) = 0;
@@ -611,33 +611,33 @@ internal partial class Module1
 
 	internal unsafe static CUnknown* CreateVirtualCam(IUnknown* lpunk, int* phr)
 	{
-		CVirtualCam* ptr = null;
+		CVirtualCam* camera = null;
 		// 112 bytes are allocated for the object; if the constructor throws, the raw memory is
 		// freed in finally.
-		CVirtualCam* ptr2 = (CVirtualCam*)New(112u);
-		bool flag = false;
+		CVirtualCam* memory = (CVirtualCam*)New(112u);
+		bool constructed = false;
 		try
 		{
-			if (ptr2 != null)
+			if (memory != null)
 			{
-				ptr = ConstructVirtualCam(ptr2, lpunk, phr);
+				camera = ConstructVirtualCam(memory, lpunk, phr);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr2);
+				delete((void*)memory);
 			}
 		}
 		// A null result reports -2147024882 through phr when phr was given, so the caller sees an
 		// out-of-memory style failure instead of an unset code.
-		if (ptr == null && phr != null)
+		if (camera == null && phr != null)
 		{
 			*phr = -2147024882;
 		}
-		return (CUnknown*)ptr;
+		return (CUnknown*)camera;
 	}
 
 	internal unsafe static void DestroyVirtualCam(CVirtualCam* _Myproxy)
@@ -658,13 +658,13 @@ internal partial class Module1
 
 	internal unsafe static void UpdateStreamFrameRate(CVirtualCamStream* _Myproxy, uint now)
 	{
-		uint num = *(uint*)((byte*)_Myproxy + 284);
-		if (num == 0u)
+		uint windowStart = *(uint*)((byte*)_Myproxy + 284);
+		if (windowStart == 0u)
 		{
 			*(int*)((byte*)_Myproxy + 284) = (int)now;
 			*(int*)((byte*)_Myproxy + 280) = 0;
 		}
-		else if (now - num > 1000)
+		else if (now - windowStart > 1000)
 		{
 			*(int*)((byte*)_Myproxy + 284) = (int)now;
 			*(int*)((byte*)_Myproxy + 280) = 0;
@@ -718,12 +718,12 @@ internal partial class Module1
 	{
 		// Fails with -2147467259 when the enumerator word is zero, before any device lookup;
 		// otherwise the found filter is written into the builder's filter slot.
-		uint num = *(uint*)((byte*)_Myproxy + 80);
-		if (num == 0)
+		uint enumerator = *(uint*)((byte*)_Myproxy + 80);
+		if (enumerator == 0)
 		{
 			return -2147467259;
 		}
-		return FindDeviceFilter(num, deviceName, (IBaseFilter**)((byte*)_Myproxy + 8));
+		return FindDeviceFilter(enumerator, deviceName, (IBaseFilter**)((byte*)_Myproxy + 8));
 	}
 
 	internal unsafe static double ProcessBuffer(RecordGraphBuilder* _Myproxy, double sampleTime, byte* pBuffer, int lBufferSize)
@@ -745,22 +745,22 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static CComBSTR* CopyBstr(CComBSTR* _Myproxy, CComBSTR* src)
 	{
-		char* ptr;
-		// A null source BSTR gives a null copy with no error; a failed allocation for a non-null
-		// source raises -2147024882.
-		uint num = *(uint*)src;
-		if (num == 0)
+		char* copy;
+		// A null srcBstr BSTR gives a null copy with no error; a failed allocation for a non-null
+		// srcBstr raises -2147024882.
+		uint srcBstr = *(uint*)src;
+		if (srcBstr == 0)
 		{
-			ptr = null;
+			copy = null;
 		}
 		else
 		{
 			// Copying by byte length keeps embedded zeros and odd byte counts that a character
 			// copy would lose.
-			ptr = SysAllocStringByteLen((sbyte*)num, SysStringByteLen((char*)num));
+			copy = SysAllocStringByteLen((sbyte*)srcBstr, SysStringByteLen((char*)srcBstr));
 		}
-		*(int*)_Myproxy = (int)ptr;
-		if (*(int*)src != 0 && ptr == null)
+		*(int*)_Myproxy = (int)copy;
+		if (*(int*)src != 0 && copy == null)
 		{
 			AtlThrow(-2147024882);
 		}
@@ -769,24 +769,24 @@ internal partial class Module1
 
 	internal unsafe static char* CloneBstr(CComBSTR* _Myproxy)
 	{
-		uint num = *(uint*)_Myproxy;
-		if (num == 0)
+		uint bstr = *(uint*)_Myproxy;
+		if (bstr == 0)
 		{
 			return null;
 		}
-		return SysAllocStringByteLen((sbyte*)num, SysStringByteLen((char*)num));
+		return SysAllocStringByteLen((sbyte*)bstr, SysStringByteLen((char*)bstr));
 	}
 
 	[SpecialName]
 	internal unsafe static CComVariant* CopyVariant(CComVariant* _Myproxy, CComVariant* varSrc)
 	{
 		*(ushort*)_Myproxy = 0;
-		int num = VariantCopy((tagVARIANT*)_Myproxy, (tagVARIANT*)varSrc);
-		if (num < 0)
+		int hr = VariantCopy((tagVARIANT*)_Myproxy, (tagVARIANT*)varSrc);
+		if (hr < 0)
 		{
 			*(ushort*)_Myproxy = 10;
-			*(int*)((byte*)_Myproxy + 8) = num;
-			AtlThrow(num);
+			*(int*)((byte*)_Myproxy + 8) = hr;
+			AtlThrow(hr);
 		}
 		return _Myproxy;
 	}
@@ -798,12 +798,12 @@ internal partial class Module1
 
 	internal unsafe static void AssignNativeVariant(CComVariant* _Myproxy, tagVARIANT* pSrc)
 	{
-		int num = VariantCopy((tagVARIANT*)_Myproxy, pSrc);
-		if (num < 0)
+		int hr = VariantCopy((tagVARIANT*)_Myproxy, pSrc);
+		if (hr < 0)
 		{
 			*(ushort*)_Myproxy = 10;
-			*(int*)((byte*)_Myproxy + 8) = num;
-			AtlThrow(num);
+			*(int*)((byte*)_Myproxy + 8) = hr;
+			AtlThrow(hr);
 		}
 	}
 
@@ -822,11 +822,11 @@ internal partial class Module1
 	{
 		// Ownership of the key handle moves to the target and the source is emptied, so only one
 		// wrapper ever closes the key.
-		HKEY__* ptr = *(HKEY__**)key;
+		HKEY__* hKey = *(HKEY__**)key;
 		*(int*)key = 0;
 		*(int*)((byte*)key + 4) = 0;
 		*(int*)((byte*)key + 8) = 0;
-		*(int*)_Myproxy = (int)ptr;
+		*(int*)_Myproxy = (int)hKey;
 		*(int*)((byte*)_Myproxy + 4) = 0;
 		*(int*)((byte*)_Myproxy + 8) = 0;
 		return _Myproxy;
@@ -836,11 +836,11 @@ internal partial class Module1
 	{
 		// The wrapper gives up the handle without closing it; the caller now owns the returned
 		// key.
-		int ptr = *(int*)_Myproxy;
+		int hKey = *(int*)_Myproxy;
 		*(int*)_Myproxy = 0;
 		*(int*)((byte*)_Myproxy + 4) = 0;
 		*(int*)((byte*)_Myproxy + 8) = 0;
-		return (HKEY__*)ptr;
+		return (HKEY__*)hKey;
 	}
 
 	internal unsafe static void AttachRegKey(CRegKey* _Myproxy, HKEY__* hKey)
@@ -886,9 +886,9 @@ internal partial class Module1
 	{
 		// The locale pointer is shared, and AddLocaleReference is called on it after the store so the copy holds
 		// its own claim on it.
-		int num = *(int*)_Right;
-		*(int*)_Myproxy = num;
-		AddLocaleReference(num);
+		int impl = *(int*)_Right;
+		*(int*)_Myproxy = impl;
+		AddLocaleReference(impl);
 		return _Myproxy;
 	}
 
@@ -1102,9 +1102,9 @@ internal partial class Module1
 		// The interlocked decrement on DomainCount counts live users of the module; only the caller that
 		// brings it to zero runs UninitializeDefaultDomain, so the final teardown happens once even with
 		// several domains unloading.
-		int num = Interlocked.Decrement(ref DomainCount);
+		int remaining = Interlocked.Decrement(ref DomainCount);
 		RunAppExitCallback();
-		if (num == 0)
+		if (remaining == 0)
 		{
 			UninitializeDefaultDomain();
 		}
@@ -1119,9 +1119,9 @@ internal partial class Module1
 		{
 			// Same decrement-and-teardown as the unload event, but any exception here is wrapped
 			// with the exception that caused the failure, so neither is lost.
-			int num = Interlocked.Decrement(ref DomainCount);
+			int remaining = Interlocked.Decrement(ref DomainCount);
 			RunAppExitCallback();
-			if (num == 0)
+			if (remaining == 0)
 			{
 				UninitializeDefaultDomain();
 			}
