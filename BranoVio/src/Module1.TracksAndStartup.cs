@@ -101,10 +101,7 @@ internal partial class Module1
 
 	internal unsafe static AudioVolume* CopyVolumes(VolumeVector* _Arg, AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Ptr)
 	{
-		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
-		tag = defaultTag;
-		return UninitializedCopyVolumes(_First, _Last, _Ptr, (VolumeAllocator*)((byte*)_Arg + 12), 0, tag);
+		return UninitializedCopyVolumes(_First, _Last, _Ptr, (VolumeAllocator*)((byte*)_Arg + 12), 0, default(_Nonscalar_ptr_iterator_tag));
 	}
 
 	internal unsafe static VolumesEntry* PassThroughNode(VolumesEntry* _Val)
@@ -265,8 +262,7 @@ internal partial class Module1
 
 	internal unsafe static _Scalar_ptr_iterator_tag CreateScalarIteratorTag(IAMTimelineTrack** first, IAMTimelineTrack** last)
 	{
-		_Scalar_ptr_iterator_tag result = default(_Scalar_ptr_iterator_tag);
-		return result;
+		return default(_Scalar_ptr_iterator_tag);
 	}
 
 	internal unsafe static IAMTimelineTrack** CopyTracksTagged(IAMTimelineTrack** _First, IAMTimelineTrack** _Last, IAMTimelineTrack** _Dest, _Scalar_ptr_iterator_tag tag)
@@ -288,16 +284,12 @@ internal partial class Module1
 
 	internal unsafe static AudioVolume* CopyVolumeRange(AudioVolume* _First, AudioVolume* _Last, AudioVolume* _Dest, VolumeAllocator* _Al)
 	{
-		_Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-		_Nonscalar_ptr_iterator_tag defaultTag = default(_Nonscalar_ptr_iterator_tag);
-		tag = defaultTag;
-		return UninitializedCopyVolumes(_First, _Last, _Dest, _Al, 0, tag);
+		return UninitializedCopyVolumes(_First, _Last, _Dest, _Al, 0, default(_Nonscalar_ptr_iterator_tag));
 	}
 
 	internal unsafe static _Nonscalar_ptr_iterator_tag CreateNonscalarIteratorTag(AudioVolume* first, AudioVolume* last)
 	{
-		_Nonscalar_ptr_iterator_tag result = default(_Nonscalar_ptr_iterator_tag);
-		return result;
+		return default(_Nonscalar_ptr_iterator_tag);
 	}
 
 	internal unsafe static void DestroyVolumeRangeTagged(AudioVolume* _First, AudioVolume* _Last, VolumeAllocator* _Al, _Nonscalar_ptr_iterator_tag tag)
@@ -537,12 +529,12 @@ internal partial class Module1
 
 	internal static float log10f(float _X)
 	{
-		return (float)Math.Log10((double)_X);
+		return (float)Math.Log10(_X);
 	}
 
 	internal static float log10(float _X)
 	{
-		return (float)Math.Log10((double)_X);
+		return (float)Math.Log10(_X);
 	}
 
 	internal unsafe static CRect* SetRect(CRect* rect, int l, int t, int r, int b)
@@ -699,7 +691,7 @@ internal partial class Module1
 
 	internal unsafe static CRefTime* SetRefTimeMilliseconds(CRefTime* _Myproxy, int msecs)
 	{
-		*(long*)_Myproxy = 10000L * (long)msecs;
+		*(long*)_Myproxy = 10000L * msecs;
 		return _Myproxy;
 	}
 
@@ -983,8 +975,7 @@ internal partial class Module1
 	{
 		// Copies the native GUID field by field: a 32-bit value, two 16-bit values, then eight
 		// single bytes.
-		Guid result = new Guid(*(uint*)guid, *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *((byte*)guid + 8), *((byte*)guid + 9), *((byte*)guid + 10), *((byte*)guid + 11), *((byte*)guid + 12), *((byte*)guid + 13), *((byte*)guid + 14), *((byte*)guid + 15));
-		return result;
+		return new Guid(*(uint*)guid, *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *((byte*)guid + 8), *((byte*)guid + 9), *((byte*)guid + 10), *((byte*)guid + 11), *((byte*)guid + 12), *((byte*)guid + 13), *((byte*)guid + 14), *((byte*)guid + 15));
 	}
 
 	[SecuritySafeCritical]

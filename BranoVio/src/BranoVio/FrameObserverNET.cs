@@ -16,8 +16,7 @@ namespace BranoVio {
 	#region Properties
 		public Rect FaceBound {
 			get {
-				Rect r = new Rect(0, 0, 0, 0);
-				return r;
+				return new Rect(0, 0, 0, 0);
 			}
 		}
 		public bool HasFace { get { return hasFace;} set{ hasFace = value;} }
@@ -131,7 +130,6 @@ namespace BranoVio {
 		/// Rebuilds the frame bitmap and buffer for a new size; the old buffer is freed first.
 		/// </summary>
 		unsafe public void SetSize(int width, int height, int channels) {
-			System.Windows.Media.PixelFormat pf = PixelFormats.Bgra32;
 			frame = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
 				
 			{
