@@ -8,9 +8,9 @@ namespace BranoVio
 	{
 		public void SetProfileFile(string profileFile)
 		{
-			int value;
-			fixed (char* p = profileFile) value = Module1.TimelineBuilderSetProfileFile(m_pTimelineBuilder, p);
-			if (value < 0)
+			int hr;
+			fixed (char* p = profileFile) hr = Module1.TimelineBuilderSetProfileFile(m_pTimelineBuilder, p);
+			if (hr < 0)
 			{
 				throw new Exception("Failed to set profile " + profileFile);
 			}
@@ -21,10 +21,10 @@ namespace BranoVio
 		/// </summary>
 		public void BuildGraph()
 		{
-			int value = Module1.TimelineBuilderBuildGraph(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderBuildGraph(m_pTimelineBuilder);
+			if (hr < 0)
 			{
-				throw new Exception("Failed to build graph " + value);
+				throw new Exception("Failed to build graph " + hr);
 			}
 			this.duration = Module1.GetDuration(m_pTimelineBuilder) / 1e7;
 		}
@@ -35,11 +35,11 @@ namespace BranoVio
 		/// </summary>
 		public void BuildTranscodeGraph(string outputFile, FrameProcessorWPF frameProcessor)
 		{
-			int value;
-			fixed (char* p = outputFile) value = Module1.TimelineBuilderBuildTranscodeGraph(m_pTimelineBuilder, p, frameProcessor._getInternalObject());
-			if (value < 0)
+			int hr;
+			fixed (char* p = outputFile) hr = Module1.TimelineBuilderBuildTranscodeGraph(m_pTimelineBuilder, p, frameProcessor._getInternalObject());
+			if (hr < 0)
 			{
-				throw new Exception("Failed to build transcode graph " + value);
+				throw new Exception("Failed to build transcode graph " + hr);
 			}
 			this.outputFile = outputFile;
 			this.duration = Module1.GetDuration(m_pTimelineBuilder) / 1e7;
@@ -52,10 +52,10 @@ namespace BranoVio
 
 		public void Seek(double time)
 		{
-			int value = Module1.TimelineBuilderSeek(m_pTimelineBuilder, time);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderSeek(m_pTimelineBuilder, time);
+			if (hr < 0)
 			{
-				throw new Exception("Failed to seek " + value);
+				throw new Exception("Failed to seek " + hr);
 			}
 		}
 
@@ -64,10 +64,10 @@ namespace BranoVio
 		/// </summary>
 		public void SetSyncClock(TimelineBuilderNET master, double offset)
 		{
-			int value = Module1.TimelineBuilderSetSyncClock(m_pTimelineBuilder, master._getInternalObject(), offset);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderSetSyncClock(m_pTimelineBuilder, master._getInternalObject(), offset);
+			if (hr < 0)
 			{
-				throw new Exception("Failed to set sync clock " + value);
+				throw new Exception("Failed to set sync clock " + hr);
 			}
 		}
 
@@ -97,14 +97,14 @@ namespace BranoVio
 		{
 			double[] times = volumes.Keys.ToArray();
 			double[] levels = volumes.Values.ToArray();
-			int value;
+			int hr;
 			fixed (char* p = fileName)
 			fixed (double* t = times)
 			fixed (double* v = levels)
 			{
-				value = Module1.TimelineBuilderAddAudio(m_pTimelineBuilder, track, p, clipStartTime, startTime, endTime, loop, t, v, times.Length, fade);
+				hr = Module1.TimelineBuilderAddAudio(m_pTimelineBuilder, track, p, clipStartTime, startTime, endTime, loop, t, v, times.Length, fade);
 			}
-			if (value < 0)
+			if (hr < 0)
 			{
 				throw new Exception("Failed to add audio " + fileName);
 			}

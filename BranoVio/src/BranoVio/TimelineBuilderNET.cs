@@ -350,18 +350,18 @@ namespace BranoVio
 		{
 			// The track lists and the observer size are reset before the result is checked. A
 			// failed create still empties VideoTracks and AudioTracks.
-			int value = Module1.TimelineBuilderCreateTimeline(m_pTimelineBuilder, width, height, vidFrameRate, audFrameRate);
+			int hr = Module1.TimelineBuilderCreateTimeline(m_pTimelineBuilder, width, height, vidFrameRate, audFrameRate);
 			this.videoTracks = new List<TimelineTrack>();
 			this.audioTracks = new List<TimelineTrack>();
 
 			// The observer is sized at 3 bytes per pixel, to match 24 bpp frames.
 			this.frameObserver.SetSize(width, height, 3);
 
-			if (value < 0)
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to create timeline " +
-						value);
+						hr);
 			}
 		}
 
@@ -443,25 +443,25 @@ namespace BranoVio
 		public void AddColorSource(int color, double duration)
 		{
 			// The int colour is reinterpreted as uint by bit pattern, so -1 becomes 0xFFFFFFFF.
-			int num = Module1.TimelineBuilderAddColorSource(m_pTimelineBuilder, (uint) color, duration);
+			int hr = Module1.TimelineBuilderAddColorSource(m_pTimelineBuilder, (uint) color, duration);
 
-			if (num < 0)
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to add color source: " +
-						num);
+						hr);
 			}
 		}
 
 		public void RunGraph()
 		{
-			int value = Module1.TimelineBuilderRunGraph(m_pTimelineBuilder);
+			int hr = Module1.TimelineBuilderRunGraph(m_pTimelineBuilder);
 
-			if (value < 0)
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to run graph " +
-						value);
+						hr);
 			}
 
 			// The state changes only after the native call succeeds. A failed run leaves the
@@ -471,12 +471,12 @@ namespace BranoVio
 
 		public void StopGraph()
 		{
-			int value = Module1.TimelineBuilderStopGraph(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderStopGraph(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to stop graph " +
-						value);
+						hr);
 			}
 
 			this.graphState = GraphState.Stopped;
@@ -484,12 +484,12 @@ namespace BranoVio
 
 		public void PauseGraph()
 		{
-			int value = Module1.TimelineBuilderPauseGraph(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderPauseGraph(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to pause graph " +
-						value);
+						hr);
 			}
 
 			this.graphState = GraphState.Paused;
@@ -518,23 +518,23 @@ namespace BranoVio
 
 		public void StopWhenReady()
 		{
-			int value = Module1.TimelineBuilderStopWhenReady(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderStopWhenReady(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to stop when ready " +
-						value);
+						hr);
 			}
 		}
 
 		public void PauseGraphAndWait()
 		{
-			int value = Module1.TimelineBuilderPauseGraphAndWait(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderPauseGraphAndWait(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to pause graph " +
-						value);
+						hr);
 			}
 
 			this.graphState = GraphState.Paused;
@@ -542,12 +542,12 @@ namespace BranoVio
 
 		public void SeekToBegin()
 		{
-			int value = Module1.TimelineBuilderSeekToBegin(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderSeekToBegin(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to seek to begin"
-						+ value);
+						+ hr);
 			}
 		}
 
@@ -573,12 +573,12 @@ namespace BranoVio
 
 		public void WaitForCompletion()
 		{
-			int value = Module1.TimelineBuilderWaitForCompletion(m_pTimelineBuilder);
-			if (value < 0)
+			int hr = Module1.TimelineBuilderWaitForCompletion(m_pTimelineBuilder);
+			if (hr < 0)
 			{
 				throw new Exception(
 					"Failed to wait for graph completion "
-						+ value);
+						+ hr);
 			}
 		}
 
