@@ -997,7 +997,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool GetStartupFlag()
 	{
-		return blp;
+		return StartupFlag;
 	}
 
 	internal static void ResetStartupCounter()
@@ -1012,27 +1012,27 @@ internal partial class Module1
 
 	internal static void ClearPendingFlag()
 	{
-		blb = false;
+		PendingFlag = false;
 	}
 
 	internal static void ResetLoadProgress()
 	{
-		blj = Progress.State.Uninitialized;
+		LoadProgress = Progress.State.Uninitialized;
 	}
 
 	internal static void ResetUnloadProgress()
 	{
-		ble = Progress.State.Uninitialized;
+		UnloadProgress = Progress.State.Uninitialized;
 	}
 
 	internal static void ResetInitProgress()
 	{
-		blm = Progress.State.Uninitialized;
+		InitProgress = Progress.State.Uninitialized;
 	}
 
 	internal static void ResetRegisterProgress()
 	{
-		bkz = Progress.State.Uninitialized;
+		RegisterProgress = Progress.State.Uninitialized;
 	}
 
 	[SecurityCritical]

@@ -66,9 +66,9 @@ internal unsafe partial class Module1
     internal static IFXTrace* TraceInstance;
     internal static uint __native_dllmain_reason = uint.MaxValue, __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
-    internal static bool InitializedPerProcess, blp, InitializedNative, InitializedNativeFromCCTOR, blb;
+    internal static bool InitializedPerProcess, StartupFlag, InitializedNative, InitializedNativeFromCCTOR, PendingFlag;
     internal static int DomainInitialized, DomainUninitialized, DomainCount;
-    internal static CrtImplementationDetails.Progress.State blj, ble, blm, bkz;
+    internal static CrtImplementationDetails.Progress.State LoadProgress, UnloadProgress, InitProgress, RegisterProgress;
 }
 
 internal class ModuleUninitializer
