@@ -10,21 +10,21 @@ namespace BranoVio
         {
             // Allocates raw storage and then builds the native object in place. The 68 bytes must
             // cover the native DevicesManager.
-            BranoVio.DevicesManager* pTemp = (BranoVio.DevicesManager*)Module1.New(68u);
+            BranoVio.DevicesManager* memory = (BranoVio.DevicesManager*)Module1.New(68u);
             bool constructed = false;
-            BranoVio.DevicesManager* pResult;
+            BranoVio.DevicesManager* manager;
             try
             {
-                pResult = (pTemp != null ? pTemp->Construct() : (DevicesManager*)0);
+                manager = memory != null ? memory->Construct() : null;
                 constructed = true;
             }
             finally
             {
                 // Frees the storage only when Construct threw, so a failed construction leaks
                 // nothing.
-                if (!constructed) Module1.delete((void*)pTemp);
+                if (!constructed) Module1.delete(memory);
             }
-            m_pDevicesManager = pResult;
+            m_pDevicesManager = manager;
    
         }        
         public unsafe void QueryVideoDevices()
