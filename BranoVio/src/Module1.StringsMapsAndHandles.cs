@@ -921,9 +921,8 @@ internal partial class Module1
 
     internal static unsafe void CopyValueSafe(std.StateHandle* _Alval, std.DoublePair* _Pdest, std.DoublePair* _Src)
     {
-        std.DoublePair* ptr = _Pdest;
-        bool flag = false;
-        // The flag stays false only if the copy throws. In that case the placement delete in
+        bool constructed = false;
+        // constructed stays false only if the copy throws. In that case the placement delete in
         // finally runs, and it does nothing.
         try
         {
@@ -933,13 +932,13 @@ internal partial class Module1
                 *(double*)_Pdest = *(double*)_Src;
                 *(double*)((byte*)_Pdest + 8) = *(double*)((byte*)_Src + 8);
             }
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                delete((void*)ptr, (void*)_Pdest);
+                delete((void*)_Pdest, (void*)_Pdest);
             }
         }
     }
@@ -960,8 +959,7 @@ internal partial class Module1
 
     internal static unsafe void CopyValueChecked(std.StateHandle* _Alval, std.DoublePair* _Pdest, std.DoublePair* _Src)
     {
-        std.DoublePair* ptr = _Pdest;
-        bool flag = false;
+        bool constructed = false;
         try
         {
             if (_Pdest != null)
@@ -969,21 +967,20 @@ internal partial class Module1
                 *(double*)_Pdest = *(double*)_Src;
                 *(double*)((byte*)_Pdest + 8) = *(double*)((byte*)_Src + 8);
             }
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                delete((void*)ptr, (void*)_Pdest);
+                delete((void*)_Pdest, (void*)_Pdest);
             }
         }
     }
 
     internal static unsafe void ConstructValueChecked(std.StateHandle* self, std.DoublePair* _Ptr, std.DoublePair* _Val)
     {
-        std.DoublePair* ptr = _Ptr;
-        bool flag = false;
+        bool constructed = false;
         try
         {
             if (_Ptr != null)
@@ -991,13 +988,13 @@ internal partial class Module1
                 *(double*)_Ptr = *(double*)_Val;
                 *(double*)((byte*)_Ptr + 8) = *(double*)((byte*)_Val + 8);
             }
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                delete((void*)ptr, (void*)_Ptr);
+                delete((void*)_Ptr, (void*)_Ptr);
             }
         }
     }
@@ -1014,8 +1011,7 @@ internal partial class Module1
 
     internal static unsafe void AssignValueChecked(std.StateHandle* self, std.DoublePair* _Ptr, std.DoublePair* _Val)
     {
-        std.DoublePair* ptr = _Ptr;
-        bool flag = false;
+        bool constructed = false;
         try
         {
             if (_Ptr != null)
@@ -1023,13 +1019,13 @@ internal partial class Module1
                 *(double*)_Ptr = *(double*)_Val;
                 *(double*)((byte*)_Ptr + 8) = *(double*)((byte*)_Val + 8);
             }
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                delete((void*)ptr, (void*)_Ptr);
+                delete((void*)_Ptr, (void*)_Ptr);
             }
         }
     }

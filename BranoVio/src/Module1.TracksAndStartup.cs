@@ -15,8 +15,7 @@ internal partial class Module1
 {
 	internal unsafe static void CopyTrackPointer(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
-		IAMTimelineTrack** ppIAMTimelineTrack = _Pdest;
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			// A null destination skips the store but still counts as success, so the cleanup in
@@ -25,35 +24,33 @@ internal partial class Module1
 			{
 				*(int*)_Pdest = *(int*)_Src;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ppIAMTimelineTrack, (void*)_Pdest);
+				delete((void*)_Pdest, (void*)_Pdest);
 			}
 		}
 	}
 
 	internal static unsafe void CopyTrackSlot(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
-		IAMTimelineTrack** ptr;
-		IAMTimelineTrack** ptr2 = (ptr = _Pdest);
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Pdest != null)
 			{
 				*(int*)_Pdest = *(int*)_Src;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr, (void*)ptr2);
+				delete((void*)_Pdest, (void*)_Pdest);
 			}
 		}
 	}
@@ -159,22 +156,20 @@ internal partial class Module1
 
 	internal unsafe static void AssignTrackSlot(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
-		IAMTimelineTrack** ptr;
-		IAMTimelineTrack** ptr2 = (ptr = _Pdest);
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Pdest != null)
 			{
 				*(int*)_Pdest = *(int*)_Src;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr, (void*)ptr2);
+				delete((void*)_Pdest, (void*)_Pdest);
 			}
 		}
 	}
@@ -236,21 +231,20 @@ internal partial class Module1
 
 	internal unsafe static void AssignTrackValue(TrackAllocator* _Alval, IAMTimelineTrack** _Pdest, IAMTimelineTrack** _Src)
 	{
-		IAMTimelineTrack** ptr = _Pdest;
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Pdest != null)
 			{
 				*(int*)_Pdest = *(int*)_Src;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr, (void*)_Pdest);
+				delete((void*)_Pdest, (void*)_Pdest);
 			}
 		}
 	}
@@ -317,22 +311,20 @@ internal partial class Module1
 
 	internal unsafe static void CopyTrackSlotValue(IAMTimelineTrack** _Ptr, IAMTimelineTrack** _Val)
 	{
-		IAMTimelineTrack** ptr;
-		IAMTimelineTrack** ptr2 = (ptr = _Ptr);
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Ptr != null)
 			{
 				*(int*)_Ptr = *(int*)_Val;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr, (void*)ptr2);
+				delete((void*)_Ptr, (void*)_Ptr);
 			}
 		}
 	}
@@ -414,8 +406,7 @@ internal partial class Module1
 	internal unsafe static void CopyConstructNode(VolumesEntryAllocator* _Alval, VolumesEntry* _Ptr, VolumesEntry* _Val)
 	{
 		VolumeVector* ptr;
-		VolumesEntry* ptr2 = _Ptr;
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Ptr != null)
@@ -429,13 +420,13 @@ internal partial class Module1
 				*(int*)((byte*)ptr + 8) = 0;
 				CopyVolumeVector(ptr, (VolumeVector*)((byte*)_Val + 4));
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr2, (void*)_Ptr);
+				delete((void*)_Ptr, (void*)_Ptr);
 			}
 		}
 	}
