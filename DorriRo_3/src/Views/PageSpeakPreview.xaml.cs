@@ -37,10 +37,9 @@ namespace DorriRo_3.Views
             // against vm from the start.
             DataContext = vm;
             InitializeComponent();
-            VideoTimeline timeline = vm.Timeline as VideoTimeline;
             // When the timeline reaches its end, the buttons and cursor are reset the same way as
             // with Stop.
-            timeline.Completed += (obj, e) =>
+            vm.Timeline.Completed += (sender, e) =>
             {
                 StopPlayback();
             };
@@ -83,7 +82,7 @@ namespace DorriRo_3.Views
 
         private void StopPlayback()
         {
-            (vm.Timeline as VideoTimeline).Stop();
+            vm.Timeline.Stop();
             vm.UpdateUI();
             preview.Cursor = Cursors.Arrow;
         }
@@ -95,13 +94,13 @@ namespace DorriRo_3.Views
 
         private void btnPause_Click(object sender, RoutedEventArgs e)
         {
-            (vm.Timeline as VideoTimeline).Pause();
+            vm.Timeline.Pause();
             vm.UpdateUI();
         }
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
-            (vm.Timeline as VideoTimeline).Run();
+            vm.Timeline.Run();
             vm.UpdateUI();
             preview.Cursor = Cursors.Hand;
         }
@@ -110,10 +109,10 @@ namespace DorriRo_3.Views
         {
             // A click pauses only while playing. From any other state, including stopped, it
             // resumes.
-            if ((vm.Timeline as VideoTimeline).State == TimelineState.Run)
-                (vm.Timeline as VideoTimeline).Pause();
+            if (vm.Timeline.State == TimelineState.Run)
+                vm.Timeline.Pause();
             else
-                (vm.Timeline as VideoTimeline).Run();
+                vm.Timeline.Run();
             vm.UpdateUI();
         }
 
