@@ -52,14 +52,14 @@ namespace DorriRo_3.Utils
                 publisher.TimelineBuilder.AddClip(AppDomain.CurrentDomain.BaseDirectory + "black.jpg", 0, engine.SelectedDuration.TotalSeconds, true, false);
 
                 // Background music
-                String backgroundMusicStart = "";
+                String backgroundMusic = "";
                 foreach (int key in engine.BackgroundAudioTracks.Keys)
                 {
                     AudioTrack track = engine.BackgroundAudioTracks[key];
                     // Skip background music since it needs to be crossfaded when two scenes share the same music.
                     if (track.IsBackgroundMusic)
                     {
-                        backgroundMusicStart = track.FileName;
+                        backgroundMusic = track.FileName;
                         continue;
                     }
 
@@ -67,9 +67,9 @@ namespace DorriRo_3.Utils
                     publisher.TimelineBuilder.AddAudio(key, track.FileName, engine.ClippingStart, startTime, startTime + engine.SelectedDuration.TotalSeconds, false, track.volume, false);
                 }
 
-                if (backgroundMusicStart == lastBackgroundMusic)
+                if (backgroundMusic == lastBackgroundMusic)
                 {
-                    if (backgroundMusicStart != "")
+                    if (backgroundMusic != "")
                         continuousEngines.Add(engine);
                 }
                 else 
@@ -79,16 +79,16 @@ namespace DorriRo_3.Utils
                     if (continuousEngines.Count > 0)
                     {
                         SortedDictionary<double, double> volumeEnvelope = new SortedDictionary<double, double>();
-                        foreach (Engine engine1 in continuousEngines)
+                        foreach (Engine runEngine in continuousEngines)
                         {
-                            volumeEnvelope[engine1.Start] = engine1.BackgroundAudioTracks[1].volume;
+                            volumeEnvelope[runEngine.Start] = runEngine.BackgroundAudioTracks[1].volume;
                         }
 
                         publisher.TimelineBuilder.AddAudio(1, lastBackgroundMusic, 0, continuousEngines[0].Start, continuousEngines.Last().End, true, volumeEnvelope, true);
                     }
-                    lastBackgroundMusic = backgroundMusicStart;
+                    lastBackgroundMusic = backgroundMusic;
                     continuousEngines.Clear();
-                    if (backgroundMusicStart != "")
+                    if (backgroundMusic != "")
                         continuousEngines.Add(engine);
                 }
 
@@ -115,9 +115,9 @@ namespace DorriRo_3.Utils
             if (continuousEngines.Count >= 1)
             {
                 SortedDictionary<double, double> volumeEnvelope = new SortedDictionary<double, double>();
-                foreach (Engine engine1 in continuousEngines)
+                foreach (Engine runEngine in continuousEngines)
                 {
-                    volumeEnvelope[engine1.Start] = engine1.BackgroundAudioTracks[1].volume;
+                    volumeEnvelope[runEngine.Start] = runEngine.BackgroundAudioTracks[1].volume;
                 }
 
                 publisher.TimelineBuilder.AddAudio(1, lastBackgroundMusic, 0, continuousEngines[0].Start, continuousEngines.Last().End, true, volumeEnvelope, true);
