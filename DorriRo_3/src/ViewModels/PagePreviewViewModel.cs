@@ -144,19 +144,19 @@ namespace DorriRo_3.ViewModels
                         engine.PlaybackMode = true;
 
                         // Background music
-                        string backgroundMusicStart = "";
+                        string backgroundMusic = "";
                         // Only audio track 1 is treated as background music for grouping; a scene
                         // without it counts as having no music.
                         if (engine.BackgroundAudioTracks.ContainsKey(1))
                         {
-                            backgroundMusicStart = engine.BackgroundAudioTracks[1].FileName;
+                            backgroundMusic = engine.BackgroundAudioTracks[1].FileName;
                         }
 
                         // Consecutive scenes with the same music file form a run that will share
                         // one player. An empty file name never joins a run.
-                        if (backgroundMusicStart == lastBackgroundMusic)
+                        if (backgroundMusic == lastBackgroundMusic)
                         {
-                            if (backgroundMusicStart != "")
+                            if (backgroundMusic != "")
                                 continuousEngines.Add(engine);
                         }
                         else
@@ -168,28 +168,28 @@ namespace DorriRo_3.ViewModels
                             if (continuousEngines.Count > 1)
                             {
                                 SortedDictionary<double, double> volumeEnvelope = new SortedDictionary<double, double>();
-                                foreach (WPFEffects.Engine engine1 in continuousEngines)
+                                foreach (WPFEffects.Engine runEngine in continuousEngines)
                                 {
-                                    volumeEnvelope[engine1.Start - continuousEngines[0].Start] = engine1.BackgroundAudioTracks[1].volume;
+                                    volumeEnvelope[runEngine.Start - continuousEngines[0].Start] = runEngine.BackgroundAudioTracks[1].volume;
                                 }
                                 BackgroundMusicPlayer backgroundMusicPlayer = new BackgroundMusicPlayer(continuousEngines[0].BackgroundAudioTracks[1].FileName, continuousEngines[0].Start, continuousEngines.Last().End, volumeEnvelope);
                                 this.timeline.BackgroundMusicPlayers.Add(backgroundMusicPlayer);
 
                                 // Disable built-in music track to allow crossfading.
-                                foreach (Engine engine1 in continuousEngines)
+                                foreach (Engine runEngine in continuousEngines)
                                 {
-                                    engine1.DisableMusic = true;
-                                    engine1.RebuildBackgroundAudio();
+                                    runEngine.DisableMusic = true;
+                                    runEngine.RebuildBackgroundAudio();
                                 }
                             }
                             // Start a new run with this scene, or leave it empty if the scene has
                             // no music.
                             continuousEngines.Clear();
-                            if (backgroundMusicStart != "")
+                            if (backgroundMusic != "")
                                 continuousEngines.Add(engine);
                         }
 
-                        lastBackgroundMusic = backgroundMusicStart;
+                        lastBackgroundMusic = backgroundMusic;
                     }
 
                     projectScene.Engine.Hide();
@@ -211,18 +211,18 @@ namespace DorriRo_3.ViewModels
                 if (continuousEngines.Count > 1)
                 {
                     SortedDictionary<double, double> volumeEnvelope = new SortedDictionary<double, double>();
-                    foreach (WPFEffects.Engine engine1 in continuousEngines)
+                    foreach (WPFEffects.Engine runEngine in continuousEngines)
                     {
-                        volumeEnvelope[engine1.Start - continuousEngines[0].Start] = engine1.BackgroundAudioTracks[1].volume;
+                        volumeEnvelope[runEngine.Start - continuousEngines[0].Start] = runEngine.BackgroundAudioTracks[1].volume;
                     }
                     BackgroundMusicPlayer backgroundMusicPlayer = new BackgroundMusicPlayer(continuousEngines[0].BackgroundAudioTracks[1].FileName, continuousEngines[0].Start, continuousEngines.Last().End, volumeEnvelope);
                     this.timeline.BackgroundMusicPlayers.Add(backgroundMusicPlayer);
 
                     // Disable built-in music track to allow crossfading.
-                    foreach (Engine engine1 in continuousEngines)
+                    foreach (Engine runEngine in continuousEngines)
                     {
-                        engine1.DisableMusic = true;
-                        engine1.RebuildBackgroundAudio();
+                        runEngine.DisableMusic = true;
+                        runEngine.RebuildBackgroundAudio();
                     }
                 }
                 continuousEngines.Clear();
