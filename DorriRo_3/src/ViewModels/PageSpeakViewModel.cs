@@ -51,21 +51,21 @@ public class PageSpeakViewModel : NotifyPropertyChanged
                 selectedQuestion = value;
 
                 // Update question selections
-                foreach (Question c in questions)
+                foreach (Question question in questions)
                 {
-                    if (c != selectedQuestion)
+                    if (question != selectedQuestion)
                     {
-                        c.IsSelected = false;
-                        if (c.Segment.Engine != null)
+                        question.IsSelected = false;
+                        if (question.Segment.Engine != null)
                         {
-                            c.Segment.Engine.Detach();
-                            c.Segment.Engine.Hide();
+                            question.Segment.Engine.Detach();
+                            question.Segment.Engine.Hide();
                         }
                     }
                     else
                     {
                         // Attach the camera object event to this one
-                        c.IsSelected = true;
+                        question.IsSelected = true;
                         // StartPlayback, StopPlayback and StopRecord all act on this field, so it
                         // must follow the selection. The engine is detached first so that it is
                         // never attached twice.
@@ -186,37 +186,37 @@ public class PageSpeakViewModel : NotifyPropertyChanged
         // Build up project questions
         questions = new List<Question>();
         int questionCounter = 0;
-        foreach (Segment c in project.Segments)
+        foreach (Segment segment in project.Segments)
         {
             // Segments without a type get no Engine, so code that walks segments must check Engine
             // for null.
-            if (c.SegmentType != null)
+            if (segment.SegmentType != null)
             {
-                c.Engine = new WPFEffects.Engine(rootGrid);
-                c.LoadLayout(app.ResourcesDir);
-                if (c.SegmentType.Code == "webcam")
+                segment.Engine = new WPFEffects.Engine(rootGrid);
+                segment.LoadLayout(app.ResourcesDir);
+                if (segment.SegmentType.Code == "webcam")
                 {
                     String audioPath = "";
                     // Only "../"-relative audio paths are resolved, so any other value leaves
                     // audioPath empty. For example, "../audio/a.wav" becomes
                     // FolderPath\audio\a.wav.
-                    if (c.SpeakAudioFile != "" && c.SpeakAudioFile.StartsWith("../"))
+                    if (segment.SpeakAudioFile != "" && segment.SpeakAudioFile.StartsWith("../"))
                     {
-                        audioPath = Path.Combine(project.FolderPath, c.SpeakAudioFile.Substring("../".Length));
+                        audioPath = Path.Combine(project.FolderPath, segment.SpeakAudioFile.Substring("../".Length));
                         audioPath = audioPath.Replace("/", "\\");
                     }
 
                     // Get thumbnail path for Question creation
                     String thumbPath = Path.Combine(project.FolderPath, "Resources", String.Format("Q{0}.jpg", questionCounter + 1));
 
-                    questions.Add(new Question(c, ++questionCounter, audioPath, thumbPath));
+                    questions.Add(new Question(segment, ++questionCounter, audioPath, thumbPath));
 
-                    Trace.WriteLine("Playable: " + c.IsPlayable);
+                    Trace.WriteLine("Playable: " + segment.IsPlayable);
                 }
 
                 // Audio graph completed
-                bool isQuestion = c.SegmentType.Code == "webcam";
-                c.Engine.AudioTimeline.OnGraphCompleted += () =>
+                bool isQuestion = segment.SegmentType.Code == "webcam";
+                segment.Engine.AudioTimeline.OnGraphCompleted += () =>
                     {
                         if (IsPageActive)
                         {
@@ -321,10 +321,10 @@ public class PageSpeakViewModel : NotifyPropertyChanged
     {
         // This list is a copy taken at Load, so it holds every segment, including those without an
         // engine.
-        foreach (Segment c in segments)
+        foreach (Segment segment in segments)
         {
-            if (c.Engine != null)
-                c.Engine.Release();
+            if (segment.Engine != null)
+                segment.Engine.Release();
         }
     }
 
