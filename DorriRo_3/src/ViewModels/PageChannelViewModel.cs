@@ -60,12 +60,12 @@ public class PageChannelViewModel : NotifyPropertyChanged
             noImage = ImageUtils.LoadBitmapResource(app.AppName, "Portfolio/No_Image.jpg");
         }
 
-        foreach (Feed c in feeds)
+        foreach (Feed feed in feeds)
         {
             // Feeds that already have a thumbnail are skipped, so repeated calls only fill in the
             // new items.
-            if (c.Thumbnail == null)
-                c.LoadThumbnail(noImage);
+            if (feed.Thumbnail == null)
+                feed.LoadThumbnail(noImage);
         }
     }
 }
