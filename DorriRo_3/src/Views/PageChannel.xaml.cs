@@ -80,8 +80,7 @@ namespace DorriRo_3.Views
                 }
                 // Only videos already in vm.Feeds are searched; with no match SelectedFeed becomes
                 // null.
-                Feed f = vm.Feeds.Where(feed => feed.VideoID == app.AutoVideoID).FirstOrDefault();
-                app.SelectedFeed = f;
+                app.SelectedFeed = vm.Feeds.Where(feed => feed.VideoID == app.AutoVideoID).FirstOrDefault();
                 GetMainWindow().GoToPage("watch");
             }
         }
@@ -144,11 +143,11 @@ namespace DorriRo_3.Views
             FeedAPI feedAPI = api = new FeedAPI();
 
             // get needed parameters for getFeed request
-            int selectedFeedGroupId = this.listFeedGroup.SelectedIndex;
+            int selectedFeedGroupIndex = this.listFeedGroup.SelectedIndex;
             int feedGroupID = 0;
             // The fixed groups are chosen by list position (0 to 2), so only class entries use
             // FeedGroup.ID. Both values are read here because DoWork cannot touch the ListBox.
-            if (selectedFeedGroupId > 2)
+            if (selectedFeedGroupIndex > 2)
             {
                 FeedGroup feedGroup = this.listFeedGroup.SelectedItem as FeedGroup;
                 feedGroupID = feedGroup.ID;
@@ -157,11 +156,11 @@ namespace DorriRo_3.Views
             worker.DoWork += (s0, e0) =>
             {
                 // get videos
-                if (selectedFeedGroupId == 0)  // all video
+                if (selectedFeedGroupIndex == 0)  // all video
                     feeds = feedAPI.GetAllFeeds();
-                else if (selectedFeedGroupId == 1)  // my video
+                else if (selectedFeedGroupIndex == 1)  // my video
                     feeds = feedAPI.GetMyFeeds();
-                else if (selectedFeedGroupId == 2)  // my favorite video
+                else if (selectedFeedGroupIndex == 2)  // my favorite video
                     feeds = feedAPI.GetFavouriteFeeds();
                 else   // my class
                     feeds = feedAPI.GetClassFeeds(feedGroupID);
