@@ -78,7 +78,7 @@ namespace DorriRo_3.Views.Dialogs
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            List<Project> pp = new List<Project>();
+            List<Project> loadedProjects = new List<Project>();
 
             // get and add cloud projects
             if (!app.OfflineMode) {
@@ -108,18 +108,18 @@ namespace DorriRo_3.Views.Dialogs
                     if (rp.ProjectID == highlightProjectID)
                         project.IsHighlighted = true;
 
-                    pp.Add(project);
+                    loadedProjects.Add(project);
                 }
             }
 
             // Local guest projects are listed in online mode too.
-            LoadOfflineProjects(pp);
+            LoadOfflineProjects(loadedProjects);
 
             // sort by newest
-            pp = pp.OrderBy(p => p.TimeModified).Reverse().ToList();
+            loadedProjects = loadedProjects.OrderBy(p => p.TimeModified).Reverse().ToList();
 
             projects.Clear();
-            foreach (Project p in pp)
+            foreach (Project p in loadedProjects)
             {
                 projects.Add(p);
             }
