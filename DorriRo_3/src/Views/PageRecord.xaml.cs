@@ -88,12 +88,12 @@ namespace DorriRo_3.Views
             {
                 vm.Scene.Engine.Detach();
             }
-            int SelectedIndex = listScenes.SelectedIndex;
+            int selectedIndex = listScenes.SelectedIndex;
             // Clearing the selection first makes restoring the same index raise SelectionChanged
             // again. That rebuilds the preview for the scene objects of the reloaded project.
             listScenes.SelectedItem = null;
             vm.Project = app.CurrentProject;
-            listScenes.SelectedIndex = SelectedIndex;
+            listScenes.SelectedIndex = selectedIndex;
         }
 
         public bool Leave(bool next)
