@@ -212,11 +212,11 @@ namespace DorriRo_3.Views
 
                 panelWord.Children.Add(input);
 
-                input.TextChanged += delegate(object obj, EventArgs args)
+                input.TextChanged += delegate(object sender, EventArgs args)
                 {
-                    if (obj is CharInput && (obj as CharInput).Text != "")
+                    if (sender is CharInput && (sender as CharInput).Text != "")
                     {
-                        int index = charInputs.IndexOf(obj as CharInput);
+                        int index = charInputs.IndexOf(sender as CharInput);
 
                         if (index + 1 < charInputs.Count)
                         {
@@ -441,10 +441,10 @@ namespace DorriRo_3.Views
             Shuffle(words);
             vm.Words = words;
             vm.Progress = 0;
-            Storyboard story = (Storyboard)this.FindResource("rocketMove");
+            Storyboard rocketMove = (Storyboard)this.FindResource("rocketMove");
             // Drops the storyboard's clocks so the rocket's translate is no longer held at the
             // last animated value.
-            story.Remove();
+            rocketMove.Remove();
 
             gameOver.ResetAnim();
             rocket.Reset();
