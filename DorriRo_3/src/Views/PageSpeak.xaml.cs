@@ -155,9 +155,9 @@ namespace DorriRo_3.Views
                                         ProjectSync sync = new ProjectSync(remoteProject, localPath);
                                         sync.UploadProject(dlg.Worker);
                                     }
-                                    catch (Exception eex)
+                                    catch (Exception ex)
                                     {
-                                        Trace.WriteLine(eex.Message);
+                                        Trace.WriteLine(ex.Message);
                                         throw;
                                     }
                                 }
