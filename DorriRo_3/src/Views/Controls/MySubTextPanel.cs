@@ -71,19 +71,16 @@ namespace DorriRo_3.Views.Controls
         /// </summary>
         bool IsMalay(string language)
         {
-            bool ret = language.Contains("ms");
-            return ret;
+            return language.Contains("ms");
         }
     
         public bool IsChinese(string lang)
         {
-            bool ret = lang.Contains("zh");
-            return ret;
+            return lang.Contains("zh");
         }
         public bool IsTamil(string lang)
         {
-            bool ret = lang.Contains("ta");
-            return ret;
+            return lang.Contains("ta");
         }
 
     
