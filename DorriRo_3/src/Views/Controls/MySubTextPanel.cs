@@ -137,11 +137,11 @@ namespace DorriRo_3.Views.Controls
             }
 
             double x = (panelSize.Width - rowWidth) * .5;
-            for (int Index = 0; Index < elems.Count; Index++)
+            for (int i = 0; i < elems.Count; i++)
             {
                 // row children
-                elems[Index].Arrange(new Rect(x, panelSize.Height, elems[Index].DesiredSize.Width, elems[Index].DesiredSize.Height));
-                x += elems[Index].DesiredSize.Width;
+                elems[i].Arrange(new Rect(x, panelSize.Height, elems[i].DesiredSize.Width, elems[i].DesiredSize.Height));
+                x += elems[i].DesiredSize.Width;
             }
         }
 
@@ -189,11 +189,11 @@ namespace DorriRo_3.Views.Controls
             double rowallowedSize = totalWidth / rowsCount;
 
             List<UIElement> rowChildren = new List<UIElement>();
-            string pc = ",.?:;!";
+            string punctuation = ",.?:;!";
             for (int i = 0; i < children.Count; ++i)
             {
                 Size childSize = children[i].DesiredSize;
-                bool def = true;
+                bool canBreak = true;
 
                 // Except for Chinese and Tamil, the balanced break is suppressed before a piece
                 // starting with one of ",.?:;!" and after a piece starting with a word character.
@@ -202,20 +202,20 @@ namespace DorriRo_3.Views.Controls
                     if (children[i] is StackPanel) {
                         StackPanel sp = (StackPanel)children[i];
                         string text = (string)sp.Tag;
-                        if ((text != null) && (text.Length > 0) && (pc.Contains(text[0]))) {
-                            def = false;
+                        if ((text != null) && (text.Length > 0) && (punctuation.Contains(text[0]))) {
+                            canBreak = false;
                         }
                         if ((i > 0) && ( children[i - 1] is StackPanel)) {
                             StackPanel sp1 = (StackPanel)children[i - 1];
                             string text1 = (string)sp1.Tag;
                             if ((text != null) &&(text.Length > 0) && (IsAlphaNumeric(text1[0])))
-                                def = false;
+                                canBreak = false;
                         }
                     }
                 }
 
-                // && binds tighter than ||, so an overflowing child always wraps, whatever def is.
-                if ((curSize.Width > rowallowedSize) && (def != false) || childSize.Width + curSize.Width > arrangeBounds.Width)
+                // && binds tighter than ||, so an overflowing child always wraps, whatever canBreak is.
+                if ((curSize.Width > rowallowedSize) && (canBreak != false) || childSize.Width + curSize.Width > arrangeBounds.Width)
                 {
                     // Wrap to a new row
                     ArrangeRow(rowChildren, newSize);
