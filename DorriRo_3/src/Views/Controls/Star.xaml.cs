@@ -29,13 +29,13 @@ namespace DorriRo_3.Views.Controls {
 			}
 
 			// The first child of the "anim" storyboard must be an ObjectAnimationUsingKeyFrames,
-			// or oaukf is null and Add throws.
+			// or frameAnimation is null and Add throws.
 			var sb = mainGrid.FindResource("anim") as Storyboard;
-			var oaukf = sb.Children[0] as ObjectAnimationUsingKeyFrames;
+			var frameAnimation = sb.Children[0] as ObjectAnimationUsingKeyFrames;
 
 			for (int i = 0; i < imgs.Count; i++) {
 				// Frames are 0.1 s apart, so the last of the 20 starts at 1.9 s.
-				oaukf.KeyFrames.Add(new DiscreteObjectKeyFrame(imgs[i], KeyTime.FromTimeSpan(System.TimeSpan.FromSeconds(i * 0.1))));
+				frameAnimation.KeyFrames.Add(new DiscreteObjectKeyFrame(imgs[i], KeyTime.FromTimeSpan(System.TimeSpan.FromSeconds(i * 0.1))));
 			}
 
 			sb.Begin();
