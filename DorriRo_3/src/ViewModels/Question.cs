@@ -19,10 +19,10 @@ namespace DorriRo_3.ViewModels
             get { return segment; }
         }
 
-        int ind = 0;
+        int index = 0;
         public string IndexString
         {
-            get { return ind.ToString(); }
+            get { return index.ToString(); }
         }
 
         public string QuestionIndexString
@@ -86,16 +86,16 @@ namespace DorriRo_3.ViewModels
             get { return isSelected ? Visibility.Visible : Visibility.Collapsed; }
         }
 
-        public Question(Segment segment, int ind, string audioFile, string imageFile)
+        public Question(Segment segment, int index, string audioFile, string imageFile)
         {
             Color[] colors = {Color.FromRgb(251, 0, 15),
                 Color.FromRgb(250, 210, 10),
                 Color.FromRgb(50, 200, 10),
                 Color.FromRgb(26, 180, 252)};
 
-            // Colours cycle with the index: 0 red, 1 yellow, 2 green, 3 blue, 4 red again. ind
+            // Colours cycle with the index: 0 red, 1 yellow, 2 green, 3 blue, 4 red again. index
             // must be 0 or more, because a negative remainder fails the array lookup.
-            selectedBackgroundColor = new SolidColorBrush(colors[ind % colors.Length]);
+            selectedBackgroundColor = new SolidColorBrush(colors[index % colors.Length]);
 
             this.segment = segment;
             this.audioFile = audioFile;
@@ -105,7 +105,7 @@ namespace DorriRo_3.ViewModels
             {
                 image = ImageUtils.LoadImage(imageFile);
             }
-            this.ind = ind;
+            this.index = index;
         }
 
     }
