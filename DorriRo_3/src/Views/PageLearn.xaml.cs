@@ -78,9 +78,9 @@ namespace DorriRo_3.Views
 
                 if (app.SelectedStory.IsChinese)
                 {
-                    foreach (var stacky in item.RenderChinese(48, Colors.White, true))
+                    foreach (var panel in item.RenderChinese(48, Colors.White, true))
                     {
-                        panelWord.Children.Add(stacky);
+                        panelWord.Children.Add(panel);
                     }
                 }
                 else
