@@ -4,10 +4,10 @@ namespace DorriRo_3.Utils {
 	public class FileUtils {
 		public static void CloneFolder(string srcFolder, string destFolder) {
 			string[] files = Directory.GetFiles(srcFolder);
-			string[] dirs2 = Directory.GetDirectories(srcFolder);
+			string[] subDirs = Directory.GetDirectories(srcFolder);
 
 			// Only the first level of subfolders is recreated, and their contents are not copied.
-			foreach (string srcSubDir in dirs2) {
+			foreach (string srcSubDir in subDirs) {
 				string subDir = Path.GetFileName(srcSubDir);
 				string destSubDir = Path.Combine(destFolder, subDir);
 				Directory.CreateDirectory(destSubDir);
