@@ -49,19 +49,19 @@ namespace DorriRo_3.Utils
 
         private bool IsNewer(string ver1, string ver2) {
             try {
-                string[] vals = ver1.Split('.');
-                string[] vals2 = ver2.Split('.');
+                string[] parts1 = ver1.Split('.');
+                string[] parts2 = ver2.Split('.');
 
-                for (int i = 0; i < Math.Min(vals.Length, vals2.Length); i++) {
-                    if (int.Parse(vals[i]) > int.Parse(vals2[i])) {
+                for (int i = 0; i < Math.Min(parts1.Length, parts2.Length); i++) {
+                    if (int.Parse(parts1[i]) > int.Parse(parts2[i])) {
                         return true;
                     }
-                    else if (int.Parse(vals[i]) < int.Parse(vals2[i])) {
+                    else if (int.Parse(parts1[i]) < int.Parse(parts2[i])) {
                         return false;
                     }
                 }
 
-                if (vals.Length > vals2.Length) {
+                if (parts1.Length > parts2.Length) {
                     return true;
                 }
 
