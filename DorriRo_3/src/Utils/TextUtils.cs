@@ -84,10 +84,10 @@ namespace DorriRo_3.Utils
         public static String GetDirName(string filePath)
         {
             int last = filePath.LastIndexOf('/');
-            int last2 = filePath.LastIndexOf('\\');
-            if (last2 > last)
+            int lastBackslash = filePath.LastIndexOf('\\');
+            if (lastBackslash > last)
             {
-                last = last2;
+                last = lastBackslash;
             }
             if (last >= 0)
             {
