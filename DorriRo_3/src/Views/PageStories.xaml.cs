@@ -437,26 +437,26 @@ namespace DorriRo_3.Views
             double offset = e.HorizontalOffset;
             // A step of n selects image n % 4, so after bg4 the fade wraps to bg1.
             int linearIndex = (int)(offset / full);
-            double[] opac = new double[4];
+            double[] opacities = new double[4];
             for (int i = 0; i < 4; i++)
             {
                 double first = linearIndex * full;
                 if (i == linearIndex % 4)
                 {
                     if (offset <= first + margin)
-                        opac[i] = 1;
+                        opacities[i] = 1;
                     else
-                        opac[i] = 1 - ((offset - first - margin) / width);
+                        opacities[i] = 1 - ((offset - first - margin) / width);
                 }
                 else if (i == (linearIndex + 1) % 4)
                 {
                     if (offset > (first + margin))
-                        opac[i] = ((offset - first - margin) / width);
+                        opacities[i] = ((offset - first - margin) / width);
                     else
-                        opac[i] = 0;
+                        opacities[i] = 0;
                 }
                 else
-                    opac[i] = 0;
+                    opacities[i] = 0;
             }
             Storyboard sb = Resources["sbBackgroundFade"] as Storyboard;
             // The storyboard is stopped and rewound before the To values change, so each scroll
@@ -468,7 +468,7 @@ namespace DorriRo_3.Views
                 // Children are read by position, so their order in the storyboard must stay bg1 to
                 // bg4.
                 DoubleAnimation da = sb.Children[i] as DoubleAnimation;
-                da.To = opac[i];
+                da.To = opacities[i];
             }
             sb.Begin(this);
         }
