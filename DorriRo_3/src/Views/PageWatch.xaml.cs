@@ -135,9 +135,9 @@ namespace DorriRo_3.Views
                             // The last part of the URL after '/' becomes the cached file name in
                             // the temp directory. For example, ".../cast/p7.png" is saved as
                             // "p7.png".
-                            string[] data = casting.PhotoUrl.Split('/');
+                            string[] urlParts = casting.PhotoUrl.Split('/');
 
-                            string pathName = System.IO.Path.Combine(app.MyAppTempDir, data[data.Length - 1]);
+                            string pathName = System.IO.Path.Combine(app.MyAppTempDir, urlParts[urlParts.Length - 1]);
 
                             casting.Photo = new AutoDownloadImage(casting.PhotoUrl, pathName, false);
 
