@@ -21,7 +21,7 @@ namespace DorriRo_3.Views
         {
             DataContext = vm;
             InitializeComponent();
-            vm.Timeline.Completed += (obj, e) => { vm.Stop(); };
+            vm.Timeline.Completed += (sender, e) => { vm.Stop(); };
             IsEnabled = false;
         }
 
