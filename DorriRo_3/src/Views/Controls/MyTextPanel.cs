@@ -212,12 +212,12 @@ namespace DorriRo_3.Views.Controls
                     }
                     else
                     {
-                        CharacterFormat cf = new CharacterFormat(currentStyle);
+                        CharacterFormat format = new CharacterFormat(currentStyle);
 
                         if (formatstr == "b")
-                            cf.FontWeight = FontWeights.Bold;
+                            format.FontWeight = FontWeights.Bold;
                         else if (formatstr == "i")
-                            cf.FontStyle = FontStyles.Italic;
+                            format.FontStyle = FontStyles.Italic;
                         else if (formatstr.StartsWith("color:"))
                         {
                             string name = formatstr.Substring(6);
@@ -228,7 +228,7 @@ namespace DorriRo_3.Views.Controls
                             // style is still pushed, so the matching closing tag stays balanced.
                             try
                             {
-                                cf.Color = (Color)ColorConverter.ConvertFromString(name);
+                                format.Color = (Color)ColorConverter.ConvertFromString(name);
                             }
                             catch (Exception ex)
                             {
@@ -241,7 +241,7 @@ namespace DorriRo_3.Views.Controls
                             {
                                 // A size that is not an integer is logged, and the inherited size
                                 // delta is kept.
-                                cf.FontSizeDelta = int.Parse(formatstr.Substring(5));
+                                format.FontSizeDelta = int.Parse(formatstr.Substring(5));
                             }
                             catch (Exception ex)
                             {
@@ -251,7 +251,7 @@ namespace DorriRo_3.Views.Controls
 
                         // Unrecognised tags are pushed too, so every opening tag pairs with
                         // exactly one closing tag.
-                        styles.Push(cf);
+                        styles.Push(format);
                         currentStyle = styles.Peek();
                     }
                 }
@@ -356,13 +356,13 @@ namespace DorriRo_3.Views.Controls
                 {
                     if (ShowPhonetic)
                     {
-                        TextBlock shadow = new TextBlock()
+                        TextBlock phonetic = new TextBlock()
                         {
                             FontSize = 16,
                             Text = pin1Yins[i], 
                             Foreground = Brushes.DarkBlue,
                             HorizontalAlignment = HorizontalAlignment.Center };
-                        sp.Children.Add(shadow);
+                        sp.Children.Add(phonetic);
                     }
                     // The Tag is set even when phonetics are hidden, because click lookup reads
                     // it.
@@ -398,7 +398,7 @@ namespace DorriRo_3.Views.Controls
                             if (Dictionary.ContainsKey(pin1Yin))
                             {
                                 panel.Cursor = Cursors.Hand;
-                                panel.MouseLeftButtonUp += tb_MouseLeftButtonUp;
+                                panel.MouseLeftButtonUp += cell_MouseLeftButtonUp;
                             }
                             else if (pin1Yin.Trim(' ', ',', '.', ';', '?', '!') != "")
                                 Trace.WriteLine("Dictionary not found: " + pin1Yin);
@@ -428,16 +428,16 @@ namespace DorriRo_3.Views.Controls
             // shared brush. Nothing flashes if playback never reached past the first character.
             if (currentChar > 0 && currentChar < charsTiming.Count)
             {
-                SolidColorBrush shadow = new SolidColorBrush();
-                shadow.Color = Colors.Blue;
+                SolidColorBrush highlight = new SolidColorBrush();
+                highlight.Color = Colors.Blue;
                 ColorAnimation myColorAnimation = new ColorAnimation();
                 myColorAnimation.From = Colors.Yellow;
                 myColorAnimation.To = Colors.Transparent;
                 myColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(4000));
-                shadow.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
+                highlight.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
                 for (int i = currentChar; i < charsTiming.Count && i < textBlocks.Count; i++)
                 {
-                    textBlocks[i].Background = shadow;
+                    textBlocks[i].Background = highlight;
                 }
             }
             wordPlaybackTimer.Stop();
@@ -458,19 +458,19 @@ namespace DorriRo_3.Views.Controls
             {
                 // Each character gets its own brush, so each fades from yellow over 4 s on its own
                 // schedule.
-                SolidColorBrush shadow = new SolidColorBrush();
-                shadow.Color = Colors.Blue;
+                SolidColorBrush highlight = new SolidColorBrush();
+                highlight.Color = Colors.Blue;
                 ColorAnimation myColorAnimation = new ColorAnimation();
                 myColorAnimation.From = Colors.Yellow;
                 myColorAnimation.To = Colors.Transparent;
                 myColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(4000));
-                shadow.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
-                textBlocks[currentChar].Background = shadow;
+                highlight.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
+                textBlocks[currentChar].Background = highlight;
                 currentChar++;
             }
         }
 
-        private void tb_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void cell_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // The sender is the cell panel, and its Tag holds the phonetic key that is passed on
             // to WordClicked.
@@ -478,13 +478,13 @@ namespace DorriRo_3.Views.Controls
             var pin1yin = (string)panel.Tag;
             try
             {
-                SolidColorBrush shadow = new SolidColorBrush();
+                SolidColorBrush highlight = new SolidColorBrush();
                 ColorAnimation myColorAnimation = new ColorAnimation();
                 myColorAnimation.From = Colors.Yellow;
                 myColorAnimation.To = Colors.Transparent;
                 myColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(2000));
-                shadow.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
-                panel.Background = shadow;
+                highlight.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
+                panel.Background = highlight;
                 if (WordClicked != null)
                     WordClicked(panel, new WordClickedEventArgs(pin1yin));
             }
