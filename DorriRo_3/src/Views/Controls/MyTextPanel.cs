@@ -321,7 +321,7 @@ namespace DorriRo_3.Views.Controls
         }
 
         /// <summary>
-        /// Builds one cell per Chinese character, with its phonetic underneath. pin1Yins is read by
+        /// Builds one cell per Chinese character, with its phonetic underneath. pinyins is read by
         /// position in the extracted string, newlines included.
         /// </summary>
         protected void SetSceneChineseContent(string content, List<int> wordsTiming)
@@ -331,8 +331,8 @@ namespace DorriRo_3.Views.Controls
             this.Children.Clear();
             Children.Add(stp);
 
-            List<string> pin1Yins;
-            string chinese = TextUtils.ExtractChineseWords(content, out pin1Yins);
+            List<string> pinyins;
+            string chinese = TextUtils.ExtractChineseWords(content, out pinyins);
             for (int i = 0; i < chinese.Length; i++)
             {
                 if (chinese[i] == '\n')
@@ -350,23 +350,23 @@ namespace DorriRo_3.Views.Controls
                 
                 StackPanel sp = new StackPanel() {Orientation = Orientation.Vertical };
                 sp.Children.Add(tb);
-                // Characters past the end of pin1Yins get no Tag, so AddWordClickHandler never
+                // Characters past the end of pinyins get no Tag, so AddWordClickHandler never
                 // makes them clickable.
-                if (i < pin1Yins.Count)
+                if (i < pinyins.Count)
                 {
                     if (ShowPhonetic)
                     {
                         TextBlock phonetic = new TextBlock()
                         {
                             FontSize = 16,
-                            Text = pin1Yins[i], 
+                            Text = pinyins[i], 
                             Foreground = Brushes.DarkBlue,
                             HorizontalAlignment = HorizontalAlignment.Center };
                         sp.Children.Add(phonetic);
                     }
                     // The Tag is set even when phonetics are hidden, because click lookup reads
                     // it.
-                    sp.Tag = pin1Yins[i];
+                    sp.Tag = pinyins[i];
                 }
                 sp.Margin = new Thickness(3);
                 
@@ -394,14 +394,14 @@ namespace DorriRo_3.Views.Controls
                         StackPanel panel = child as StackPanel;
                         if (panel.Tag != null)
                         { 
-                            string pin1Yin = (panel.Tag as string).ToLower();
-                            if (Dictionary.ContainsKey(pin1Yin))
+                            string pinyin = (panel.Tag as string).ToLower();
+                            if (Dictionary.ContainsKey(pinyin))
                             {
                                 panel.Cursor = Cursors.Hand;
                                 panel.MouseLeftButtonUp += cell_MouseLeftButtonUp;
                             }
-                            else if (pin1Yin.Trim(' ', ',', '.', ';', '?', '!') != "")
-                                Trace.WriteLine("Dictionary not found: " + pin1Yin);
+                            else if (pinyin.Trim(' ', ',', '.', ';', '?', '!') != "")
+                                Trace.WriteLine("Dictionary not found: " + pinyin);
                         }
                     }
                 }
@@ -475,7 +475,7 @@ namespace DorriRo_3.Views.Controls
             // The sender is the cell panel, and its Tag holds the phonetic key that is passed on
             // to WordClicked.
             Panel panel = (Panel)sender;
-            var pin1yin = (string)panel.Tag;
+            var pinyin = (string)panel.Tag;
             try
             {
                 SolidColorBrush highlight = new SolidColorBrush();
@@ -486,7 +486,7 @@ namespace DorriRo_3.Views.Controls
                 highlight.BeginAnimation(SolidColorBrush.ColorProperty, myColorAnimation);
                 panel.Background = highlight;
                 if (WordClicked != null)
-                    WordClicked(panel, new WordClickedEventArgs(pin1yin));
+                    WordClicked(panel, new WordClickedEventArgs(pinyin));
             }
             catch (Exception ex)
             {
