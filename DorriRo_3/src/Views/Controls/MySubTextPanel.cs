@@ -206,9 +206,9 @@ namespace DorriRo_3.Views.Controls
                             canBreak = false;
                         }
                         if ((i > 0) && ( children[i - 1] is StackPanel)) {
-                            StackPanel sp1 = (StackPanel)children[i - 1];
-                            string text1 = (string)sp1.Tag;
-                            if ((text != null) &&(text.Length > 0) && (IsAlphaNumeric(text1[0])))
+                            StackPanel previousPanel = (StackPanel)children[i - 1];
+                            string previousText = (string)previousPanel.Tag;
+                            if ((text != null) &&(text.Length > 0) && (IsAlphaNumeric(previousText[0])))
                                 canBreak = false;
                         }
                     }
