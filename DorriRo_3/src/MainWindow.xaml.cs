@@ -333,7 +333,6 @@ namespace DorriRo_3
 		{
 			AppMenuDialog dlg = new AppMenuDialog();
 			dlg.Owner = this;
-			dlg.Owner = this;
 			var res = dlg.ShowDialog().Value;
 			if (res)
 			{
