@@ -9,9 +9,9 @@ namespace DorriRo_3.Utils {
 			return content;
 		}
 
-		public void Add(string org, string trans) {
+		public void Add(string original, string translation) {
 			// Adding the same source text again replaces its translation.
-			strings[org] = trans;
+			strings[original] = translation;
 		}
 
 		Dictionary<string, string> strings = new Dictionary<string, string>();
