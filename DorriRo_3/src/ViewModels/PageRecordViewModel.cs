@@ -181,14 +181,14 @@ namespace DorriRo_3.ViewModels
             
             if (app.FrameObserver.Recording)
             {
-                FaceData track = new FaceData();
-                track.Time = frameTime;
-                track.HasFace = app.FrameObserver.HasFace;
+                FaceData face = new FaceData();
+                face.Time = frameTime;
+                face.HasFace = app.FrameObserver.HasFace;
                 for (int i = 0; i < 4; i++)
-                    track.corners[i] = app.FrameObserver.FaceCorners[i];
+                    face.corners[i] = app.FrameObserver.FaceCorners[i];
                 // Face data is kept only while the frame observer reports recording, one sample
                 // per processed frame with its four corners.
-                faceStream.Add(track);
+                faceStream.Add(face);
             }
         }
 
