@@ -48,7 +48,7 @@ namespace DorriRo_3
 			// on shutdown does not.
 			Blur();
 
-			Account.Instance.PhotoUnknown = (BitmapSource)DorriRo_SDK.Utils.ImageUtils.LoadBitmapResource(app.AppName, "Account/Profile.png");
+			Account.Instance.PhotoUnknown = DorriRo_SDK.Utils.ImageUtils.LoadBitmapResource(app.AppName, "Account/Profile.png");
 			app.ImageNA = DorriRo_SDK.Utils.ImageUtils.LoadBitmapResource(app.AppName, "image_NA.png");
 
 			app.MainWindow = this;
