@@ -46,7 +46,7 @@ namespace DorriRo_3.ViewModels
                 {
                     // The collection holds the members' own AutoImage objects, so loaded images
                     // appear on those members.
-                    autoCollection.Images = selectedClass.Members.Select<RemoteUser, AutoDownloadImage>(member => member.AutoImage).ToList<AutoDownloadImage>();
+                    autoCollection.Images = selectedClass.Members.Select(member => member.AutoImage).ToList();
                     autoCollection.StartLoadingImages();
                 }
             }
